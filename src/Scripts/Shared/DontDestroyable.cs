@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DontDestroyable : MonoBehaviour {
+	void Awake () {
+		DontDestroyOnLoad(this.gameObject);
+	}
+}
