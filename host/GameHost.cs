@@ -21,11 +21,16 @@ namespace Host
         /// <summary>Starts from nothing: the engine is reset, PlayerPrefs read from prefsFile (null: in memory), and the scene opened.</summary>
         public void Start(string scene, string prefsFile)
         {
+            Prepare(prefsFile);
+            OpenScene(scene);
+        }
+
+        public void Prepare(string prefsFile)
+        {
             Engine.Reset();
             PlayerPrefs.FilePath = prefsFile;
             Engine.SceneBuilder = SceneBuilders.Build;
             Prefabs.Register();
-            OpenScene(scene);
         }
 
         public void OpenScene(string scene)
@@ -101,9 +106,12 @@ namespace Host
             return cam.WorldToScreenPoint(world);
         }
 
+        /// <summary>An active object by name, or by the end of its path ("Cafe/Stars/FeedingStar") where names repeat.</summary>
         public static GameObject Find(string name) =>
-            Object.FindObjectsOfType<GameObject>().FirstOrDefault(g => g.name == name)
+            Object.FindObjectsOfType<GameObject>().FirstOrDefault(g => g.name == name || (name.Contains('/') && ("/" + PathOf(g.transform)).EndsWith("/" + name)))
             ?? throw new ArgumentException($"no active object named {name}");
+
+        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
         /// <summary>The screen point at the middle of an object: a UI element's rectangle, or its collider, or its position.</summary>
         public static Vector2 ScreenPointOf(string name)

@@ -11,13 +11,27 @@ namespace Host
         static readonly Dictionary<string, Action> _builders = new Dictionary<string, Action>
         {
             { "MainMenu", MainMenu },
+            { "LevelSelection", LevelSelection },
         };
 
         public static bool Build(string scene)
         {
             if (!_builders.TryGetValue(scene, out var build)) return false;
             build();
+            Persistent();
             return true;
+        }
+
+        /// <summary>The persistent canvas of the back button, as the game's first scene held it; it keeps itself across scenes.</summary>
+        static void Persistent()
+        {
+            if (BackButtonController.Instance) return;
+            var canvas = Canvas("BackButtonCanvas", 100);
+            var button = Button("BackButton", canvas.transform, 1835, 955, 150, 150);
+            var back = canvas.gameObject.AddComponent<BackButtonController>();
+            Set(back, "_backButton", button);
+            Set(back, "_homeSprite", Blank("home"));
+            Set(back, "_backSprite", Blank("back"));
         }
 
         /// <summary>Main menu: the age buttons 2+ and 5+, the jukebox button, and the tab animal that reacts to a tap.</summary>
@@ -36,11 +50,61 @@ namespace Host
                 .State("idle", 2f, loop: true)
                 .State("tap", 1f, next: "idle"));
 
+            foreach (var (name, type, x) in new[] { ("MusicToggle", AudioToggle.Toggles.Music, 80f), ("SoundsToggle", AudioToggle.Toggles.Sounds, 200f), ("VibroToggle", AudioToggle.Toggles.Vibro, 320f) })
+            {
+                var toggle = UI(name, canvas, x, 80, 100, 100);
+                toggle.gameObject.AddComponent<UnityEngine.UI.Image>().sprite = Blank(name);
+                toggle.gameObject.AddComponent<AudioToggle>().ToggleType = type;
+            }
+
             var controller = Obj("MainMenuSceneController").AddComponent<MainMenuSceneController>();
             Set(controller, "_twoPlusButton", twoPlus);
             Set(controller, "_fivePlusButton", fivePlus);
             Set(controller, "_jukeboxButton", jukebox);
             Set(controller, "_tabAnimator", tabAnimator);
+        }
+
+        static readonly string[] Locations = { "cafe", "forest", "fair", "beach", "circus" };
+
+        /// <summary>The ferris wheel: five cabins on "Cabins", each with its logos, locker and three stars; the ball and the jukebox.</summary>
+        static void LevelSelection()
+        {
+            Camera();
+            var wheel = Obj("Wheel", null, 0, 0.6f);
+            Sprite(wheel, "wheel", 7f, 7f, "Background");
+            var cabins = Obj("Cabins", wheel.transform);
+            var controller = Obj("LevelSelectionController").AddComponent<LevelSelectionController>();
+            Set(controller, "_wheel", wheel.transform);
+            for (int i = 0; i < Locations.Length; i++)
+            {
+                var angle = Mathf.PI / 2 + i * 2 * Mathf.PI / Locations.Length;
+                var cabin = Obj(char.ToUpper(Locations[i][0]) + Locations[i].Substring(1), cabins.transform, 3.3f * Mathf.Cos(angle), 3.3f * Mathf.Sin(angle));
+                Sprite(cabin, Locations[i] + "_cabin", 2f, 1.6f);
+                var logo = Obj("Logo", cabin.transform, 0, 0.3f);
+                Sprite(Obj("Logo_wb", logo.transform), Locations[i] + "_logo_wb", 1.2f, 0.6f, order: 1);
+                Sprite(Obj("Logo_color", logo.transform), Locations[i] + "_logo_color", 1.2f, 0.6f, order: 1);
+                Sprite(Obj("Locker", cabin.transform, 0, 0.3f), "locker", 0.5f, 0.6f, order: 2);
+                var stars = Obj("Stars", cabin.transform, 0, -0.5f);
+                foreach (var (star, x) in new[] { ("FeedingStar", -0.6f), ("FinderStar", 0f), ("SorterStar", 0.6f) })
+                {
+                    var go = Obj(star, stars.transform, x, 0);
+                    Sprite(go, null, 0.5f, 0.5f, order: 3);
+                    go.AddComponent<CircleCollider2D>().radius = 0.25f;
+                }
+                Set(controller, "_" + Locations[i] + "Level", cabin.transform);
+                foreach (var game in new[] { "Feeding", "Finder", "Sorter" })
+                    foreach (var state in new[] { "Active", "Unactive" })
+                        Set(controller, "_" + Locations[i] + game + state, Blank(Locations[i] + game + state, 0.5f, 0.5f));
+            }
+
+            var ball = Obj("Ball", null, -6.8f, -3.6f);
+            Sprite(ball, "ball", 1f, 1f, order: 5);
+            ball.AddComponent<CircleCollider2D>().radius = 0.5f;
+            Animator(ball, new RuntimeAnimatorController().State("Idle", 1f, loop: true).State("Beach_Ball_Jump", 1f, next: "Idle"));
+
+            var jukebox = Obj("Jukebox", null, 6.9f, -3.2f);
+            Sprite(jukebox, "jukebox", 1.6f, 2.4f, order: 5);
+            Box(jukebox, 1.6f, 2.4f);
         }
     }
 }

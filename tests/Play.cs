@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -13,10 +15,20 @@ namespace Tests
         public readonly GameHost Host = new GameHost();
         int _seen;
 
+        /// <summary>Starts the game as a new run of the program: the game's static state is read again from PlayerPrefs.</summary>
         public Play(string scene, string prefsFile = null)
         {
-            Host.Start(scene, prefsFile);
+            Host.Prepare(prefsFile);
+            SetStatic(typeof(CoinsController), "_coins", PlayerPrefs.GetInt(CoinsController.PREFERENCES_COINS, 0));
+            SetStatic(typeof(AgeController), "_age", (Age)PlayerPrefs.GetInt(AgeController.AGE_PREFERENCES, (int)Age.AGE_TWO_PLUS));
+            foreach (LocationType location in Enum.GetValues(typeof(LocationType)))
+                DataController.levelsInformation[location] = new DataController.LocationInfo(location);
+            SetStatic(typeof(LevelSelectionController), "_saidIntro", false);
+            Host.OpenScene(scene);
         }
+
+        static void SetStatic(Type type, string field, object value) =>
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 
         /// <summary>The lines printed since the last call.</summary>
         public string[] NewLines()

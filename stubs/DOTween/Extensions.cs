@@ -10,6 +10,14 @@ namespace DG.Tweening
 {
     public static class TweenSettingsExtensions
     {
+        /// <summary>Like DOTween, a Sequence cannot be changed once it has started: the change is refused with a warning.</summary>
+        static bool Locked(Sequence s)
+        {
+            if (s == null || !s.started) return s == null;
+            Debug.LogWarning("DOTween: a Sequence can't be changed after it has started");
+            return true;
+        }
+
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null) t.ease = ease; return t; }
         public static T SetLoops<T>(this T t, int loops) where T : Tween { if (t != null) t.loops = loops == 0 ? 1 : loops; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType type) where T : Tween { if (t != null) { t.loops = loops == 0 ? 1 : loops; t.loopType = type; } return t; }
@@ -28,22 +36,22 @@ namespace DG.Tweening
         public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStepComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onKill = action; return t; }
 
-        public static Sequence Append(this Sequence s, Tween t) { if (s != null && t != null) { s.lastAppendAt = s.duration; s.Adopt(t, s.duration); } return s; }
-        public static Sequence Join(this Sequence s, Tween t) { s?.Adopt(t, s.lastAppendAt); return s; }
-        public static Sequence Insert(this Sequence s, float at, Tween t) { s?.Adopt(t, at); return s; }
+        public static Sequence Append(this Sequence s, Tween t) { if (!Locked(s) && t != null) { s.lastAppendAt = s.duration; s.Adopt(t, s.duration); } return s; }
+        public static Sequence Join(this Sequence s, Tween t) { if (!Locked(s)) s.Adopt(t, s.lastAppendAt); return s; }
+        public static Sequence Insert(this Sequence s, float at, Tween t) { if (!Locked(s)) s.Adopt(t, at); return s; }
         public static Sequence Prepend(this Sequence s, Tween t)
         {
-            if (s == null || t == null) return s;
+            if (Locked(s) || t == null) return s;
             s.duration += t.FullDuration;
             s.Shift(t.FullDuration);
             s.Adopt(t, 0);
             return s;
         }
-        public static Sequence AppendInterval(this Sequence s, float interval) { if (s != null) s.duration += interval; return s; }
-        public static Sequence PrependInterval(this Sequence s, float interval) { if (s != null) { s.Shift(interval); s.duration += interval; } return s; }
-        public static Sequence AppendCallback(this Sequence s, TweenCallback cb) { s?.AddCallback(cb, s.duration); return s; }
-        public static Sequence PrependCallback(this Sequence s, TweenCallback cb) { s?.AddCallback(cb, 0); return s; }
-        public static Sequence InsertCallback(this Sequence s, float at, TweenCallback cb) { s?.AddCallback(cb, at); return s; }
+        public static Sequence AppendInterval(this Sequence s, float interval) { if (!Locked(s)) s.duration += interval; return s; }
+        public static Sequence PrependInterval(this Sequence s, float interval) { if (!Locked(s)) { s.Shift(interval); s.duration += interval; } return s; }
+        public static Sequence AppendCallback(this Sequence s, TweenCallback cb) { if (!Locked(s)) s.AddCallback(cb, s.duration); return s; }
+        public static Sequence PrependCallback(this Sequence s, TweenCallback cb) { if (!Locked(s)) s.AddCallback(cb, 0); return s; }
+        public static Sequence InsertCallback(this Sequence s, float at, TweenCallback cb) { if (!Locked(s)) s.AddCallback(cb, at); return s; }
     }
 
     public static class TweenExtensions

@@ -290,6 +290,7 @@ namespace UnityEngine
             foreach (var b in LiveBehaviours())
                 if (Runs(b) && b._started) Send(b, "LateUpdate");
             OnLateFrame?.Invoke();
+            foreach (var canvas in Objects.ToList().SelectMany(g => g._components.OfType<Canvas>().ToList())) canvas.Fit();
             var due = _later.Where(l => l.time <= Time.time).ToList();
             foreach (var l in due) { _later.Remove(l); try { l.action(); } catch (Exception e) { ReportException(e); } }
             foreach (var cam in Objects.ToList().SelectMany(g => g._components.OfType<Camera>().ToList()))
@@ -324,7 +325,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and forgets all state, so a test starts from nothing.</summary>
         public static void Reset()
         {
-            foreach (var go in Objects.Where(g => g.transform.parent == null).ToList()) Destroy(go, true);
+            // OnDestroy handlers may make new objects (lazy singletons): destroy until none is left.
+            for (int i = 0; i < 5 && Objects.Count > 0; i++)
+                foreach (var go in Objects.Where(g => g.transform.parent == null).ToList()) Destroy(go, true);
             Objects.Clear();
             _pendingAwake.Clear(); _pendingDestroy.Clear(); _later.Clear(); _pendingLoad = null; _deferDepth = 0;
             Output.Clear(); ExceptionCount = 0;

@@ -50,7 +50,7 @@ namespace UnityEngine
         public static void Release(Vector2 screen) { SetPointer(screen); _pendingUp = true; }
 
         static Collider2D _pressedCollider;
-        static UI.Button _pressedButton;
+        static UI.Selectable _pressedButton;
 
         internal static void DispatchPointer()
         {
@@ -59,14 +59,14 @@ namespace UnityEngine
                 _pendingDown = false; _held = true; _downFrame = Time.frameCount;
                 _pressedCollider = UnderPointer();
                 if (_pressedCollider != null) Engine.SendToObject(_pressedCollider.gameObject, "OnMouseDown");
-                _pressedButton = UI.Button.At(_position);
+                _pressedButton = UI.Selectable.At(_position);
             }
             if (_pendingUp)
             {
                 _pendingUp = false; _held = false; _upFrame = Time.frameCount;
                 if (_pressedCollider) Engine.SendToObject(_pressedCollider.gameObject, "OnMouseUp");
                 if (_pressedCollider && UnderPointer() == _pressedCollider) Engine.SendToObject(_pressedCollider.gameObject, "OnMouseUpAsButton");
-                var button = UI.Button.At(_position);
+                var button = UI.Selectable.At(_position);
                 if (button != null && button == _pressedButton) button.Click();
                 _pressedCollider = null; _pressedButton = null;
             }

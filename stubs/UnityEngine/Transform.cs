@@ -131,7 +131,18 @@ namespace UnityEngine
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        /// <summary>The pivot's position from the anchor point in the parent's rectangle.</summary>
+        public Vector2 anchoredPosition
+        {
+            get => (Vector2)localPosition - AnchorPoint();
+            set { var a = AnchorPoint(); localPosition = new Vector3(value.x + a.x, value.y + a.y, localPosition.z); }
+        }
+        Vector2 AnchorPoint()
+        {
+            if (!(parent is RectTransform p)) return Vector2.zero;
+            var r = p.rect; var mid = (anchorMin + anchorMax) / 2;
+            return new Vector2(r.x + mid.x * r.width, r.y + mid.y * r.height);
+        }
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);

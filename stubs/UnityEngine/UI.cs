@@ -83,6 +83,28 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public Graphic targetGraphic;
         public Image image { get => targetGraphic as Image ?? GetComponent<Image>(); set => targetGraphic = value; }
+
+        internal virtual void Click() { }
+
+        /// <summary>The screen-pixel rectangle of a UI element: an overlay canvas is laid out in pixels, other canvases in world units.</summary>
+        public static Rect ScreenRect(RectTransform rt)
+        {
+            var canvas = rt.GetComponentInParent<Canvas>();
+            Vector3 a = rt.TransformPoint(rt.rect.position), b = rt.TransformPoint(rt.rect.position + rt.rect.size);
+            var cam = canvas != null ? canvas.worldCamera ?? Camera.main : null;
+            if (canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay && cam != null)
+            {
+                a = cam.WorldToScreenPoint(a);
+                b = cam.WorldToScreenPoint(b);
+            }
+            return new Rect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Abs(b.x - a.x), Mathf.Abs(b.y - a.y));
+        }
+
+        /// <summary>The frontmost active, interactable selectable under a screen point.</summary>
+        internal static Selectable At(Vector2 screen) =>
+            Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g._components.OfType<Selectable>())
+                .Where(b => !b._destroyed && b.enabled && b.interactable && b.transform is RectTransform rt && ScreenRect(rt).Contains(screen))
+                .OrderByDescending(b => b.GetComponentInParent<Canvas>()?.sortingOrder ?? 0).FirstOrDefault();
     }
 
     public class Button : Selectable
@@ -90,29 +112,7 @@ namespace UnityEngine.UI
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
-        internal void Click() => onClick.Invoke();
-
-        /// <summary>The screen-pixel rectangle of a UI element: an overlay canvas is laid out in pixels, other canvases in world units.</summary>
-        public static Rect ScreenRect(RectTransform rt)
-        {
-            var canvas = rt.GetComponentInParent<Canvas>();
-            var s = rt.lossyScale;
-            var size = new Vector2(rt.sizeDelta.x * Mathf.Abs(s.x), rt.sizeDelta.y * Mathf.Abs(s.y));
-            Vector2 center = rt.position;
-            var cam = canvas?.worldCamera ?? Camera.main;
-            if (canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay && cam != null)
-            {
-                var a = cam.WorldToScreenPoint(rt.position - new Vector3(size.x, size.y) / 2);
-                var b = cam.WorldToScreenPoint(rt.position + new Vector3(size.x, size.y) / 2);
-                return new Rect(a.x, a.y, b.x - a.x, b.y - a.y);
-            }
-            return new Rect(center.x - size.x / 2, center.y - size.y / 2, size.x, size.y);
-        }
-
-        internal static Button At(Vector2 screen) =>
-            Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g._components.OfType<Button>())
-                .Where(b => !b._destroyed && b.enabled && b.interactable && b.transform is RectTransform rt && ScreenRect(rt).Contains(screen))
-                .OrderByDescending(b => b.GetComponentInParent<Canvas>()?.sortingOrder ?? 0).FirstOrDefault();
+        internal override void Click() => onClick.Invoke();
     }
 
     public class Toggle : Selectable
@@ -121,6 +121,7 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool _isOn;
         public bool isOn { get => _isOn; set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
+        internal override void Click() => isOn = !isOn;
     }
 
     public class GridLayoutGroup : Behaviour

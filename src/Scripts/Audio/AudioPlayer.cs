@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Plays the game's sounds, speech and music by clip name. Sounds are loaded from Resources "Sounds/NonLanguage",
 /// speech from "Sounds/Speech"; each play returns the clip's length. Sounds and speech follow the sounds setting,
-/// music the music setting (GameSettings). It lives on one object that survives scene loads.
+/// music the music setting (GameSettings). It lives on one object that survives scene loads: the music goes on
+/// across scenes, while a scene's sounds and speech stop when another scene is loaded.
 /// </summary>
 public class AudioPlayer : MonoBehaviour
 {
@@ -45,6 +47,18 @@ public class AudioPlayer : MonoBehaviour
         _speech = CreateChild("speech").AddComponent<AudioSource>();
         _music = CreateChild("music").AddComponent<AudioSource>();
         _music.loop = true;
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+    }
+
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (mode == LoadSceneMode.Single)
+            Stop();
     }
 
     private GameObject CreateChild(string childName)

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using Extensions;
 using OBTAVEL_Prototype;
 using System;
 using System.Collections;
@@ -151,6 +152,94 @@ public class PopUpController : MonoBehaviour
         this._payForScene = payForScene;
     }
 
+    private static readonly Dictionary<Scenes, Scenes> _cookingSorterScenes = new Dictionary<Scenes, Scenes>
+    {
+        { Scenes.CafeCooking, Scenes.CafeSorter },
+        { Scenes.CircusCooking, Scenes.CircusSorter },
+        { Scenes.FairCooking, Scenes.FairSorter }
+    };
+
+    private List<Sprite> _starsStartSprites;
+    private Tween _showTween;
+
+    /// <summary>Ends the mini-game: records it as finished, opens the next game, then shows the stars and pays the coins.</summary>
+    public void ShowPopUpMenu(int stars, int coins = 0, float delay = 0f)
+    {
+        this._targetShowingStars = Mathf.Min(stars, this.Stars.Count);
+        this._currentShowingStars = 0;
+        this._rewardForSceneCount = coins;
+        this._beforeRecieveCount = CoinsController.GetCoins();
+        this._isCollectingCoins = true;
+        this._allCoinsRecieved = false;
+        this._allStarsShowed = false;
+        _isShowing = true;
+        timesShown++;
+
+        RecordFinishedGame();
+
+        if (this._starsStartSprites == null)
+        {
+            this._starsStartSprites = this.Stars.ConvertAll(star => star.sprite);
+        }
+
+        this._showTween = DOVirtual.DelayedCall(delay, () =>
+        {
+            this._canShinenigRotate = true;
+            this._popUpMenu.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
+            {
+                StartCoroutine(StartStarsEffect(this._targetShowingStars));
+                if (coins > 0)
+                {
+                    MoneyController.Instance.ReceiveMoney(this._levelImage.transform.position, coins);
+                }
+            });
+        }, false);
+    }
+
+    /// <summary>The game of this scene is finished (a cooking scene counts as its location's sorter) and the next game in the wheel's order opens.</summary>
+    private void RecordFinishedGame()
+    {
+        Scenes scene = GetCurrentScene();
+        Scenes sorterScene;
+        if (_cookingSorterScenes.TryGetValue(scene, out sorterScene))
+        {
+            scene = sorterScene;
+        }
+
+        LocationType location = LocationType.LOCATION_CAFE;
+        GameType game = GameType.GAME_FEEDER;
+        LevelSelectionController.GetLocationAndGameByScene(scene, ref location, ref game);
+        DataController.GetLocationInfo(location).FinishGameType(game, false);
+
+        LevelSelectionController.GetLocationAndGameByScene(LevelSelectionController.GetNextScene(location, game), ref location, ref game);
+        DataController.GetLocationInfo(location).OpenGameType(game);
+    }
+
+    public void DeactivatePopUpMenu()
+    {
+        MoneyController.Instance.OnCoinsReceived -= IsAllCoinsRecieve;
+        OnStarsShownEvent -= IsAllStarsShown;
+        OnEndSceneEvent -= EndThisScene;
+
+        this._showTween.KillIfPlaying();
+        StopAllCoroutines();
+        this._canShinenigRotate = false;
+        this._isCollectingCoins = false;
+        _isShowing = false;
+
+        for (int i = 0; i < this.Stars.Count; i++)
+        {
+            this.Stars[i].transform.DOKill();
+            this.Stars[i].transform.localScale = Vector3.one;
+            if (this._starsStartSprites != null)
+            {
+                this.Stars[i].sprite = this._starsStartSprites[i];
+            }
+        }
+
+        gameObject.SetActive(false);
+    }
+
     private static bool _rateMeShownOnLastCounter = false;
     private static int _timesShown = 0;
 
@@ -259,7 +348,7 @@ public class PopUpController : MonoBehaviour
                 OnStarsShownEvent();
             });
             star.sprite = Resources.Load<Sprite>("Game/LevelIndicator/MenuLevelStar_2");
-            yield return new WaitForSeconds(0.05f);
         }
+        yield return new WaitForSeconds(0.05f);
     }
 }

@@ -80,12 +80,12 @@ public class Star
 
     private void InitializeTweens()
     {
-        AddStepListeners();
         _movingTween = TweenSettingsExtensions.
                   SetLoops(ShortcutExtensions.DOPunchPosition(transform, punchPositionAmount, punchTime),
                   -1);
-        _movingTween = TweenSettingsExtensions.
+        _scalingTween = TweenSettingsExtensions.
                   SetLoops(ShortcutExtensions.DOPunchScale(transform, punchScaleAmount, punchTime), -1);
+        AddStepListeners();
     }
 
     public void SetActive(bool isActive)

@@ -12,3 +12,15 @@ namespace Extensions
         }
     }
 }
+
+namespace Extensions
+{
+    public static class MathExtensions
+    {
+        /// <summary>How long a move from one point to another takes at the given speed (units a second).</summary>
+        public static float GetTimeBySpeed(UnityEngine.Vector3 from, UnityEngine.Vector3 to, float speed)
+        {
+            return UnityEngine.Vector3.Distance(from, to) / speed;
+        }
+    }
+}

@@ -127,7 +127,7 @@ public class LevelSelectionController : BaseSceneController
 
     private bool _isInTransition;
 
-    private Scenes GetSceneByLocationAndGame(LocationType locationType, GameType gameType)
+    public static Scenes GetSceneByLocationAndGame(LocationType locationType, GameType gameType)
     {
         switch (locationType)
         {
@@ -233,7 +233,7 @@ public class LevelSelectionController : BaseSceneController
         return ((Scenes)(-100));
     }
 
-    private void GetLocationAndGameByScene(Scenes scene,
+    public static void GetLocationAndGameByScene(Scenes scene,
                                            ref LocationType locationType,
                                            ref GameType gameType)
     {
@@ -519,7 +519,7 @@ public class LevelSelectionController : BaseSceneController
         
     }
 
-    private Scenes GetNextScene(LocationType currentLocation, GameType currentGame)
+    public static Scenes GetNextScene(LocationType currentLocation, GameType currentGame)
     {
         switch (currentLocation)
         {
