@@ -159,15 +159,20 @@ namespace Host
                 foreach (var l in Describe(root.transform, 0)) yield return l;
         }
 
+        static string Tint(Color c) =>
+            (c.r < 1 || c.g < 1 || c.b < 1 ? $" tint=({c.r:0.##}, {c.g:0.##}, {c.b:0.##})" : "") + (c.a < 1 ? $" alpha={c.a:0.##}" : "");
+
         static IEnumerable<string> Describe(Transform t, int depth)
         {
             var go = t.gameObject;
             var p = t.position;
             var parts = new List<string> { new string(' ', depth * 2) + go.name, $"({p.x:0.##}, {p.y:0.##})" };
             var sr = go.GetComponent<SpriteRenderer>();
-            if (sr != null && sr.enabled) parts.Add($"sprite={(sr.sprite != null ? sr.sprite.name : "none")}" + (sr.color.a < 1 ? $" alpha={sr.color.a:0.##}" : ""));
+            if (sr != null && sr.enabled) parts.Add($"sprite={(sr.sprite != null ? sr.sprite.name : "none")}" + Tint(sr.color));
+            var cam = go.GetComponent<Camera>();
+            if (cam != null) parts.Add($"size={cam.orthographicSize:0.##}");
             var img = go.GetComponent<Image>();
-            if (img != null) parts.Add($"image={(img.sprite != null ? img.sprite.name : "none")}" + (img.fillAmount < 1 ? $" fill={img.fillAmount:0.##}" : ""));
+            if (img != null) parts.Add($"image={(img.sprite != null ? img.sprite.name : "none")}" + Tint(img.color) + (img.fillAmount < 1 ? $" fill={img.fillAmount:0.##}" : ""));
             var text = go.GetComponent<Text>();
             if (text != null) parts.Add($"text=\"{text.text}\"");
             var anim = go.GetComponent<Animator>();

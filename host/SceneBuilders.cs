@@ -12,6 +12,7 @@ namespace Host
         {
             { "MainMenu", MainMenu },
             { "LevelSelection", LevelSelection },
+            { "Jukebox", Jukebox },
         };
 
         public static bool Build(string scene)
@@ -105,6 +106,49 @@ namespace Host
             var jukebox = Obj("Jukebox", null, 6.9f, -3.2f);
             Sprite(jukebox, "jukebox", 1.6f, 2.4f, order: 5);
             Box(jukebox, 1.6f, 2.4f);
+        }
+
+        /// <summary>The jukebox: its body (collider "Jukebox") with the two lights, the song scroll in its window, and the bouncing decorations.</summary>
+        static void Jukebox()
+        {
+            Camera(7.84f, 0, 0.98f);
+            var body = Obj("Jukebox", null, 0, -1f);
+            Sprite(body, "jukebox", 6f, 9f);
+            Box(body, 6f, 9f);
+            var lightingOut = Sprite(Obj("LightingOut", body.transform, 0, 4.6f), "jukebox_lighting_out", 5f, 1.5f, order: 1);
+            var lightingOn = Sprite(Obj("LightingOn", body.transform, 0, 4.6f), "jukebox_lighting_on", 5f, 1.5f, order: 2);
+
+            var scrollObject = Obj("Scroll", null, 0, 1.5f);
+            Sprite(scrollObject, "scroll_window", 1.6f, 2.6f, order: 5);
+            Box(scrollObject, 1.6f, 2.6f);
+            Obj("ChildContainer", scrollObject.transform);
+            var element = Obj("Element", scrollObject.transform);
+            Sprite(element, "song_frame", 1.2f, 1.1f, order: 6);
+            Sprite(Obj("Cover", element.transform), "song_cover", 1f, 0.9f, order: 7);
+            var scroll = scrollObject.AddComponent<JukeboxScroll>();
+            var covers = new List<UnityEngine.Sprite>();
+            for (int i = 1; i <= 10; i++) covers.Add(Blank("song_cover_" + i, 1f, 0.9f));
+            Set(scroll, "_sprites", covers);
+            Set(scroll, "_lockedSprite", Blank("song_locked", 1f, 0.9f));
+            Set(scroll, "_elementPrefab", element.transform);
+
+            var controller = Obj("JukeboxController").AddComponent<JukeboxController>();
+            Set(controller, "_scroll", scroll);
+            Set(controller, "_jukeboxLightingOut", lightingOut);
+            Set(controller, "_jukeboxLightingOn", lightingOn);
+            foreach (var (field, name, x, y, flower) in new[] { ("_pictureEffect", "Picture", -8f, 4f, false), ("_signboardEffect", "Signboard", 0f, 6.5f, false), ("_leftFlowerEffect", "LeftFlower", -8f, -4f, true), ("_rightFlowerEffect", "RightFlower", 8f, -4f, true) })
+            {
+                var decoration = Obj(name, null, x, y);
+                Sprite(decoration, name, 2.5f, 2.5f, order: 3);
+                Box(decoration, 2.5f, 2.5f);
+                Animator(decoration, new RuntimeAnimatorController().State("idle", 1f, loop: true).State("bounce", 0.6f, next: "idle"));
+                if (flower)
+                {
+                    var tree = Obj("Image_Tree", decoration.transform, 0, 1f);
+                    Obj("Petals", tree.transform).AddComponent<ParticleSystem>();
+                }
+                Set(controller, field, decoration.AddComponent<EffectHandler>());
+            }
         }
     }
 }

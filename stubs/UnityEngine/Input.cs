@@ -36,7 +36,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => _position;
         public static bool GetMouseButtonDown(int button) => button == 0 && _downFrame == Time.frameCount;
-        public static bool GetMouseButton(int button) => button == 0 && (_held || _upFrame == Time.frameCount);
+        public static bool GetMouseButton(int button) => button == 0 && _held;
         public static bool GetMouseButtonUp(int button) => button == 0 && _upFrame == Time.frameCount;
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetKey(KeyCode key) => false;

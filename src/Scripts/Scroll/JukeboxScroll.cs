@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
 using Extensions;
-using TNSMath;
 
 
 public class JukeboxScroll : BaseSceneController {
