@@ -20,9 +20,9 @@ namespace Host
         static GameObject PopUp()
         {
             var canvas = Canvas("Canvas_Pop_Up", 9999).transform;
-            var fade = UI("FadeBackground", canvas, 960, 540, 1920, 1080).gameObject.AddComponent<Image>();
-            fade.color = new Color(0, 0, 0, 0.5f);
             var menu = UI("PopUpMenu", canvas, 960, 540, 900, 700);
+            var fade = UI("FadeBackground", menu, 960, 540, 1920, 1080).gameObject.AddComponent<Image>();
+            fade.color = new Color(0, 0, 0, 0.5f);
             menu.gameObject.AddComponent<Image>().sprite = Blank("popup_panel");
             var shine = UI("ShineOutline", menu, 960, 560, 800, 800);
             var circle = UI("PopUpCircle", menu, 960, 560, 500, 500);

@@ -13,6 +13,7 @@ namespace Host
             { "MainMenu", MainMenu },
             { "LevelSelection", LevelSelection },
             { "Jukebox", Jukebox },
+            { "BeachFind", BeachFind },
         };
 
         public static bool Build(string scene)

@@ -19,6 +19,7 @@ namespace Tests
         public Play(string scene, string prefsFile = null)
         {
             Host.Prepare(prefsFile);
+            UnityEngine.Random.InitState(7);
             SetStatic(typeof(CoinsController), "_coins", PlayerPrefs.GetInt(CoinsController.PREFERENCES_COINS, 0));
             SetStatic(typeof(AgeController), "_age", (Age)PlayerPrefs.GetInt(AgeController.AGE_PREFERENCES, (int)Age.AGE_TWO_PLUS));
             foreach (LocationType location in Enum.GetValues(typeof(LocationType)))

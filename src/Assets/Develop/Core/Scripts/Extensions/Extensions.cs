@@ -34,14 +34,18 @@ namespace Extensions
     }
 }
 
-namespace Extensions
+/// <summary>Small number helpers; global, since some callers import no project namespace.</summary>
+public static class MathExtensions
 {
-    public static class MathExtensions
+    /// <summary>How long a move from one point to another takes at the given speed (units a second).</summary>
+    public static float GetTimeBySpeed(Vector3 from, Vector3 to, float speed)
     {
-        /// <summary>How long a move from one point to another takes at the given speed (units a second).</summary>
-        public static float GetTimeBySpeed(Vector3 from, Vector3 to, float speed)
-        {
-            return Vector3.Distance(from, to) / speed;
-        }
+        return Vector3.Distance(from, to) / speed;
+    }
+
+    /// <summary>The value kept within min and max.</summary>
+    public static int Normalize(this int value, int min, int max)
+    {
+        return Mathf.Clamp(value, min, max);
     }
 }
