@@ -64,5 +64,122 @@ namespace Host
             OnCamera(canvas);
             Set(controller, "_allObjectsToFind", panel);
         }
+
+        static readonly string[] BeachDrinks = { "ORANGE", "RED", "YELLOW", "GREEN" };
+        static readonly string[] BeachFruits = { "BROWN", "DARKBLUE", "GREEN", "ORANGE", "PINK", "STRANGE" };
+
+        /// <summary>A feeding customer: its collider, "character" (animator, hand), and the cloud with one order icon per food.</summary>
+        static Transform FeedingCustomer(string name, Transform parent, float x, float y, IEnumerable<string> foods)
+        {
+            var customer = Obj(name, parent, x, y);
+            Box(customer, 1.6f, 2.6f);
+            var character = Obj("character", customer.transform);
+            Sprite(character, name, 1.6f, 2.6f, "Characters", 10);
+            Animator(character, new RuntimeAnimatorController()
+                .State("walk", 1f, loop: true).State("idle_sit", 2f, loop: true)
+                .State("drink", 2f, next: "idle_sit", clip: "Anim_Drinking").State("eat", 2f, next: "idle_sit", clip: "Anim_Eating")
+                .State("dont_receive", 1f, next: "walk")
+                .On("idle_sit", "idle_sit").On("drink", "drink").On("eat", "eat").On("dont_receive", "dont_receive").On("walk", "walk"));
+            Obj("hand", Obj("Ruka_2", Obj("Telo", character.transform).transform, 0.5f, 0.2f).transform);
+            Sprite(Obj("shadow", customer.transform, 0, -1.3f), "shadow", 1.4f, 0.3f, "Characters", 1);
+            var helper = Obj("Helper_clouds", customer.transform, 1.2f, 1.8f);
+            var clouds = Obj("Clouds", helper.transform);
+            foreach (var (part, cx, size) in new[] { ("cloud_main", 0.3f, 1.6f), ("cloud_middle", -0.5f, 0.4f), ("cloud_small", -0.8f, 0.2f) })
+                Sprite(Obj(part, clouds.transform, cx, cx < 0 ? -0.8f - cx : 0), part, size, size * 0.7f, "Characters", 20);
+            var icons = Obj("Food", Obj("Orders", helper.transform, 0.3f, 0).transform);
+            foreach (var food in foods)
+            {
+                var icon = UI(food, icons.transform, 0, 0, 60, 60);
+                icon.localPosition = Vector3.zero;
+                icon.localScale = Vector3.one * 0.008f;
+                icon.gameObject.AddComponent<Image>().sprite = Blank(food.ToLower() + "_icon");
+                icon.gameObject.SetActive(false);
+            }
+            return customer.transform;
+        }
+
+        /// <summary>Beach feeding: the bar with the icebox (drinks behind two doors) and the fruit, the tray, the chairs, and the customers.</summary>
+        static void BeachFeeding()
+        {
+            Camera();
+            Sprite(Obj("Beach"), "beach_bar_background", 17.8f, 10f, "Background");
+            var controller = Obj("BeachController").AddComponent<BeachController>();
+
+            var foods = new List<string>();
+            var icebox = Obj("Icebox", null, 5.6f, -3f);
+            Sprite(icebox, "icebox", 3f, 2.4f, order: 1);
+            var leftDrinks = new List<Collider2D>();
+            var rightDrinks = new List<Collider2D>();
+            for (int i = 0; i < BeachDrinks.Length; i++)
+            {
+                var name = "FOOD_DRINK_" + BeachDrinks[i];
+                var shelf = Obj(name, icebox.transform, i < 2 ? -0.7f : 0.7f, i % 2 == 0 ? 0.5f : -0.5f);
+                Sprite(shelf, name.ToLower(), 0.6f, 0.8f, order: 2);
+                (i < 2 ? leftDrinks : rightDrinks).Add(Box(shelf, 0.6f, 0.8f));
+                var item = Obj(name.ToLower(), shelf.transform);
+                Sprite(item, name.ToLower(), 0.6f, 0.8f, order: 3);
+                Set(controller, "drink" + BeachDrinks[i][0] + BeachDrinks[i].Substring(1).ToLower(), item.transform);
+                foods.Add(name);
+            }
+            var leftDoor = Obj("LeftDoor", icebox.transform, -0.7f, 0);
+            Sprite(leftDoor, "icebox_door", 1.4f, 2.2f, order: 5);
+            var rightDoor = Obj("RightDoor", icebox.transform, 0.7f, 0);
+            Sprite(rightDoor, "icebox_door", 1.4f, 2.2f, order: 5);
+            var iceboxScript = icebox.AddComponent<BeachIcebox>();
+            Set(iceboxScript, "_leftDoor", Box(leftDoor, 1.4f, 2.2f));
+            Set(iceboxScript, "_rightDoor", Box(rightDoor, 1.4f, 2.2f));
+            Set(iceboxScript, "_leftDrinks", leftDrinks);
+            Set(iceboxScript, "_rightDrinks", rightDrinks);
+            Set(controller, "_icebox", iceboxScript);
+
+            var fruitBox = Obj("FruitBox", null, -5.4f, -3.3f);
+            Sprite(fruitBox, "fruit_box", 4f, 1.8f, order: 1);
+            for (int i = 0; i < BeachFruits.Length; i++)
+            {
+                var name = "FOOD_FRUIT_" + BeachFruits[i];
+                var shelf = Obj(name, fruitBox.transform, -1.4f + (i % 3) * 1.4f, i < 3 ? 0.4f : -0.4f);
+                Sprite(shelf, name.ToLower(), 0.7f, 0.7f, order: 2);
+                Box(shelf, 0.7f, 0.7f);
+                var item = Obj(name.ToLower(), shelf.transform);
+                Sprite(item, name.ToLower(), 0.7f, 0.7f, order: 3);
+                Set(controller, "fruit" + BeachFruits[i][0] + BeachFruits[i].Substring(1).ToLower(), item.transform);
+                foods.Add(name);
+            }
+
+            var tray = Obj("Tray", null, 0, -3.6f);
+            Sprite(tray, "tray", 2.4f, 0.6f, order: 100);
+            Box(tray, 2.4f, 0.8f);
+            Sprite(Obj("Tray_Front", tray.transform, 0, -0.15f), "tray_front", 2.4f, 0.3f, order: 140);
+            var slots = Obj("Positions", tray.transform, 0, 0.2f);
+            foreach (var sx in new[] { -0.7f, 0f, 0.7f }) Obj("Position", slots.transform, sx, 0);
+            Set(controller, "trayPrefab", tray.transform);
+            Set(controller, "_outTrayPos", Obj("OutTrayPos", null, 0, -7f).transform);
+            Set(controller, "_resetTrayPos", Obj("ResetTrayPos", null, 10f, -3.6f).transform);
+            Set(controller, "tablePosition", Obj("TablePosition", null, 0, -1.6f).transform);
+
+            var points = Obj("Points");
+            Obj("visit_left_point", Obj("visit_left", points.transform).transform, -10.5f, -0.5f);
+            Obj("visit_right_point", Obj("visit_right", points.transform).transform, 10.5f, -0.5f);
+            var chairs = Obj("final", points.transform);
+            foreach (var (chair, cx) in new[] { ("chair_left", -3.2f), ("chair_right", 2.6f) })
+            {
+                var c = Obj(chair, chairs.transform, cx, -0.5f);
+                Sprite(c, "chair", 1.2f, 1f, order: 2);
+                Obj("Tray_Point", c.transform, cx < 0 ? 1.2f : -1.2f, 0.2f);
+            }
+            Set(controller, "points", points.transform);
+
+            var customers = Obj("Customers");
+            foreach (var name in new[] { "Crocodile", "Hippo", "Monkey" })
+                FeedingCustomer(name, customers.transform, -10.5f, -0.5f, foods);
+            Set(controller, "customers", customers.transform);
+
+            foreach (var (field, name, x) in new[] { ("_leoPapaAnimator", "LeoPapa", -7.5f), ("_jiraffeDadAnimator", "JiraffeDad", 7f), ("_jiraffeMomAnimator", "JiraffeMom", 8f) })
+            {
+                var animal = Obj(name, null, x, 2.5f);
+                Sprite(animal, name, 1.2f, 2f, "Background", 2);
+                Set(controller, field, Animator(animal, new RuntimeAnimatorController().State("idle_sit", 3f, loop: true)));
+            }
+        }
     }
 }

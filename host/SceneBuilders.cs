@@ -14,6 +14,7 @@ namespace Host
             { "LevelSelection", LevelSelection },
             { "Jukebox", Jukebox },
             { "BeachFind", BeachFind },
+            { "BeachFeeding", BeachFeeding },
         };
 
         public static bool Build(string scene)

@@ -60,3 +60,66 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class BeachFeedingTests
+    {
+        /// <summary>The foods the seated customers wish for: the order icons shown in their clouds.</summary>
+        static string[] Wished() => Object.FindObjectsOfType<UnityEngine.UI.Image>()
+            .Where(i => i.transform.parent != null && i.transform.parent.name == "Food").Select(i => i.name).ToArray();
+
+        /// <summary>Takes one food: drinks are behind the icebox doors, the left one for orange and red, the right one for yellow and green.</summary>
+        static void Take(Play play, string food)
+        {
+            string door = food.Contains("ORANGE") || food.Contains("RED") ? "LeftDoor" : "RightDoor";
+            bool drink = food.Contains("DRINK");
+            if (drink) { play.Host.Tap(door); play.Host.Wait(1.2f); }
+            play.Host.Tap(food);
+            if (drink) { play.Host.Tap(door); play.Host.Wait(1.2f); }
+        }
+
+        [Fact]
+        public void ATwoPlusCustomerGetsTheWishedFoodByTapsEatsAndPays()
+        {
+            var play = new Play("BeachFeeding");
+            play.Host.Wait(4f);
+            var wished = Wished();
+            Assert.Single(wished);
+            Take(play, wished[0]);
+            play.Host.Wait(6f);
+            Assert.Contains("sound: Klient est", play.Host.Output);
+            Assert.Equal(1, CoinsController.GetCoins());
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AFivePlusPlayerDragsTheTrayOntoTheCustomerAndAWrongItemIsNotPaid()
+        {
+            var play = new Play("MainMenu");
+            AgeController.SetAge(Age.AGE_FIVE_PLUS);
+            play.Host.OpenScene("BeachFeeding");
+            play.Host.Wait(4f);
+            var wished = Wished();
+            foreach (var food in wished) Take(play, food);
+            var wrong = new[] { "FOOD_FRUIT_STRANGE", "FOOD_FRUIT_PINK" }.First(f => !wished.Contains(f));
+            Take(play, wrong);
+            var customer = Object.FindObjectsOfType<BoxCollider2D>().First(c => c.enabled && c.transform.Find("Helper_clouds/Clouds") != null && c.transform.Find("Helper_clouds/Clouds").gameObject.activeSelf);
+            play.Host.Drag(GameHost.ScreenPointOf("Tray"), Camera.main.WorldToScreenPoint(customer.bounds.center));
+            play.Host.Wait(3f * (wished.Length + 1) + 3f);
+            Assert.Equal(wished.Length, MoneyController.Instance.CoinsOnTable.Count);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AnUnservedCustomerLeavesAndTheRoundEndsAtThePopUp()
+        {
+            var play = new Play("BeachFeeding");
+            play.Host.Wait(20f);
+            Assert.Contains("sound: hp-27", play.Host.Output);
+            play.Host.Wait(45f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_BEACH).IsGameTypeFinished(GameType.GAME_FEEDER));
+        }
+    }
+}

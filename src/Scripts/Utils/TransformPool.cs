@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Tools;
 using Extensions;
 
 public class TransformPool

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Audio;
 using DG.Tweening;
 using Extensions;
 using UnityEngine;
