@@ -181,5 +181,100 @@ namespace Host
                 Set(controller, field, Animator(animal, new RuntimeAnimatorController().State("idle_sit", 3f, loop: true)));
             }
         }
+
+        static readonly string[][] IceCreamParts =
+        {
+            new[] { "wafer_1", "wafer_2", "wafer_3" },
+            new[] { "ball_vanilla", "ball_chocolate", "ball_strawberry" },
+            new[] { "jam_cherry", "jam_caramel", "jam_blueberry" },
+            new[] { "decor_nuts", "decor_sprinkles", "decor_cookie" },
+        };
+        static readonly string[] IceCreamCategories = { "Wafer", "Ball", "Jam", "Decor" };
+
+        /// <summary>An ice cream: one child per category, each holding its variants, hidden.</summary>
+        static GameObject IceCreamParts_(string name, Transform parent, float x, float y, int order)
+        {
+            var iceCream = Obj(name, parent, x, y);
+            for (int c = 0; c < IceCreamParts.Length; c++)
+            {
+                var category = Obj(IceCreamCategories[c], iceCream.transform, 0, c * 0.35f);
+                foreach (var part in IceCreamParts[c])
+                {
+                    var p = Obj(part, category.transform);
+                    Sprite(p, part, 0.6f, 0.4f, "Characters", order + c);
+                    p.SetActive(false);
+                }
+            }
+            return iceCream;
+        }
+
+        /// <summary>Beach sorter: the ice cream bar (wafer list, ice cream, jam and decor machines, the stand), the seller, and the customers.</summary>
+        static void BeachSorter()
+        {
+            Camera(6f);
+            Sprite(Obj("Beach"), "beach_sorter_background", 40f, 12f, "Background");
+            var controller = Obj("BeachSorterController").AddComponent<BeachSorterController>();
+
+            var bar = Obj("Bar");
+            var wafers = Obj("List_wafers", bar.transform, -4f, -1.2f);
+            Sprite(wafers, "list_wafers", 3f, 1.2f, order: 10);
+            for (int i = 0; i < 3; i++)
+            {
+                var wafer = Obj(IceCreamParts[0][i], wafers.transform, -1f + i, 0);
+                Sprite(wafer, IceCreamParts[0][i], 0.8f, 0.9f, order: 11);
+                Box(wafer, 0.8f, 0.9f);
+            }
+            foreach (var (machine, parts, mx) in new[] { ("IceCream_machine", IceCreamParts[1], 2f), ("Jam_machine", IceCreamParts[2], 6f), ("Decor_machine", IceCreamParts[3], 10f) })
+            {
+                var m = Obj(machine, bar.transform, mx, 1f);
+                Sprite(m, machine.ToLower(), 3.4f, 2.4f, order: 5);
+                for (int i = 0; i < 3; i++)
+                {
+                    var part = Obj(parts[i], m.transform, -1.1f + 1.1f * i, 0);
+                    Sprite(part, parts[i], 0.9f, 1f, order: 6);
+                    Box(part, 0.9f, 1f);
+                    var stream = Obj("stream", part.transform, 0, -0.8f);
+                    Sprite(stream, parts[i] + "_stream", 0.2f, 0.6f, order: 6);
+                    stream.SetActive(false);
+                    if (machine == "Jam_machine") Obj("tapPosition", part.transform, 0, 0.2f);
+                }
+            }
+            var stand = Obj("Stand", bar.transform, -4f, -2.6f);
+            Sprite(stand, "stand", 1.2f, 0.5f, order: 12);
+            IceCreamParts_("IceCream", stand.transform, 0, 0.4f, 13);
+            Obj("IceCreamPoint", stand.transform, 0, 0.4f);
+
+            var seller = Obj("Seller", null, -2.5f, -0.8f);
+            var sellerBody = Obj("seller", seller.transform);
+            Sprite(sellerBody, "seller", 1.6f, 2.8f, "Characters", 8);
+            Animator(sellerBody, new RuntimeAnimatorController().State("idle", 1f, loop: true).State("move", 1f, loop: true).State("work", 1f, loop: true)
+                .On("move", "move", value: true).On("work", "work", value: true).On("idle", "idle"));
+
+            var points = Obj("Points");
+            Obj("Start_point", points.transform, -16f, -1.6f);
+            Obj("Final_point", points.transform, -8f, -1.6f);
+            Obj("End_point", points.transform, -14f, -1.6f);
+
+            var customers = Obj("Customers");
+            foreach (var name in new[] { "Crocodile", "Hippo", "Monkey" })
+            {
+                var customer = Obj(name, customers.transform, -16f, -1.6f);
+                var character = Obj("character", customer.transform);
+                Sprite(character, name, 1.6f, 2.6f, "Characters", 10);
+                Animator(character, new RuntimeAnimatorController().State("walk", 1f, loop: true).State("wait_order", 2f, loop: true).State("joy", 1.2f, next: "wait_order")
+                    .On("move", "walk").On("wait_order", "wait_order").On("receive_order", "joy"));
+                Obj("stuff_ctrlr", Obj("Ruka_1", Obj("Telo", character.transform).transform, 0.5f, 0.3f).transform);
+                var helper = Obj("Helper_clouds", customer.transform, 1.6f, 2.2f);
+                var clouds = Obj("Clouds", helper.transform);
+                foreach (var (part, cx, size) in new[] { ("cloud_main", 0.3f, 2f), ("cloud_middle", -0.6f, 0.4f), ("cloud_small", -0.9f, 0.2f) })
+                    Sprite(Obj(part, clouds.transform, cx, cx < 0 ? -0.9f - cx : 0), part, size, size * 0.8f, "Characters", 30);
+                IceCreamParts_("IceCream", Obj("Food", Obj("Orders", helper.transform, 0.3f, -0.5f).transform).transform, 0, 0, 31);
+            }
+
+            Set(controller, "_customers", customers.transform);
+            Set(controller, "_seller", seller.transform);
+            Set(controller, "_bar", bar.transform);
+            Set(controller, "_points", points.transform);
+        }
     }
 }

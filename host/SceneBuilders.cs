@@ -15,6 +15,7 @@ namespace Host
             { "Jukebox", Jukebox },
             { "BeachFind", BeachFind },
             { "BeachFeeding", BeachFeeding },
+            { "BeachSorter", BeachSorter },
         };
 
         public static bool Build(string scene)

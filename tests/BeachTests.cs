@@ -123,3 +123,57 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class BeachSorterTests
+    {
+        static readonly string[] Machines = { "List_wafers", "IceCream_machine", "Jam_machine", "Decor_machine" };
+
+        /// <summary>The ice cream the waiting customer shows in its cloud: wafer, ball, jam, decor.</summary>
+        static string[] Order() => Object.FindObjectsOfType<SpriteRenderer>()
+            .Where(s => s.transform.parent != null && s.transform.parent.parent != null && s.transform.parent.parent.name == "IceCream"
+                && s.transform.parent.parent.parent != null && s.transform.parent.parent.parent.name == "Food")
+            .OrderBy(s => s.transform.parent.GetSiblingIndex()).Select(s => s.name).ToArray();
+
+        /// <summary>Taps the four parts in turn, each when the bar has moved on to it; ends 5 s after the last, when the customer has the ice cream.</summary>
+        static void Serve(Play play, string[] order)
+        {
+            for (int i = 0; i < order.Length; i++)
+            {
+                play.Host.Tap(Machines[i] + "/" + order[i]);
+                play.Host.Wait(i < order.Length - 1 ? 8f : 5f);
+            }
+        }
+
+        [Fact]
+        public void ACustomerOrdersAnIceCreamThePlayerTapsEachPartAndTheCustomerPays()
+        {
+            var play = new Play("BeachSorter");
+            play.Host.Wait(6f);
+            var order = Order();
+            Assert.Equal(4, order.Length);
+            var wrongWafer = new[] { "wafer_1", "wafer_2", "wafer_3" }.First(w => w != order[0]);
+            play.NewLines();
+            play.Host.Tap("List_wafers/" + wrongWafer);
+            Assert.Contains(play.NewLines(), l => l.StartsWith("speech: hp-4"));
+
+            Serve(play, order);
+            play.Host.Wait(3f);
+            Assert.Equal(4, CoinsController.GetCoins());
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void WhenTheTimeRunsOutBetweenCustomersTheRoundStillEndsAtThePopUp()
+        {
+            var play = new Play("BeachSorter");
+            play.Host.Wait(6f);
+            Serve(play, Order());
+            TimeController.Instance.LeftTime = 0.05f;
+            play.Host.Wait(6f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_BEACH).IsGameTypeFinished(GameType.GAME_SORTER));
+        }
+    }
+}

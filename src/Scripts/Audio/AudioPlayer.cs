@@ -102,7 +102,8 @@ public class AudioPlayer : MonoBehaviour
         return Play(clipName, delay, volume, loop);
     }
 
-    public float PlaySpeech(string clipName)
+    /// <summary>Plays a voice line after the delay and answers its length; it cuts the line being said unless interrupt is false.</summary>
+    public float PlaySpeech(string clipName, float delay = 0f, bool interrupt = true)
     {
         var clip = LoadClip(SPEECH_PATH, clipName);
         if (clip == null)
@@ -110,9 +111,11 @@ public class AudioPlayer : MonoBehaviour
 
         if (GameSettings.IsSoundsEnabled())
         {
-            _speech.clip = clip;
-            _speech.volume = GameSettings.GetSoundsVol();
-            _speech.Play();
+            var source = interrupt || !_speech.isPlaying ? _speech : GetFreeSoundSource();
+            source.clip = clip;
+            source.loop = false;
+            source.volume = GameSettings.GetSoundsVol();
+            source.PlayDelayed(delay);
         }
 
         return clip.length;
@@ -143,9 +146,9 @@ public class AudioPlayer : MonoBehaviour
         _music.Stop();
     }
 
-    public void StopSpeech()
+    public void StopSpeech(float fade = 0f)
     {
-        _speech.Stop();
+        StopSource(_speech, fade);
     }
 
     /// <summary>Stops the sounds of that name; with a fade they go quiet over that many seconds first.</summary>

@@ -118,6 +118,8 @@ public partial class SorterCustomer
 
                 childTransform.localScale = new Vector3(childTransform.localScale.x * 3, childTransform.localScale.y * 3, childTransform.localScale.z);
             }
+
+            mainCloudSprite.DOFade(0, 0.15f); middleCloudSprite.DOFade(0, 0.15f); smallCloudSprite.DOFade(0, 0.15f);
         }));
     }
 

@@ -66,6 +66,8 @@ public class BeachSorterController : MonoBehaviour {
 
         TimeController.Instance.HideTimer(new Vector2(343.0f, 115.0f), 1.0f);
         TimeController.Instance.StopCount();
+        if (!_customer.Exists(c => c.GetCustomerState() == CustomerBeachState.STATE_MOVING_TO_FINAL_POINT || c.GetCustomerState() == CustomerBeachState.STATE_CREATE_ORDER || c.GetCustomerState() == CustomerBeachState.STATE_WAITING_ORDER || c.GetCustomerState() == CustomerBeachState.NONE))
+            PopUpController.Instance.ShowPopUpMenu(CalculateStars());
     }
 
     void Awake()

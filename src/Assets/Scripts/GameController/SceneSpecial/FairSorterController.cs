@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AdMan;
 using DG.Tweening;
 using Extensions;
 using UnityEngine;

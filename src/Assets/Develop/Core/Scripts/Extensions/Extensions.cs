@@ -13,6 +13,67 @@ namespace Extensions
             return ((index + delta) % count + count) % count;
         }
 
+        /// <summary>Any value of the enum, at random.</summary>
+        public static T GetRandomEnum<T>()
+        {
+            var values = System.Enum.GetValues(typeof(T));
+            return (T)values.GetValue(Random.Range(0, values.Length));
+        }
+
+        /// <summary>The colour written "RRGGBB" or "RRGGBBAA", with or without a leading '#'.</summary>
+        public static Color HexToColor(this string hex)
+        {
+            hex = hex.TrimStart('#');
+            float Channel(int i) => i + 2 <= hex.Length ? System.Convert.ToInt32(hex.Substring(i, 2), 16) / 255f : 1f;
+            return new Color(Channel(0), Channel(2), Channel(4), Channel(6));
+        }
+
+        /// <summary>The first object below root whose name, in lower case, holds the given part.</summary>
+        public static Transform FindByNamePartToLowerInChildren(this Transform root, string lowerPart)
+        {
+            foreach (var child in root.GetComponentsInChildren<Transform>(true))
+            {
+                if (child != root && child.name.ToLower().Contains(lowerPart))
+                    return child;
+            }
+
+            return null;
+        }
+
+        /// <summary>Fades every sprite of the hierarchy to alpha; a zero duration sets it at once.</summary>
+        public static Tween FadeRecursively(this Transform root, float alpha, float duration, float? delay = null)
+        {
+            Sequence sequence = DOTween.Sequence();
+            foreach (var sprite in root.GetComponentsInChildren<SpriteRenderer>(true))
+            {
+                if (duration <= 0f && delay == null)
+                    sprite.color = new Color(sprite.color.r, sprite.color.g, sprite.color.b, alpha);
+                else
+                    sequence.Join(sprite.DOFade(alpha, duration));
+            }
+
+            if (delay != null)
+                sequence.PrependInterval(delay.Value);
+            return sequence;
+        }
+
+        /// <summary>The direct children of the object, in order.</summary>
+        public static List<Transform> ChildrenToList(this Transform root)
+        {
+            var children = new List<Transform>();
+            for (int i = 0; i < root.childCount; i++)
+                children.Add(root.GetChild(i));
+            return children;
+        }
+
+        /// <summary>The value kept within minValue and maxValue.</summary>
+        public static T Normalize<T>(this T value, T minValue, T maxValue) where T : System.IComparable<T>
+        {
+            if (value.CompareTo(minValue) < 0)
+                return minValue;
+            return value.CompareTo(maxValue) > 0 ? maxValue : value;
+        }
+
         /// <summary>The numbers 0 .. count-1.</summary>
         public static List<int> ToListOfIntegers(this int count)
         {

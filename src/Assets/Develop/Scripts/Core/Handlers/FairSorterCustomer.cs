@@ -13,6 +13,7 @@ public enum CustomerBeachState
     STATE_WAITING_ORDER,
     STATE_CUSTOMER_RECEIVE_ORDER, 
     STATE_RESET_CUSTOMER,
+    NONE,
 }
 
 public partial class FairSorterCustomer

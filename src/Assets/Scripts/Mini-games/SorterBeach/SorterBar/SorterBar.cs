@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Extensions;
-using Helpers.Audio;
 using OBTAVEL_Tutorials;
-using Services;
 using UnityEngine;
 
 public partial class SorterBar
