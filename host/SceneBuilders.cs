@@ -16,6 +16,7 @@ namespace Host
             { "BeachFind", BeachFind },
             { "BeachFeeding", BeachFeeding },
             { "BeachSorter", BeachSorter },
+            { "FairFind", FairFind },
         };
 
         public static bool Build(string scene)

@@ -358,7 +358,7 @@ public class FairFindController : BaseFinderController
             );
 
             foundMark.gameObject.SetActive(true);
-            currentObjectType.TextCount.gameObject.SetActive(false);
+            if (currentObjectType.TextCount) currentObjectType.TextCount.gameObject.SetActive(false);
         }
     }
 

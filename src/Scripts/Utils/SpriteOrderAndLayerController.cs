@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Extensions;
-using TNSMath;
 
 [ExecuteInEditMode]
 public class SpriteOrderAndLayerController : MonoBehaviour {

@@ -40,6 +40,46 @@ namespace Extensions
             return null;
         }
 
+        /// <summary>The first object below root whose name holds the given part.</summary>
+        public static Transform FindByNamePartInChildren(this Transform root, string part)
+        {
+            foreach (var child in root.GetComponentsInChildren<Transform>(true))
+            {
+                if (child != root && child.name.Contains(part))
+                    return child;
+            }
+
+            return null;
+        }
+
+        /// <summary>Pushes every component of the type found in the hierarchy, the root included, active or not.</summary>
+        public static void GetComponentsInChildrenRecursively<T>(this Transform root, ref Stack<T> result) where T : Component
+        {
+            foreach (var component in root.GetComponents<T>())
+                result.Push(component);
+            for (int i = 0; i < root.childCount; i++)
+                root.GetChild(i).GetComponentsInChildrenRecursively(ref result);
+        }
+
+        /// <summary>Moves every sprite of the hierarchy delta places in its sorting order, leaving out the ignored parts.</summary>
+        public static void ChangeOrderRecursively(this Transform root, int delta, ref List<Transform> ignored)
+        {
+            if (ignored != null && ignored.Contains(root))
+                return;
+            var sprite = root.GetComponent<SpriteRenderer>();
+            if (sprite != null)
+                sprite.sortingOrder += delta;
+            for (int i = 0; i < root.childCount; i++)
+                root.GetChild(i).ChangeOrderRecursively(delta, ref ignored);
+        }
+
+        /// <summary>Moves every sprite of the hierarchy delta places in its sorting order.</summary>
+        public static void ChangeOrderRecursively(this Transform root, int delta)
+        {
+            List<Transform> none = null;
+            root.ChangeOrderRecursively(delta, ref none);
+        }
+
         /// <summary>Fades every sprite of the hierarchy to alpha; a zero duration sets it at once.</summary>
         public static Tween FadeRecursively(this Transform root, float alpha, float duration, float? delay = null)
         {
@@ -139,6 +179,15 @@ public static class MathExtensions
     public static float Normalize(this float value, float min, float max)
     {
         return Mathf.Clamp(value, min, max);
+    }
+}
+
+/// <summary>The colour helper under the name the circus bar calls it by; it is Extensions.HexToColor.</summary>
+public static class CustomExtensions
+{
+    public static Color HexToColor(string hex)
+    {
+        return Extensions.Extensions.HexToColor(hex);
     }
 }
 

@@ -15,6 +15,10 @@ namespace Extensions
             _list = new List<T>(list);
         }
 
+        public RandomList(T[] array) : this(new List<T>(array))
+        {
+        }
+
         public T Get()
         {
             // check whether we have any elements
