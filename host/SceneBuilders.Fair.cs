@@ -69,5 +69,96 @@ namespace Host
             OnCamera(canvas);
             Set(controller, "_allObjectsToFind", panel);
         }
+
+        static readonly string[] Candies = { "chocolate", "strawberry", "mint" };
+        static readonly string[] Lollipops = { "red", "green", "yellow" };
+
+        /// <summary>Fair feeding: under "FairFeeding" the lollipop and candy shelves, the candy cups, the tray, the walkers and the pool of clients.</summary>
+        static void FairFeeding()
+        {
+            Camera();
+            var root = Obj("FairFeeding").transform;
+            Sprite(Obj("background", root), "fair_feeding_background", 17.8f, 10f, "Background");
+
+            var lollipops = Obj("lollipops_container", root, -6f, -3.2f);
+            for (int i = 0; i < Lollipops.Length; i++)
+            {
+                var lollipop = Obj("lollipop_stick_" + Lollipops[i], lollipops.transform, -1f + i, 0);
+                lollipop.transform.localScale = Vector3.one * 0.4f;
+                Sprite(lollipop, "lollipop_" + Lollipops[i], 1.5f, 2.5f, order: 10);
+                Box(lollipop, 1.5f, 2.5f).enabled = false;
+            }
+            var candies = Obj("candy_container", root, -2.8f, -3.4f);
+            var cups = Obj("candy_cup_prefab", root, -2.8f, -1.9f);
+            for (int i = 0; i < Candies.Length; i++)
+            {
+                var candy = Obj(Candies[i] + "_candies", candies.transform, -0.9f + 0.9f * i, 0);
+                candy.transform.localScale = Vector3.one * 0.71f;
+                Sprite(candy, Candies[i] + "_candies", 1.1f, 1.1f, order: 10);
+                Box(candy, 1.1f, 1.1f).enabled = false;
+                var cup = Obj("cup_" + Candies[i] + "_prefab", cups.transform, -0.9f + 0.9f * i, 0);
+                cup.transform.localScale = Vector3.one * 0.3f;
+                Sprite(Obj("cup", cup.transform), "candy_cup_" + Candies[i], 2f, 2.4f, order: 11);
+                Sprite(Obj("bottom", cup.transform, 0, -1f), "candy_cup_bottom", 2f, 0.4f, order: 12);
+                Obj("sugar", cup.transform, 0, 1.2f).AddComponent<ParticleSystem>();
+            }
+
+            var tray = Obj("tray_prefab", root, 0.6f, -2.53f);
+            tray.transform.localScale = Vector3.one * 0.8f;
+            Sprite(tray, "fair_tray", 2.6f, 0.8f, order: 20);
+            Box(tray, 2.6f, 1f);
+            Obj("lollipop_target", tray.transform, 0.6f, 0.4f);
+            var candyHolder = Obj("Candies_holder", tray.transform, -0.6f, 0.4f);
+            foreach (var c in Candies) { var img = Obj("Image_cup_" + c, candyHolder.transform); Sprite(img, "tray_cup_" + c, 0.8f, 0.8f, order: 21); img.SetActive(false); }
+            var lollipopHolder = Obj("Lollipop_holder", tray.transform, 0.6f, 0.4f);
+            foreach (var l in Lollipops) { var img = Obj("Image_lollipop_" + l, lollipopHolder.transform); Sprite(img, "tray_lollipop_" + l, 0.5f, 0.9f, order: 21); img.SetActive(false); }
+
+            var walkers = Obj("Rand_ckients_on_background", root);
+            var wayPoints = Obj("WayPoints", walkers.transform);
+            foreach (var (name, x) in new[] { ("start", 11f), ("middle", 0f), ("end", -11f) }) Obj(name, wayPoints.transform, x, 2.6f);
+            var walkerList = new List<Transform>();
+            for (int i = 1; i <= 3; i++)
+            {
+                var walker = Obj("Walker_" + i, walkers.transform, 11f, 2.6f);
+                Sprite(walker, "fair_walker_" + i, 0.8f, 1.4f, "Background", 2);
+                Animator(walker, new RuntimeAnimatorController().State("walk", 1f, loop: true));
+                walker.SetActive(false);
+                walkerList.Add(walker.transform);
+            }
+            var randomWalkers = walkers.AddComponent<RandomClientsSpawner>();
+            Set(randomWalkers, "_clients", walkerList);
+            Set(randomWalkers, "_wayPointsHolder", wayPoints.transform);
+
+            Obj("serviced_client", root);
+            var pool = Obj("clients_pool", root);
+            foreach (var name in new[] { "Bunny", "Fox", "Bear" })
+            {
+                var client = Obj(name, pool.transform, 12.5f, 1.25f);
+                var character = Obj("character", client.transform);
+                Sprite(character, name, 0.6f, 0.9f, "Characters", 10);
+                Animator(character, new RuntimeAnimatorController().State("walk", 1f, loop: true).State("idle", 1f, loop: true)
+                    .State("joy", 1.5f, next: "idle").State("sad", 1.5f, next: "idle")
+                    .On("Set_char_idle", "idle").On("Set_char_joy", "joy").On("Set_char_sad", "sad").On("Set_char_walk", "walk"));
+                var helper = Obj("helper_cloud", client.transform, 0.35f, 0.65f);
+                var cloud = Obj("cloud_wish_char", helper.transform);
+                Animator(cloud, new RuntimeAnimatorController().State("hidden", 1f, loop: true).State("shown", 1f, loop: true)
+                    .On("cloud_wish_show", "shown").On("cloud_wish_hide", "hidden"));
+                var cloudBase = Obj("cloud_base", cloud.transform);
+                Sprite(cloudBase, "cloud_wish", 0.8f, 0.5f, "Characters", 20);
+                var staff = Obj("staff_\u0441ontainer", cloudBase.transform);
+                var wishedCandies = Obj("candies_container", staff.transform, -0.15f, 0);
+                foreach (var c in Candies) Sprite(Obj("icon_cloud_candies_" + c, wishedCandies.transform), "icon_candies_" + c, 0.25f, 0.25f, "Characters", 21);
+                var wishedLollipops = Obj("lollipop_container", staff.transform, 0.15f, 0);
+                foreach (var l in Lollipops) Sprite(Obj("icon_lollipop_" + l, wishedLollipops.transform), "icon_lollipop_" + l, 0.15f, 0.3f, "Characters", 21);
+                helper.SetActive(false);
+                var patience = Obj("patience_bar", client.transform, 0, 0.6f);
+                Sprite(Obj("frame", patience.transform), "patience_frame", 2f, 0.3f, "Characters", 22);
+                Sprite(Obj("progress", patience.transform), "patience_progress", 2f, 0.25f, "Characters", 23);
+                client.AddComponent<FairFeedingClient>();
+                client.SetActive(false);
+            }
+            pool.AddComponent<FairFeedingSpawner>();
+            Obj("FairFeedingController").AddComponent<FairFeedingController>();
+        }
     }
 }

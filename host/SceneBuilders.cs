@@ -17,6 +17,7 @@ namespace Host
             { "BeachFeeding", BeachFeeding },
             { "BeachSorter", BeachSorter },
             { "FairFind", FairFind },
+            { "FairFeeding", FairFeeding },
         };
 
         public static bool Build(string scene)

@@ -45,3 +45,56 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class FairFeedingTests
+    {
+        static FairFeedingClient Client() => FairFeedingController.Instance.servicedClient.GetComponent<FairFeedingClient>();
+        static string Wish(GameObject icon) => icon.name.Split('_').Last();
+
+        static void Serve(Play play, string candy, string lollipop)
+        {
+            play.Host.Tap(candy + "_candies");
+            play.Host.Wait(2.5f);
+            play.Host.Tap("lollipop_stick_" + lollipop);
+            play.Host.Wait(1f);
+            play.Host.Execute("drag tray_prefab 0 0.35");
+        }
+
+        [Fact]
+        public void ThreeClientsGetTheirWishedCandiesAndLollipopAndTheRoundEndsWithThreeStars()
+        {
+            var play = new Play("FairFeeding");
+            play.Host.Wait(4.5f);
+            for (int i = 0; i < 3; i++)
+            {
+                var client = Client();
+                Serve(play, Wish(client.candy), Wish(client.lollipop));
+                play.Host.Wait(i < 2 ? 8f : 6f);
+            }
+            Assert.Equal(6, CoinsController.GetCoins());
+            Assert.Equal("MenuLevelStar_2", Play.Find<UnityEngine.UI.Image>("Star3").sprite.name);
+            play.Host.Wait(5f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AWrongLollipopPaysOneCoinAndAClientOutOfPatienceLeavesUnserved()
+        {
+            var play = new Play("FairFeeding");
+            play.Host.Wait(4.5f);
+            var client = Client();
+            var wrong = new[] { "red", "green", "yellow" }.First(l => l != Wish(client.lollipop));
+            Serve(play, Wish(client.candy), wrong);
+            play.Host.Wait(8f);
+            Assert.Equal(1, CoinsController.GetCoins());
+
+            var next = Client();
+            Assert.NotSame(client, next);
+            play.Host.Wait(40f);
+            Assert.Equal(1, FairFeedingController.Instance.servicedFailed);
+        }
+    }
+}

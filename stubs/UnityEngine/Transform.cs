@@ -44,6 +44,12 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == _parent) return;
+            if (p != null && p.IsChildOf(this))
+            {
+                // Unity refuses a parent that would put the object under itself.
+                Debug.LogError($"Cannot set the parent of {name} to itself or one of its children");
+                return;
+            }
             var wasActive = gameObject.activeInHierarchy;
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
             _parent?._children.Remove(this);

@@ -373,6 +373,7 @@ public class FairFeedingController : ABaseLevel
     {
         var containerLollipop = _trayPrefab.transform.Find("Lollipop_holder").gameObject;
         var containerCandy = _trayPrefab.transform.Find("Candies_holder").gameObject;
+        _orders.Clear();
 
         foreach (Transform unit in containerLollipop.transform)
         {
