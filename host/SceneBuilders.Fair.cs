@@ -160,5 +160,160 @@ namespace Host
             pool.AddComponent<FairFeedingSpawner>();
             Obj("FairFeedingController").AddComponent<FairFeedingController>();
         }
+
+        static readonly string[] CakeIngredients = { "raspberry", "strawberry", "blueberry", "pineapple" };
+
+        /// <summary>One cake layer: the corn sprite, its ingredients (hidden), its cream and the cream's outline.</summary>
+        static GameObject CakeLayer(string name, Transform parent, float x, float y, int order, float width = 2f)
+        {
+            var layer = Obj(name, parent, x, y);
+            Sprite(layer, "corn_white", width, width * 0.25f, "Characters", order);
+            var ingredients = Obj("Ingredients", layer.transform, 0, 0.1f);
+            foreach (var i in CakeIngredients)
+            {
+                var piece = Obj(i, ingredients.transform);
+                Sprite(piece, "cake_" + i, width * 0.8f, width * 0.15f, "Characters", order + 3);
+                piece.SetActive(false);
+            }
+            var cream = Obj("Cream", layer.transform, 0, 0.05f);
+            Sprite(cream, "cream", width, width * 0.3f, "Characters", order + 1);
+            cream.SetActive(false);
+            var outline = Obj("CreamOutline", layer.transform, 0, 0.05f);
+            Sprite(outline, "cream_outline", width, width * 0.3f, "Characters", order + 2);
+            outline.SetActive(false);
+            return layer;
+        }
+
+        static List<UnityEngine.Sprite> Prints()
+        {
+            var prints = new List<UnityEngine.Sprite>();
+            for (int i = 1; i <= 5; i++) prints.Add(Blank("print_" + i, 2f, 0.6f));
+            return prints;
+        }
+
+        /// <summary>Fair sorter: the customers ("char_..."), the counter with the plate and the cake, the walk points and the animals behind.</summary>
+        static void FairSorter()
+        {
+            Camera();
+            Sprite(Obj("Fair"), "fair_sorter_background", 17.8f, 10f, "Background");
+            var controller = Obj("FairSorterController").AddComponent<FairSorterController>();
+
+            var points = Obj("Points");
+            Obj("Start_point", points.transform, -11f, -1f);
+            Obj("Final_point", points.transform, -3.5f, -1f);
+            Obj("End_point", points.transform, -11f, -1f);
+
+            var customers = Obj("Customers");
+            foreach (var name in new[] { "char_dog_dad", "char_cat_mom", "char_pig_kid" })
+            {
+                var customer = Obj(name, customers.transform, -11f, -1f);
+                Box(customer, 1.8f, 3f);
+                var character = Obj("character", customer.transform);
+                Sprite(character, name, 1.8f, 3f, "Characters", 5);
+                Animator(character, new RuntimeAnimatorController().State("walk", 1f, loop: true).State("wait_order", 2f, loop: true).State("joy", 1.2f, next: "wait_order")
+                    .On("wait_order", "wait_order").On("receive_order", "joy"));
+                Obj("stuff_ctrlr", Obj("Ruka_2", Obj("Telo", character.transform).transform, 0.6f, 0.2f).transform);
+                var helper = Obj("Helper_clouds", customer.transform, 2f, 2.3f);
+                var clouds = Obj("Clouds", helper.transform);
+                foreach (var (part, cx, size) in new[] { ("cloud_main", 0.3f, 2.4f), ("cloud_middle", -0.8f, 0.5f), ("cloud_small", -1.1f, 0.25f) })
+                    Sprite(Obj(part, clouds.transform, cx, cx < 0 ? -1.1f - cx : 0), part, size, size * 0.8f, "Characters", 30);
+                var cake = Obj("Cake", Obj("Orders", helper.transform, 0.3f, -0.4f).transform);
+                for (int l = 0; l < 4; l++) CakeLayer("Layer_" + l, cake.transform, 0, l * 0.2f, 31 + 5 * l, 1f).SetActive(false);
+            }
+            Set(controller, "_customers", customers.transform);
+            Set(controller, "_points", points.transform);
+
+            var plate = Obj("Plate", null, 1.5f, -2.9f);
+            Sprite(plate, "plate", 2.6f, 0.5f, "Characters", 1);
+            var counterCake = Obj("cake", null, 1.5f, -2.6f);
+            Box(counterCake, 2.2f, 1.8f);
+            for (int l = 0; l < 4; l++) CakeLayer("Layer_" + l, counterCake.transform, 0, l * 0.45f, 10 + 5 * l).SetActive(false);
+            Set(controller, "_plate", plate.transform);
+            Set(controller, "_cake", counterCake.transform);
+            Set(controller, "prints", Prints());
+            Set(controller, "whiteCornSprite", Blank("corn_white", 2f, 0.5f));
+            Set(controller, "blackCornSprite", Blank("corn_black", 2f, 0.5f));
+            foreach (var (field, name, x) in new[] { ("_leoPapaAnimator", "LeoPapa", 6f), ("_pumaMamaAnimator", "PumaMama", 7.5f) })
+            {
+                var animal = Obj(name, null, x, 0.5f);
+                Sprite(animal, name, 1.4f, 2.4f, "Background", 2);
+                Set(controller, field, Animator(animal, new RuntimeAnimatorController().State("idle", 2f, loop: true)));
+            }
+        }
+
+        static readonly string[] Creams = { "CREAM_GREEN", "CREAM_PURPLE", "CREAM_WHITE", "CREAM_BLACK" };
+
+        /// <summary>Fair kitchen: the corn piles, the creams, the ingredients, the table, the prints panel and the recipe card.</summary>
+        static void FairCooking()
+        {
+            Camera();
+            Sprite(Obj("Kitchen"), "fair_kitchen_background", 17.8f, 10f, "Background");
+            var controller = Obj("FairSorterCookingRemadeController").AddComponent<FairSorterCookingRemadeController>();
+
+            foreach (var (field, colour, x) in new[] { ("_whiteCornsParent", "white", -6.5f), ("_blackCornsParent", "black", -3.8f) })
+            {
+                var pile = Obj("corns_" + colour, null, x, -3f);
+                for (int c = 0; c < 4; c++)
+                {
+                    var corn = CakeLayer("corn_" + colour + "_" + (c + 1), pile.transform, 0, 1.2f - c * 0.4f, 10 - c, 2f);
+                    corn.GetComponent<SpriteRenderer>().sprite = Blank("corn_" + colour, 2f, 0.5f);
+                    Box(corn, 2f, 0.5f);
+                    Box(corn.transform.Find("Cream").gameObject, 2f, 0.6f).enabled = false;
+                }
+                Set(controller, field, pile.transform);
+            }
+
+            var creams = Obj("Creams", null, 5.5f, 1.5f);
+            for (int i = 0; i < Creams.Length; i++)
+            {
+                var cream = Obj(Creams[i], creams.transform, -1.5f + i, 0);
+                Sprite(cream, Creams[i].ToLower(), 0.8f, 1.4f, "Characters", 5);
+                Box(cream, 0.8f, 1.4f);
+                var outline = Obj("Image_Outline", cream.transform);
+                Sprite(outline, "cream_outline", 0.9f, 1.5f, "Characters", 4);
+                outline.transform.localScale = Vector3.zero;
+            }
+            Set(controller, "_creamsParent", creams.transform);
+            var ingredients = Obj("Ingredients", null, 5.5f, -1.5f);
+            for (int i = 0; i < CakeIngredients.Length; i++)
+            {
+                var name = "INGREDIENT_" + CakeIngredients[i].ToUpper();
+                var box = Obj(name, ingredients.transform, -1.5f + i, 0);
+                Sprite(box, name.ToLower(), 0.9f, 0.9f, "Characters", 5);
+                Box(box, 0.9f, 0.9f);
+            }
+            Set(controller, "_ingridientsParent", ingredients.transform);
+            Set(controller, "_tableStarting", Obj("TableStarting", null, 0f, -2.4f).transform);
+
+            var printsBg = Obj("PrintsBackground", null, 0, 0);
+            Set(controller, "_printsBg", Sprite(printsBg, "prints_background", 17.8f, 10f, "Foreground", 50));
+            Box(printsBg, 17.8f, 10f);
+            var prints = Obj("Prints");
+            for (int i = 1; i <= 5; i++)
+            {
+                var print = Obj("Print_" + i, prints.transform, -4f + 2f * (i - 1), 0);
+                Sprite(print, "print_" + i, 1.6f, 1.6f, "Foreground", 60);
+                Box(print, 1.6f, 1.6f);
+            }
+            Set(controller, "_printsHolder", prints.transform);
+            Set(controller, "_prints", Prints());
+
+            var helper = Obj("HelperTable", null, 0, 7.5f);
+            Sprite(helper, "helper_table", 4f, 2.4f, "Characters", 20);
+            var images = Obj("Images", helper.transform, 0, -0.6f);
+            for (int l = 0; l < 4; l++)
+            {
+                var layer = CakeLayer("Layer_" + l, images.transform, 0, l * 0.3f, 21 + 5 * l, 1.4f);
+                layer.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1, 0);
+                foreach (Transform part in layer.transform)
+                {
+                    part.gameObject.SetActive(true);
+                    foreach (var sprite in part.GetComponentsInChildren<SpriteRenderer>(true)) { sprite.gameObject.SetActive(true); sprite.color = new Color(1, 1, 1, 0); }
+                }
+            }
+            Set(controller, "_helperTable", helper.transform);
+            Set(controller, "_whiteCornSprite", Blank("corn_white", 2f, 0.5f));
+            Set(controller, "_blackCornSprite", Blank("corn_black", 2f, 0.5f));
+        }
     }
 }

@@ -18,6 +18,8 @@ namespace Host
             { "BeachSorter", BeachSorter },
             { "FairFind", FairFind },
             { "FairFeeding", FairFeeding },
+            { "FairSorter", FairSorter },
+            { "FairCooking", FairCooking },
         };
 
         public static bool Build(string scene)

@@ -98,3 +98,87 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class FairSorterTests
+    {
+        static FairSorterCookingRemadeController.FairSorterOrder Order() =>
+            (FairSorterCookingRemadeController.FairSorterOrder)typeof(FairSorterCookingRemadeController)
+                .GetField("_order", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(Object.FindObjectOfType<FairSorterCookingRemadeController>());
+
+        static string TopCorn(FairSorterCorn corn) =>
+            GameHost.Find(corn == FairSorterCorn.CORN_BLACK ? "corns_black" : "corns_white").transform.GetChild(0).name;
+
+        /// <summary>Rubs across the cream of the given layer on the table.</summary>
+        static void Paint(Play play, int layer)
+        {
+            var y = -2.4f + 0.45f * layer + 0.05f;
+            play.Host.Execute($"drag -1.1 {y} 1.1 {y}");
+            play.Host.Wait(0.5f);
+        }
+
+        /// <summary>Builds the ordered cake in the kitchen by taps, as a 2+ player does.</summary>
+        static void Cook(Play play)
+        {
+            var order = Order();
+            for (int layer = 0; layer < 3; layer++)
+            {
+                var wanted = order.creamLayers[layer];
+                play.Host.Tap(TopCorn(wanted.corn));
+                play.Host.Wait(1f);
+                play.Host.Tap(wanted.creamChosen.ToString());
+                play.Host.Wait(0.5f);
+                Paint(play, layer);
+                play.Host.Tap(wanted.ingridient.ToString());
+                play.Host.Wait(1f);
+            }
+            play.Host.Tap(TopCorn(order.printLayer.corn));
+            play.Host.Wait(2f);
+            play.Host.Tap(order.printLayer.creamChosen.ToString());
+            play.Host.Wait(1.2f);
+            Paint(play, 3);
+        }
+
+        [Fact]
+        public void ACustomerOrdersACakeThePlayerBuildsItInTheKitchenAndGivesItBack()
+        {
+            var play = new Play("FairSorter");
+            play.Host.Wait(6f);
+            Assert.Equal("FairCooking", play.Scene);
+            Cook(play);
+            play.Host.Wait(4.5f);
+            Assert.Equal("FairSorter", play.Scene);
+            play.Host.Wait(1f);
+            play.Host.Tap("cake");
+            play.Host.Wait(4f);
+            Assert.InRange(CoinsController.GetCoins(), 5, 7);
+
+            TimeController.Instance.LeftTime = 0.05f;
+            play.Host.Wait(8f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_FAIR).IsGameTypeFinished(GameType.GAME_SORTER));
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void TheKitchenRefusesAWrongCornAndAFivePlusPlayerDragsTheCornToTheTable()
+        {
+            var play = new Play("MainMenu");
+            AgeController.SetAge(Age.AGE_FIVE_PLUS);
+            play.Host.OpenScene("FairCooking");
+            var wanted = Order().creamLayers[0].corn;
+            var wrong = wanted == FairSorterCorn.CORN_BLACK ? FairSorterCorn.CORN_WHITE : FairSorterCorn.CORN_BLACK;
+            play.NewLines();
+            play.Host.Execute($"drag {TopCorn(wrong)} 0 -2.4");
+            Assert.Contains("speech: hp-108", play.NewLines());
+            play.Host.Wait(1f);
+            Assert.Equal(4, GameHost.Find(wrong == FairSorterCorn.CORN_BLACK ? "corns_black" : "corns_white").transform.childCount);
+
+            play.Host.Execute($"drag {TopCorn(wanted)} 0 -2.4");
+            Assert.Equal(3, GameHost.Find(wanted == FairSorterCorn.CORN_BLACK ? "corns_black" : "corns_white").transform.childCount);
+            Assert.Equal(1, GameHost.Find("TableStarting").transform.childCount);
+        }
+    }
+}

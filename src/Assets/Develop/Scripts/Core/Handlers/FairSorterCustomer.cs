@@ -330,6 +330,7 @@ public partial class FairSorterCustomer
             {
                 HideFood();
                 HideCloud();
+                _controller.customerServed = true;
                 if (_controller.TimeIsOver)
                 {
                     _controller.GameOver();

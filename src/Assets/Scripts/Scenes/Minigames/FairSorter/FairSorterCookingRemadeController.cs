@@ -400,6 +400,234 @@ public class FairSorterCookingRemadeController : BaseSceneController
   }
   #endregion
 
+  #region Input
+
+  /// <summary>
+  /// The kitchen, step by step as ShowElement's tutorials show: for each cream layer take the ordered corn to the
+  /// table, choose the cream colour, paint the cream on and add the ingredient; then take the last corn, choose the
+  /// print and paint it. 5+ players drag the corn and the ingredient, younger players tap them. A wrong choice is refused.
+  /// </summary>
+  protected override void SUpdate()
+  {
+    switch (_state)
+    {
+      case FairCookingState.STATE_TAKING_CORN:
+        Carry(IsTopCorn, corn => corn.parent == CornsParent(CurrentCorn()), CurrentLayerPosition(), OnCornPlaced);
+        break;
+      case FairCookingState.STATE_TAKING_INGREDIENTS:
+        Carry(item => item.parent == _ingridientsParent, item => item.name == _order.creamLayers[_currentLayer].ingridient.ToString(),
+          _takenCorns[_currentLayer].position, OnIngredientPlaced);
+        break;
+      case FairCookingState.STATE_CHOOSING_CREAM_COLOR:
+        if (mouseDown)
+          ChooseCream(TouchedColliderWorld());
+        break;
+      case FairCookingState.STATE_CHOOSING_PRINT:
+        if (mouseDown)
+          ChoosePrint(TouchedColliderWorld());
+        break;
+      case FairCookingState.STATE_DRAWING_CREAM:
+      case FairCookingState.STATE_DRAWING_PRINT:
+        if (mouseDown)
+          AudioPlayer.Instance.PlayIfNotPlaying("mayonez", 0f, 1f, true);
+        if (mouseUp)
+          AudioPlayer.Instance.Stop("mayonez");
+        break;
+    }
+  }
+
+  private FairSorterCorn CurrentCorn()
+  {
+    return IsPrintLayer() ? _order.printLayer.corn : _order.creamLayers[_currentLayer].corn;
+  }
+
+  private Transform CornsParent(FairSorterCorn corn)
+  {
+    return corn == FairSorterCorn.CORN_BLACK ? _blackCornsParent : _whiteCornsParent;
+  }
+
+  private bool IsTopCorn(Transform item)
+  {
+    return item.parent == _whiteCornsParent || item.parent == _blackCornsParent;
+  }
+
+  private Vector3 CurrentLayerPosition()
+  {
+    return _tableStarting.position + (Vector3)_layersOffset * _currentLayer;
+  }
+
+  /// <summary>
+  /// Brings the touched item to the target. A 5+ player drags it there; a younger player taps it and it flies there.
+  /// The item asked for is placed; any other is refused with a voice and goes back.
+  /// </summary>
+  private void Carry(System.Func<Transform, bool> isItem, System.Func<Transform, bool> isWanted, Vector3 target, System.Action<Transform> onPlaced)
+  {
+    if (AgeController.IsAge(Age.AGE_FIVE_PLUS))
+    {
+      if (mouseDown && draggableObject == null)
+      {
+        var touched = TouchedColliderWorld();
+        if (touched && isItem(touched.transform))
+        {
+          draggableObject = touched.gameObject;
+          draggableStartPosition = draggableObject.transform.position;
+          var sprite = draggableObject.GetComponent<SpriteRenderer>();
+          _startDraggableOrder = sprite.sortingOrder;
+          sprite.sortingOrder = _draggableOverlayingOrder;
+        }
+      }
+
+      if (mouseDrag && draggableObject != null)
+      {
+        var pointer = Camera.main.ScreenToWorldPoint(currMouseScreenPos ?? Vector2.zero);
+        pointer.z = draggableObject.transform.position.z;
+        draggableObject.transform.position = Vector3.Lerp(draggableObject.transform.position, pointer, 0.5f);
+      }
+
+      if (mouseUp && draggableObject != null)
+      {
+        var item = draggableObject.transform;
+        draggableObject = null;
+        item.GetComponent<SpriteRenderer>().sortingOrder = _startDraggableOrder;
+        bool onTarget = Vector2.Distance(item.position, target) < 1.5f;
+        if (onTarget && isWanted(item))
+        {
+          onPlaced(item);
+          return;
+        }
+
+        if (onTarget)
+          Refuse(item);
+        item.DOMove(draggableStartPosition, _dropTime / 2f);
+      }
+
+      return;
+    }
+
+    if (!mouseDown || draggableObject != null)
+      return;
+
+    var tapped = TouchedColliderWorld();
+    if (!tapped || !isItem(tapped.transform))
+      return;
+
+    if (!isWanted(tapped.transform))
+    {
+      Refuse(tapped.transform);
+      return;
+    }
+
+    draggableObject = tapped.gameObject;
+    draggableStartPosition = tapped.transform.position;
+    tapped.transform.DOMove(target, _jumpTime).SetEase(_jumpEase).OnComplete(() =>
+    {
+      draggableObject = null;
+      onPlaced(tapped.transform);
+    });
+  }
+
+  private void Refuse(Transform item)
+  {
+    AudioPlayer.Instance.PlaySpeechIfNotPlaying("hp-108");
+    item.DOPunchScale(item.localScale * 0.15f, 0.5f);
+  }
+
+  private void OnCornPlaced(Transform corn)
+  {
+    var pile = corn.parent;
+    corn.GetComponent<Collider2D>().enabled = false;
+    corn.SetParent(_tableStarting);
+    corn.position = CurrentLayerPosition();
+    _lastSpriteOrder += 10;
+    corn.ChangeOrder(_lastSpriteOrder);
+    _takenCorns.Add(corn);
+    UpdateCornColliders(pile);
+    HideFingerTutorial();
+    if (IsPrintLayer())
+    {
+      _state = FairCookingState.STATE_CHOOSING_PRINT;
+      ShowPrints(true);
+    }
+    else
+    {
+      _state = FairCookingState.STATE_CHOOSING_CREAM_COLOR;
+    }
+
+    ShowElement();
+  }
+
+  private void ChooseCream(Collider2D touched)
+  {
+    if (!touched || touched.transform.parent != _creamsParent)
+      return;
+
+    if (touched.name != _order.creamLayers[_currentLayer].creamChosen.ToString())
+    {
+      Refuse(touched.transform);
+      return;
+    }
+
+    HideFingerTutorial();
+    _pickedCreamTransform = touched.transform;
+    DrawCreamOutline(true);
+    StartPainting(null, GetNeededCreamColor(), OnPaintingFinishedHandler);
+    _state = FairCookingState.STATE_DRAWING_CREAM;
+    ShowElement();
+  }
+
+  private void OnIngredientPlaced(Transform ingredient)
+  {
+    var ingredientName = _order.creamLayers[_currentLayer].ingridient.ToString().Remove(0, "INGREDIENT_".Length).ToLower();
+    _takenCorns[_currentLayer].Find("Ingredients").FindByNamePartToLowerInChildren(ingredientName).gameObject.SetActive(true);
+    ingredient.position = draggableStartPosition;
+    AudioPlayer.Instance.Play("Zvyk zaleta");
+    HideFingerTutorial();
+    _currentLayer++;
+    _state = FairCookingState.STATE_TAKING_CORN;
+    ShowElement();
+  }
+
+  private void ChoosePrint(Collider2D touched)
+  {
+    if (!touched || touched.transform.parent != _printsHolder)
+      return;
+
+    if (!touched.name.Contains(_order.printLayer.creamChosen.ToString()))
+    {
+      Refuse(touched.transform);
+      return;
+    }
+
+    ShowPrints(false);
+    StartPainting(GetCreamPrint(_order.printLayer.creamChosen), Color.white, OnDrawingPrintFinishedHandler);
+    _state = FairCookingState.STATE_DRAWING_PRINT;
+    ShowElement();
+  }
+
+  private void ShowPrints(bool show)
+  {
+    _printsHolder.DOLocalMove(show ? _printsOnCamPos : _printsOutPos, _dropTime).SetEase(_dropEase);
+    _printsBg.DOColor(show ? _activeBgColor : _inactiveBgColor, _dropFadeTime);
+    _printsBgCollider.enabled = show;
+  }
+
+  /// <summary>Shows the cream (or print) of the current layer, to be rubbed on; onFinished runs when enough of it is painted.</summary>
+  private void StartPainting(Sprite sprite, Color color, PaintingAlpha.OnElementsFound onFinished)
+  {
+    var cream = _takenCorns[_currentLayer].Find("Cream");
+    var creamSprite = cream.GetComponent<SpriteRenderer>();
+    if (sprite != null)
+      creamSprite.sprite = sprite;
+    creamSprite.color = color;
+    creamSprite.sortingOrder = ++_lastSpriteOrder;
+    cream.gameObject.SetActive(true);
+    _paintingAlpha = cream.gameObject.AddComponent<PaintingAlpha>();
+    _paintingAlpha.OnPaintingFinishedEvent += onFinished;
+    cream.GetComponent<Collider2D>().enabled = true;
+  }
+
+  #endregion
+
   #endregion
 
 }
