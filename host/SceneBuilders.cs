@@ -20,6 +20,7 @@ namespace Host
             { "FairFeeding", FairFeeding },
             { "FairSorter", FairSorter },
             { "FairCooking", FairCooking },
+            { "CircusFind", CircusFind },
         };
 
         public static bool Build(string scene)

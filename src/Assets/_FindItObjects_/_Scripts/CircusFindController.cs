@@ -126,7 +126,7 @@ public class CircusFindController : BaseFinderController
     {
         switch (state)
         {
-            case FinderStates.STATE_DRAG_OBJECT:
+            case FinderStates.STATE_TOUCH_ON_FIND_OBJECT:
                 {
                     TouchController(_dragCollider, _objectsToFind, false).OnComplete(() =>
                     {
