@@ -21,6 +21,7 @@ namespace Host
             { "FairSorter", FairSorter },
             { "FairCooking", FairCooking },
             { "CircusFind", CircusFind },
+            { "CircusFeeding", CircusFeeding },
         };
 
         public static bool Build(string scene)

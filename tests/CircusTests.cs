@@ -44,3 +44,42 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class CircusFeedingTests
+    {
+        static string Wished(string kind) => GameHost.Find("FoodOrdered/" + kind).transform.Cast<Transform>()
+            .First(t => t.gameObject.activeSelf).name.Split('_').Last();
+
+        [Fact]
+        public void TheBarCustomerGetsTheWishedPopcornAndCottonCandyAndPaysForEach()
+        {
+            var play = new Play("CircusFeeding");
+            play.Host.Wait(12f);
+            string corn = Wished("corn"), sugar = Wished("candy");
+            play.Host.Tap("PopcornPackages/popcorn_package_" + corn);
+            play.Host.Wait(4f);
+            play.Host.Tap("sugar_" + sugar);
+            play.Host.Wait(2.5f);
+            play.Host.Tap("CottonCandyDummy");
+            play.Host.Wait(3f);
+            Assert.Contains("sound: vata (loop)", play.Host.Output);
+            play.Host.Tap("Tray");
+            play.Host.Wait(3f);
+            Assert.Equal(2, CoinsController.GetCoins());
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void ACustomerLeavesDisappointedWhenPatienceRunsOutAndTheRoundEndsAtThePopUp()
+        {
+            var play = new Play("CircusFeeding");
+            play.Host.Wait(45f);
+            Assert.Contains("speech: hp-27", play.Host.Output);
+            play.Host.Wait(55f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CIRCUS).IsGameTypeFinished(GameType.GAME_FEEDER));
+        }
+    }
+}

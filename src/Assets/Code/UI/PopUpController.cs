@@ -165,7 +165,7 @@ public class PopUpController : MonoBehaviour
     /// <summary>Ends the mini-game: records it as finished, opens the next game, then shows the stars and pays the coins.</summary>
     public void ShowPopUpMenu(int stars, int coins = 0, float delay = 0f)
     {
-        this._targetShowingStars = Mathf.Min(stars, this.Stars.Count);
+        this._targetShowingStars = Mathf.Clamp(stars, 0, this.Stars.Count);
         this._currentShowingStars = 0;
         this._rewardForSceneCount = coins;
         this._beforeRecieveCount = CoinsController.GetCoins();
@@ -188,6 +188,10 @@ public class PopUpController : MonoBehaviour
             this._popUpMenu.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
             {
                 StartCoroutine(StartStarsEffect(this._targetShowingStars));
+                if (this._targetShowingStars == 0)
+                {
+                    OnStarsShownEvent();
+                }
                 if (coins > 0)
                 {
                     MoneyController.Instance.ReceiveMoney(this._levelImage.transform.position, coins);

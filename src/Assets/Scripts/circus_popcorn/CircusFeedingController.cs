@@ -809,5 +809,68 @@ public class CircusFeedingController : BaseSceneController
     Tween _speechDelay;
     bool _sugarWasTakenTwoPlus;
     bool _popupWasShown;
+
+    /// <summary>
+    /// The bar, frame by frame: the wheel turns, the waiting customer's patience drains, and while a customer waits
+    /// the player taps the wished popcorn (it fills and goes on the tray), taps a sugar (it pours into the machine),
+    /// takes the candy from the machine and spins it (5+ hold and drag it, younger players just tap), and taps the full
+    /// tray to give it. When the time is over and the coins are taken, the pop-up shows the stars.
+    /// </summary>
+    protected override void SUpdate()
+    {
+        MoveWheel();
+        UpdatePatience();
+
+        if (_timeIsOver && !IsCloudsActive && !_popupWasShown && MoneyController.Instance.CoinsOnTable.Count == 0)
+        {
+            _popupWasShown = true;
+            OnAllCoinsTaken();
+            return;
+        }
+
+        if (_draggalbeCandy)
+        {
+            if (mouseDrag || _sugarWasTakenTwoPlus)
+                DragCandy();
+            else
+                DropCandy();
+            return;
+        }
+
+        if (!mouseDown || _barCustomer == null || _timeIsOver)
+            return;
+
+        Collider2D touched = TouchedColliderWorld();
+        if (!touched)
+            return;
+
+        CircusFeedingPopcornPackage popcorn = TouchedPopCorn(touched);
+        if (popcorn != null && !currentTray.containsPopcorn && !currentTray.cornQued)
+        {
+            currentTray.cornQued = true;
+            popcorn.Fill();
+            return;
+        }
+
+        CircusFeedingSugarPackage sugar = TouchedSugar(touched);
+        if (sugar != null && !sugarReady && !currentTray.containsCandy)
+        {
+            _sugarTaken = sugar.packageColor;
+            sugar.PlaySpreadAnim(null);
+            return;
+        }
+
+        if (touched.transform == _cottonCandyDummy.transform && sugarReady && !currentTray.containsCandy)
+        {
+            HideFingerTutorial();
+            _draggalbeCandy = GetCottonCandyTransform(_sugarTaken);
+            _nextTimeAnimPlayed = Time.time;
+            _sugarWasTakenTwoPlus = !AgeController.IsAge(Age.AGE_FIVE_PLUS);
+            return;
+        }
+
+        if (touched.transform == currentTray.transform && currentTray.containsPopcorn && currentTray.containsCandy)
+            OnTrayGiven();
+    }
     #endregion
 }
