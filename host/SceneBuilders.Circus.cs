@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.Build;
@@ -161,6 +162,172 @@ namespace Host
             Obj("candy", tray.transform, 0.5f, 0.5f);
             Set(controller, "_trayPrefab", tray.transform);
             Set(controller, "_trayOutOfScreenPosition", Obj("TrayOut", null, -1f, -7f).transform);
+        }
+
+        static readonly string[] CircusIngredients = { "sausage", "cabbage", "tomatoes", "cheese", "onion", "mushrooms" };
+        static readonly string[] CircusFoods = { "hotdog", "burger" };
+        static readonly string[] CircusSauces = { "ketchup", "mayonnaise", "mustard" };
+
+        /// <summary>A hot dog or burger display: "ingridients", "buns/hotdog|burger" (by colour) and "sauce", every part hidden.</summary>
+        static void FoodDisplay(Transform root, int order)
+        {
+            var ingredients = Obj("ingridients", root);
+            foreach (var i in CircusIngredients.Concat(CircusFoods)) Sprite(Obj(i, ingredients.transform), "filling_" + i, 0.8f, 0.3f, "Characters", order + 2).gameObject.SetActive(false);
+            var buns = Obj("buns", root);
+            foreach (var f in CircusFoods)
+            {
+                var food = Obj(f, buns.transform);
+                foreach (var c in new[] { "white", "black" }) Sprite(Obj(f + "_" + c, food.transform), f + "_bun_" + c, 1f, 0.5f, "Characters", order + 1).gameObject.SetActive(false);
+            }
+            var sauce = Obj("sauce", root);
+            foreach (var c in CircusSauces) Sprite(Obj(c, sauce.transform), "sauce_" + c, 0.9f, 0.2f, "Characters", order + 3).gameObject.SetActive(false);
+        }
+
+        /// <summary>Circus sorter: the customers ("Character_*"), the order cloud, the cooked food with its package, and the decorations that react to taps.</summary>
+        static void CircusSorter()
+        {
+            Camera();
+            Sprite(Obj("Circus"), "circus_sorter_background", 17.8f, 10f, "Background");
+            var controller = Obj("CircusSorterController").AddComponent<CircusSorterController>();
+            var start = Obj("StartPoint", null, -11f, -1f);
+            var end = Obj("EndPoint", null, -3.5f, -1f);
+            Set(controller, "_startPoint", start.transform);
+            Set(controller, "_endPoint", end.transform);
+
+            var characters = Obj("Characters");
+            foreach (var name in new[] { "Character_Hippo_mama", "Character_Elephant", "Character_Zebra" })
+            {
+                var character = Obj(name, characters.transform, -11f, -1f);
+                Sprite(character, name, 1.8f, 3f, "Characters", 5);
+                Box(character, 1.8f, 3f);
+                Animator(character, new RuntimeAnimatorController().State("idle", 1f, loop: true).State("walk", 1f, loop: true).State("joy_2_foot", 1.2f, next: "idle")
+                    .On("isWalking", "walk", value: true).On("isWalking", "idle", value: false).On("happy", "joy_2_foot"));
+                Obj("stuff_ctrlr", Obj("Ruka_2", Obj("Telo", character.transform).transform, 0.6f, 0.2f).transform);
+            }
+            Set(controller, "_charactersParent", characters.transform);
+
+            var cloud = Obj("OrderCloud", null, -1.5f, 2.5f);
+            Sprite(cloud, "order_cloud", 2.6f, 1.8f, "Characters", 40);
+            Set(controller, "_cloudsAnimator", Animator(cloud, new RuntimeAnimatorController().State("hidden", 1f, loop: true).State("shown", 1f, loop: true)
+                .On("isActive", "shown", value: true).On("isActive", "hidden", value: false)));
+            var ordered = Obj("FoodOrdered", cloud.transform);
+            FoodDisplay(ordered.transform, 41);
+            Set(controller, "_foodOrdered", ordered.transform);
+
+            var food = Obj("Food", null, 2f, -2.6f);
+            Box(food, 1.4f, 1.2f);
+            FoodDisplay(food.transform, 10);
+            Sprite(Obj("Package", food.transform, 0, -0.8f), "food_package", 1.4f, 1f, "Characters", 15);
+            food.SetActive(false);
+            Set(controller, "_foodReady", food.transform);
+            Set(controller, "_finalPackageOffsetDummy", Obj("PackageOffset", null, 0, 0).transform);
+
+            foreach (var (field, name, x) in new[] { ("_bushLCollider", "BushLeft", -7.5f), ("_bushRCollider", "BushRight", 7.5f), ("_ropesCollider", "Ropes", 0f) })
+            {
+                var deco = Obj(name, null, x, name == "Ropes" ? 4f : -3.5f);
+                Sprite(deco, name, 2f, 1.5f, "Background", 3);
+                Animator(deco, new RuntimeAnimatorController().State("idle", 1f, loop: true).State("touched", 0.8f, next: "idle"));
+                Set(controller, field, Box(deco, 2f, 1.5f));
+            }
+        }
+
+        /// <summary>Circus kitchen: the buns on the shelf, the plate and table points, the sauces, the ingredients and sausages, the food parts, the order grid and the step tab.</summary>
+        static void CircusCooking()
+        {
+            Camera(5.4f);
+            Sprite(Obj("Kitchen"), "circus_kitchen_background", 19f, 11f, "Background");
+            var controller = Obj("CicrusSorterCookingController").AddComponent<CicrusSorterCookingController>();
+
+            var shelf = Obj("BunsShelf", null, -6f, 1.5f);
+            int b = 0;
+            foreach (var f in CircusFoods)
+                foreach (var c in new[] { "white", "black" })
+                {
+                    var buns = Obj("buns_" + f + "_" + c, shelf.transform, -1.2f + 1.6f * (b % 2), 1.2f - 1.6f * (b / 2));
+                    b++;
+                    foreach (var part in new[] { "top", "bottom" })
+                    {
+                        var bun = Obj("bun_" + f + "_" + c + "_" + part, buns.transform, 0, part == "top" ? 0.3f : 0);
+                        var sr = Sprite(bun, f + "_bun_" + c + "_" + part, 1.3f, 0.5f, "Characters", 5);
+                        Box(bun, 1.3f, 0.5f);
+                        Set(controller, "_" + part + "Bun" + (f == "hotdog" ? "HotDog" : "Burger") + char.ToUpper(c[0]) + c.Substring(1) + "SR", sr);
+                    }
+                }
+            var plate = Obj("Plate", null, 2.3f, -2.8f);
+            Sprite(plate, "plate", 2.4f, 0.5f, "Characters", 1);
+            Set(controller, "_plate", plate.transform);
+            foreach (var f in CircusFoods)
+            {
+                var wrapper = Obj("dir_ink_wrapper_" + f, null, 2.3f, 0.69f);
+                var top = Obj(f + "_top_point", wrapper.transform, 0, 0.9f);
+                var bottom = Obj(f + "_bottom_point", wrapper.transform, 0, -0.3f);
+                var name = f == "hotdog" ? "HotDog" : "Burger";
+                Set(controller, "_" + (f == "hotdog" ? "hotDog" : "burger") + "BunTopTablePoint", top.transform);
+                Set(controller, "_" + (f == "hotdog" ? "hotDog" : "burger") + "BunBottomTablePoint", bottom.transform);
+                var draw = Obj(f + "_sauce_draw", wrapper.transform, 0, -0.2f);
+                var drawSprite = Sprite(draw, "sauce_draw", 1.4f, 0.4f, "Characters", 30);
+                Box(draw, 1.4f, 0.4f).enabled = false;
+                draw.AddComponent<PaintingAlpha>();
+                Set(controller, "_" + (f == "hotdog" ? "hotDog" : "burger") + "SauceDrawSprite", drawSprite);
+            }
+            for (int i = 0; i < CircusSauces.Length; i++)
+            {
+                var sauce = Obj("sauce_" + CircusSauces[i], null, 6f + 1f * i, 1.5f);
+                Sprite(sauce, "sauce_bottle_" + CircusSauces[i], 0.8f, 1.6f, "Characters", 6);
+                Sprite(Obj("outline", sauce.transform), "sauce_outline", 0.9f, 1.7f, "Characters", 5);
+                Set(controller, "_" + CircusSauces[i] + "Collider", Box(sauce, 0.8f, 1.6f));
+            }
+            var ingredients = Obj("Ingredients", null, 6.5f, -1.5f);
+            for (int i = 1; i < CircusIngredients.Length; i++)
+            {
+                var box = Obj(CircusIngredients[i] + "_hotdog_burger", ingredients.transform, -2.4f + 1.2f * (i - 1), 0);
+                Sprite(box, CircusIngredients[i] + "_box", 1f, 0.8f, "Characters", 6);
+                Box(box, 1f, 0.8f);
+            }
+            Set(controller, "_ingridientsParent", ingredients.transform);
+            var sausages = Obj("Sausages", null, 6.5f, -3.2f);
+            for (int i = 0; i < 2; i++)
+            {
+                var sausage = Obj("sausage_" + CircusFoods[i], sausages.transform, -0.8f + 1.6f * i, 0);
+                Sprite(sausage, "sausage_" + CircusFoods[i], 1.2f, 0.4f, "Characters", 6);
+                Box(sausage, 1.2f, 0.4f);
+            }
+            Set(controller, "_sausages", sausages.transform);
+            var parts = Obj("FoodParts", null, 0, -20f);
+            foreach (var i in CircusIngredients)
+                foreach (var f in CircusFoods)
+                    Sprite(Obj(i + "_" + f, parts.transform), i + "_" + f + "_part", 1.2f, 0.3f, "Characters", 7);
+            Set(controller, "_foodPartsParent", parts.transform);
+
+            var grid = Obj("GridIngridients", null, -7.5f, -2.5f);
+            var gridNames = new List<string>();
+            foreach (var f in CircusFoods) foreach (var c in new[] { "white", "black" }) foreach (var p in new[] { "top", "bottom" }) gridNames.Add(f + c + p);
+            gridNames.AddRange(CircusSauces);
+            gridNames.AddRange(new[] { "cabbage", "tomatoes", "cheese", "onion", "mushrooms", "sausagehotdog", "sausageburger" });
+            foreach (var n in gridNames)
+            {
+                var item = Obj(n, grid.transform);
+                Sprite(item, "grid_" + n, 0.5f, 0.5f, "Foreground", 10);
+                var mark = Obj("Image_Mark", item.transform);
+                Sprite(mark, "galochka", 0.4f, 0.4f, "Foreground", 11);
+                mark.SetActive(false);
+                item.SetActive(false);
+            }
+            Set(controller, "_gridIngridients", grid.transform);
+
+            var canvas = Canvas("TabCanvas", 20);
+            var tab = UI("Tab", canvas.transform, 1700, 540, 300, 800);
+            var gridFood = UI("Grid_Food", tab, 1700, 540, 300, 800);
+            gridFood.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+            var itemPrefab = UI("Item_Prefab", gridFood, 1700, 900, 280, 80);
+            itemPrefab.gameObject.AddComponent<Image>();
+            UI("FoodIcon", itemPrefab, 1600, 900, 60, 60).gameObject.AddComponent<Image>();
+            UI("Text", itemPrefab, 1740, 900, 180, 60).gameObject.AddComponent<Text>();
+            UI("Image_Outline", gridFood, 1700, 900, 290, 90).gameObject.AddComponent<Image>();
+            Set(controller, "_tabTransform", tab);
+            foreach (var field in typeof(CicrusSorterCookingController).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                if (field.FieldType == typeof(UnityEngine.Sprite) && field.Name.EndsWith("Sprite"))
+                    field.SetValue(controller, Blank(field.Name.Trim('_')));
         }
     }
 }

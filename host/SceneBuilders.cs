@@ -22,6 +22,8 @@ namespace Host
             { "FairCooking", FairCooking },
             { "CircusFind", CircusFind },
             { "CircusFeeding", CircusFeeding },
+            { "CircusSorter", CircusSorter },
+            { "CircusCooking", CircusCooking },
         };
 
         public static bool Build(string scene)

@@ -7,7 +7,6 @@ using UnityEngine;
 using OBTAVEL_Prototype;
 using Extensions;
 using UnityEngine.SceneManagement;
-using AdmobAdLib;
 
 
 public class CicrusSorterCookingController : BaseSceneController
@@ -902,5 +901,139 @@ public class CicrusSorterCookingController : BaseSceneController
                 SceneLoader.Instance.SwitchToScene(Scenes.CircusSorter);
             }
         }));
+    }
+
+    /// <summary>
+    /// The kitchen, step by step as its tutorials show (5+ drag, younger players tap): the ordered buns go to the plate,
+    /// the ordered sauce is chosen and rubbed on, each ingredient of the step list is added in turn, and the top bun
+    /// closes it. A wrong bun, sauce or ingredient is refused.
+    /// </summary>
+    protected override void SUpdate()
+    {
+        bool fivePlus = AgeController.IsAge(Age.AGE_FIVE_PLUS);
+
+        if (draggableObject != null)
+        {
+            if (mouseDrag)
+                draggableObject.transform.position += (Vector3)GetMouseDeltaWorld();
+            if (mouseUp)
+                DropDragged();
+            return;
+        }
+
+        if (!mouseDown)
+            return;
+
+        Collider2D touched = TouchedColliderWorld();
+        if (!touched)
+            return;
+
+        switch (_sceneState)
+        {
+            case CircusSorterCookingState.STATE_TAKE_BUN_BOTTOM:
+                if (_drawRenderer == null)
+                    TakeBuns(touched.transform.parent, fivePlus);
+                else if (!_saucePainted)
+                    ChooseSauce(touched);
+                break;
+            case CircusSorterCookingState.STATE_TAKE_INGRIDIENTS:
+                CircusSorterIngridient ingridient;
+                if (touched.transform.parent != _ingridientsParent && touched.transform.parent != _sausages)
+                    break;
+                if (!IsIngridient(touched.name, out ingridient) || !IsIngridientRequested(ingridient))
+                {
+                    RefuseFoodPart(touched.transform);
+                    break;
+                }
+                Transform part = GetDraggableFoodPart(ingridient);
+                if (fivePlus)
+                    StartDragging(part);
+                else
+                    OnIngridientDropped(part, ingridient);
+                break;
+            case CircusSorterCookingState.STATE_TAKE_BUN_TOP:
+                if (touched != _foodTopCollider)
+                    break;
+                if (fivePlus)
+                    StartDragging(touched.transform);
+                else
+                    OnBunTopClosed(touched.transform);
+                break;
+        }
+    }
+
+    private void TakeBuns(Transform buns, bool fivePlus)
+    {
+        if (buns == null || buns.FindByNamePartToLowerInChildren("bottom") == null)
+            return;
+        if (!IsFoodType(buns.name, _order.foodType) || !IsBunsColor(buns.name, _order.bunsColor))
+        {
+            RefuseFoodPart(buns);
+            return;
+        }
+        if (fivePlus)
+            StartDragging(buns);
+        else
+            OnBunsDropped(buns);
+    }
+
+    private void ChooseSauce(Collider2D touched)
+    {
+        if (touched != _ketchupCollider && touched != _mayonnaiseCollider && touched != _mustardCollider)
+            return;
+        if (touched != _chosenSauceCollider)
+        {
+            RefuseFoodPart(touched.transform);
+            return;
+        }
+        HideFingerTutorial();
+        AudioPlayer.Instance.PlayIfNotPlaying("mayonez", 0f, 1f, true);
+        _drawRenderer.GetComponent<Collider2D>().enabled = true;
+    }
+
+    private void StartDragging(Transform dragged)
+    {
+        HideFingerTutorial();
+        draggableObject = dragged.gameObject;
+        draggableStartPosition = dragged.position;
+    }
+
+    /// <summary>Lets the dragged buns, ingredient or top bun go: over their target they are placed, elsewhere they go back.</summary>
+    private void DropDragged()
+    {
+        Transform dragged = draggableObject.transform;
+        draggableObject = null;
+        switch (_sceneState)
+        {
+            case CircusSorterCookingState.STATE_TAKE_BUN_BOTTOM:
+                if (Vector2.Distance(dragged.position, _plate.position) < 2f)
+                    OnBunsDropped(dragged);
+                else
+                    dragged.DOMove(draggableStartPosition, 0.5f);
+                break;
+            case CircusSorterCookingState.STATE_TAKE_INGRIDIENTS:
+                if (Vector2.Distance(dragged.position, _foodBottomCollider.transform.position) < 1.5f)
+                {
+                    OnIngridientDropped(dragged, AsIngridient(dragged.name));
+                }
+                else
+                {
+                    ReturnDraggableFoodPart(dragged);
+                    dragged.localPosition = Vector3.zero;
+                }
+                break;
+            case CircusSorterCookingState.STATE_TAKE_BUN_TOP:
+                if (Vector2.Distance(dragged.position, _foodBottomCollider.transform.position) < 1.5f)
+                    OnBunTopClosed(dragged);
+                else
+                    dragged.DOMove(draggableStartPosition, 0.5f);
+                break;
+        }
+    }
+
+    private void RefuseFoodPart(Transform part)
+    {
+        AudioPlayer.Instance.PlaySpeechIfNotPlaying("hp-47");
+        part.DOPunchScale(part.localScale * 0.15f, 0.5f);
     }
 }

@@ -83,3 +83,82 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class CircusSorterTests
+    {
+        static CircusSorterOrder Order() =>
+            (CircusSorterOrder)typeof(CicrusSorterCookingController)
+                .GetProperty("_order", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(Object.FindObjectOfType<CicrusSorterCookingController>());
+
+        static string Suffix(System.Enum value) => value.ToString().Substring(value.ToString().IndexOf('_') + 1).ToLower();
+
+        /// <summary>Cooks the ordered food by taps, as a 2+ player does: buns, sauce rubbed on, ingredients, top bun.</summary>
+        static void Cook(Play play)
+        {
+            var order = Order();
+            string food = Suffix(order.foodType), colour = Suffix(order.bunsColor);
+            play.Host.Tap($"bun_{food}_{colour}_bottom");
+            play.Host.Wait(2f);
+            play.Host.Tap("sauce_" + Suffix(order.sauce));
+            play.Host.Execute("drag 1.5 0.49 3.1 0.49");
+            play.Host.Wait(1.5f);
+            foreach (var ingridient in order.ingridients)
+            {
+                var name = Suffix(ingridient);
+                play.Host.Tap(name == "sausage" ? "sausage_" + food : name + "_hotdog_burger");
+                play.Host.Wait(0.7f);
+            }
+            play.Host.Tap($"bun_{food}_{colour}_top");
+        }
+
+        [Fact]
+        public void ACustomerOrdersTheKitchenCooksItAndTheCustomerPaysForThePackedFood()
+        {
+            var play = new Play("CircusSorter");
+            play.Host.Wait(8f);
+            Assert.Equal("CircusCooking", play.Scene);
+            Cook(play);
+            play.Host.Wait(3f);
+            Assert.Equal("CircusSorter", play.Scene);
+            play.Host.Wait(1f);
+            play.Host.Tap("Food");
+            play.Host.Wait(1.5f);
+            play.Host.Tap("Food");
+            play.Host.Wait(4f);
+            Assert.Equal(4, CoinsController.GetCoins());
+
+            TimeController.Instance.LeftTime = 0.05f;
+            play.Host.Wait(6f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CIRCUS).IsGameTypeFinished(GameType.GAME_SORTER));
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void TheKitchenRefusesWrongBunsAndAnIngredientOutOfTurn()
+        {
+            var play = new Play("CircusCooking");
+            var order = Order();
+            string food = Suffix(order.foodType), colour = Suffix(order.bunsColor);
+            string wrongColour = colour == "white" ? "black" : "white";
+            play.NewLines();
+            play.Host.Tap($"bun_{food}_{wrongColour}_bottom");
+            Assert.Contains("speech: hp-47", play.NewLines());
+            Assert.Equal("BunsShelf", GameHost.Find($"buns_{food}_{wrongColour}").transform.parent.name);
+
+            play.Host.Tap($"bun_{food}_{colour}_bottom");
+            play.Host.Wait(2f);
+            play.Host.Tap("sauce_" + Suffix(order.sauce));
+            play.Host.Execute("drag 1.5 0.49 3.1 0.49");
+            play.Host.Wait(1.5f);
+            var outOfTurn = Suffix(order.ingridients.Last());
+            play.Host.Wait(2f);
+            play.NewLines();
+            play.Host.Tap(outOfTurn == "sausage" ? "sausage_" + food : outOfTurn + "_hotdog_burger");
+            Assert.Contains("speech: hp-47", play.NewLines());
+        }
+    }
+}

@@ -100,7 +100,7 @@ public class CircusCustomer {
         var sauceIndex = Random.Range(0, System.Enum.GetNames(typeof(CircusSorterSauce)).Length);
         var ingridients = new List<CircusSorterIngridient>();
         
-        var random = new RandomList<CircusSorterIngridient>(new List<CircusSorterIngridient>((CircusSorterIngridient[])System.Enum.GetValues(typeof(CircusSorterIngridient))));
+        var random = new RandomList<CircusSorterIngridient>(new List<CircusSorterIngridient>((CircusSorterIngridient[])System.Enum.GetValues(typeof(CircusSorterIngridient))).FindAll(i => i != CircusSorterIngridient.INGRIDIENT_MEAT));
 
         var count = controller.isRandomIngridientsCount ? Random.Range(controller.minIngridients, controller.maxIngridients + 1) : controller.defaultIngridientsCount;
 

@@ -164,7 +164,7 @@ namespace Extensions
 public static class MathExtensions
 {
     /// <summary>How long a move from one point to another takes at the given speed (units a second).</summary>
-    public static float GetTimeBySpeed(Vector3 from, Vector3 to, float speed)
+    public static float GetTimeBySpeed(this Vector3 from, Vector3 to, float speed)
     {
         return Vector3.Distance(from, to) / speed;
     }
