@@ -114,6 +114,33 @@ namespace Extensions
             return value.CompareTo(maxValue) > 0 ? maxValue : value;
         }
 
+        /// <summary>
+        /// Shows a thought cloud after the delay: its parts pop in from the last to the first, opaque and at their full
+        /// size (recorded on the first call), whatever size and colour the last customer left them in.
+        /// </summary>
+        public static Sequence PopInCloud(this Transform cloud, ref List<Vector3> fullScales, float delay = 0f)
+        {
+            if (fullScales == null)
+            {
+                fullScales = new List<Vector3>();
+                for (int i = 0; i < cloud.childCount; i++)
+                    fullScales.Add(cloud.GetChild(i).localScale);
+            }
+
+            cloud.gameObject.SetActive(true);
+            Sequence sequence = DOTween.Sequence().AppendInterval(delay);
+            for (int i = cloud.childCount - 1; i >= 0; i--)
+            {
+                Transform part = cloud.GetChild(i);
+                SpriteRenderer partSprite = part.GetComponent<SpriteRenderer>();
+                partSprite.color = new Color(partSprite.color.r, partSprite.color.g, partSprite.color.b, 1f);
+                part.localScale = Vector3.zero;
+                sequence.Append(part.DOScale(fullScales[i], 0.2f).SetEase(Ease.OutBack));
+            }
+
+            return sequence;
+        }
+
         /// <summary>The numbers 0 .. count-1.</summary>
         public static List<int> ToListOfIntegers(this int count)
         {
