@@ -5,7 +5,6 @@ using DG.Tweening;
 using OBTAVEL_Prototype;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityStandardAssets.Utility;
 using Random = UnityEngine.Random;
 
 public class ForestFeedingTray
@@ -148,6 +147,16 @@ public class ForestFeedingTray
                 _orderObject.transform.DOMove(_pointForOrderObject.transform.position, 0.5f);
             }
         }
+    }
+
+    /// <summary>Flashes the tray's light to say the order is ready to serve.</summary>
+    public void TrayIlluminator()
+    {
+        _trayIllumination.SetActive(true);
+        _trayIllumination.transform.DOPunchScale(Vector3.one * 0.1f, 1f, 2, 1f).OnComplete(() =>
+        {
+            _trayIllumination.SetActive(false);
+        });
     }
 
     public void MoveTrayToPool()

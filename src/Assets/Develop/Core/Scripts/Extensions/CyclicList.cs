@@ -23,3 +23,24 @@ namespace Extensions
         }
     }
 }
+
+namespace Extensions
+{
+    /// <summary>A range of whole numbers from min (included) to max (left out), to draw from at random.</summary>
+    public class RangeI
+    {
+        private readonly int _min;
+        private readonly int _max;
+
+        public RangeI(int min, int max)
+        {
+            _min = min;
+            _max = max;
+        }
+
+        public int GetRandom()
+        {
+            return UnityEngine.Random.Range(_min, _max);
+        }
+    }
+}
