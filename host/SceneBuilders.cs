@@ -24,6 +24,7 @@ namespace Host
             { "CircusFeeding", CircusFeeding },
             { "CircusSorter", CircusSorter },
             { "CircusCooking", CircusCooking },
+            { "ForestFeeding", ForestFeeding },
         };
 
         public static bool Build(string scene)
