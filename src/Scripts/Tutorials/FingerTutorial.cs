@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using DG.Tweening;
+using Extensions;
 using UnityEngine;
 
 namespace OBTAVEL_Tutorials
@@ -29,6 +31,7 @@ namespace OBTAVEL_Tutorials
     public class FingerTutorial
     {
         private const string FINGER_PREFAB = "Game/Prefabs/handTutorial";
+        private static readonly List<FingerTutorial> _shown = new List<FingerTutorial>();
 
         private readonly TutorialPrimitiveBase _primitive;
         private GameObject _finger;
@@ -37,6 +40,8 @@ namespace OBTAVEL_Tutorials
         public FingerTutorial(TutorialPrimitiveBase primitive)
         {
             _primitive = primitive;
+            _finger = Object.Instantiate(Resources.Load<GameObject>(FINGER_PREFAB));
+            _finger.SetActive(false);
         }
 
         public bool IsPlaying
@@ -44,11 +49,19 @@ namespace OBTAVEL_Tutorials
             get { return _tween != null && _tween.IsActive(); }
         }
 
+        /// <summary>The finger, to size or place it before it plays.</summary>
+        public Transform FingerTransform
+        {
+            get { return _finger ? _finger.transform : null; }
+        }
+
         public void Play()
         {
-            Hide();
-            _finger = Object.Instantiate(Resources.Load<GameObject>(FINGER_PREFAB));
+            if (!_finger)
+                return;
+            _tween.KillIfPlaying();
             _finger.SetActive(true);
+            _shown.Add(this);
             _tween = _primitive.Play(_finger.transform).OnComplete(Hide);
         }
 
@@ -57,9 +70,17 @@ namespace OBTAVEL_Tutorials
             var tween = _tween;
             _tween = null;
             tween.Kill();
+            _shown.Remove(this);
             if (_finger)
                 Object.Destroy(_finger);
             _finger = null;
+        }
+
+        /// <summary>Hides every finger being shown.</summary>
+        public static void HideAll()
+        {
+            foreach (var finger in _shown.ToArray())
+                finger.Hide();
         }
     }
 }
