@@ -121,5 +121,144 @@ namespace Host
             }
             Set(controller, "_customerPool", customers);
         }
+
+        static readonly string[][] BarbecueGroups =
+        {
+            new[] { "1meat", "2sausage" },
+            new[] { "1tomato", "1pepper" },
+            new[] { "1mushroom", "1onion" },
+        };
+        static readonly string[] Sauces = { "ketchup", "mustard", "mayo" };
+
+        /// <summary>A barbecue order display: "skewer", "sauces", then the ingredient groups, every piece hidden.</summary>
+        static void Barbecue(Transform parent, int order)
+        {
+            var barbecue = Obj("Barbecue", parent);
+            var skewer = Obj("skewer", barbecue.transform);
+            Sprite(skewer, "skewer", 1.6f, 0.15f, "Characters", order).color = new Color(1, 1, 1, 0);
+            var sauces = Obj("sauces", barbecue.transform);
+            foreach (var sauce in Sauces) Sprite(Obj(sauce, sauces.transform), "sauce_" + sauce, 1.2f, 0.1f, "Characters", order + 2).gameObject.SetActive(false);
+            for (int g = 0; g < BarbecueGroups.Length; g++)
+            {
+                var group = Obj("group_" + g, barbecue.transform, -0.4f + 0.4f * g, 0);
+                foreach (var piece in BarbecueGroups[g]) Sprite(Obj(piece, group.transform), "piece_" + piece, 0.35f, 0.35f, "Characters", order + 1).gameObject.SetActive(false);
+            }
+        }
+
+        /// <summary>Forest sorter: the barbecue grill (ingredients, sauces, skewers, cap), the help sticker, the walk points and the customers.</summary>
+        static void ForestSorter()
+        {
+            Camera();
+            Sprite(Obj("Forest"), "forest_sorter_background", 17.8f, 10f, "Background");
+            var controller = Obj("ForestSorterController").AddComponent<ForestSorterController>();
+
+            var points = Obj("Points");
+            Obj("Start_point", points.transform, -11f, -1.2f);
+            Obj("Final_point", points.transform, -5.5f, -1.2f);
+            Obj("After_service_point", points.transform, -11f, -1.2f);
+            Set(controller, "_points", points.transform);
+            var cooking = Obj("CookingPoints");
+            Obj("select_ingredient_point", cooking.transform, -1.38f, -2.2f);
+            Obj("grillpoint", cooking.transform, 2.5f, -0.4f);
+            Set(controller, "_coockingpoints", cooking.transform);
+            Set(controller, "_grillHelperPoint", Obj("GrillHelperPoint", null, 2.5f, 0.5f).transform);
+
+            var grill = Obj("Grill", null, 2.5f, -1f);
+            Sprite(grill, "grill", 3f, 2f, "Characters", 100);
+            var ingredients = Obj("ingredients", grill.transform);
+            var sauces = Obj("sauces", ingredients.transform);
+            for (int i = 0; i < Sauces.Length; i++)
+            {
+                var bottle = Obj(Sauces[i], sauces.transform, 2f + 0.9f * i, -2f);
+                Sprite(bottle, "bottle_" + Sauces[i], 0.7f, 1.4f, "Characters", 110);
+                Box(bottle, 0.7f, 1.4f).enabled = false;
+            }
+            int n = 0;
+            foreach (var group in BarbecueGroups)
+                foreach (var piece in group)
+                {
+                    var name = piece.Substring(1);
+                    var box = Obj(name, ingredients.transform, -7.5f + 1.1f * n++, -2.6f);
+                    Sprite(box, "box_" + name, 1f, 0.8f, "Characters", 105);
+                    var collider = box.AddComponent<PolygonCollider2D>();
+                    collider.points = new[] { new Vector2(-0.5f, -0.4f), new Vector2(0.5f, -0.4f), new Vector2(0.5f, 0.4f), new Vector2(-0.5f, 0.4f) };
+                    collider.enabled = false;
+                    var pool = Obj(name + "pool", box.transform);
+                    for (int k = 0; k < 2; k++)
+                    {
+                        var p = Obj(piece, pool.transform);
+                        Sprite(Obj("raw", p.transform), "raw_" + name, 0.4f * (piece[0] - '0'), 0.35f, "Characters", 120);
+                        var fried = Obj("fried", p.transform);
+                        Sprite(fried, "fried_" + name, 0.4f * (piece[0] - '0'), 0.35f, "Characters", 120);
+                        fried.SetActive(false);
+                        p.SetActive(false);
+                    }
+                }
+            var cap = Obj("grillcap", grill.transform, 0, 0.6f);
+            Sprite(cap, "grill_cap", 3f, 1f, "Characters", 130);
+            Box(cap, 3f, 1.4f).enabled = false;
+            Animator(cap, new RuntimeAnimatorController().State("Grill_closed", 1f, loop: true).State("Grill_open", 0.5f).State("Grill_close", 0.5f, next: "Grill_closed"));
+            var closed = Obj("grillcapclosed", cap.transform);
+            Obj("indicatorarrow", closed.transform);
+            Obj("littlesmoke", closed.transform).SetActive(false);
+            var smoke = Obj("main_smoke", grill.transform, 0, 1f);
+            smoke.AddComponent<ParticleSystem>();
+            smoke.SetActive(false);
+            var skewers = Obj("skewer", grill.transform);
+            var skewerPool = Obj("skewerpool", skewers.transform, -4.5f, 0.3f);
+            Sprite(skewerPool, "skewer_pool", 1.6f, 0.8f, "Characters", 108);
+            var poolCollider = skewerPool.AddComponent<PolygonCollider2D>();
+            poolCollider.points = new[] { new Vector2(-0.8f, -0.4f), new Vector2(0.8f, -0.4f), new Vector2(0.8f, 0.4f), new Vector2(-0.8f, 0.4f) };
+            var skewer = Obj("skewer_1", skewerPool.transform);
+            Sprite(skewer, "skewer", 3f, 0.15f, "Characters", 109);
+            var skewerCollider = skewer.AddComponent<PolygonCollider2D>();
+            skewerCollider.points = new[] { new Vector2(-1.5f, -0.3f), new Vector2(1.5f, -0.3f), new Vector2(1.5f, 0.3f), new Vector2(-1.5f, 0.3f) };
+            skewerCollider.enabled = false;
+            Obj("skewerpoint", skewer.transform, 0, 0.8f);
+            Obj("helperPoint1", skewer.transform, -1f, 0);
+            Obj("helperPoint2", skewer.transform, 1f, 0);
+            for (int i = 0; i < 4; i++) Obj("slot_" + (i + 1), skewer.transform, -1.05f + 0.7f * i, 0);
+            foreach (var sauce in Sauces)
+            {
+                var sauceOnSkewer = Obj(sauce, skewer.transform);
+                for (int i = 0; i < 5; i++) Sprite(Obj("point_" + i, sauceOnSkewer.transform, -1.2f + 0.6f * i, 0.05f), "sauce_point_" + sauce, 0.5f, 0.2f, "Characters", 112).color = new Color(1, 1, 1, 0);
+            }
+            var skewerSmoke = Obj("smoke", skewer.transform, 0, 0.4f);
+            skewerSmoke.AddComponent<ParticleSystem>();
+            skewerSmoke.SetActive(false);
+            var illuminate = Obj("illuminate", skewers.transform, -1.38f, -2.2f);
+            Sprite(illuminate, "skewer_illuminate", 3.4f, 0.6f, "Characters", 107);
+            illuminate.SetActive(false);
+            Set(controller, "_grill", grill.transform);
+
+            var canvas = Canvas("StickerCanvas", 10);
+            var sticker = UI("HelpSticker", canvas.transform, 960, 1080, 400, 200);
+            sticker.anchorMin = sticker.anchorMax = sticker.pivot = new Vector2(0.5f, 1f);
+            sticker.anchoredPosition = new Vector2(0, 70);
+            sticker.gameObject.AddComponent<UnityEngine.UI.Image>().color = new Color(1, 1, 1, 0);
+            Barbecue(sticker, 50);
+            OnCamera(canvas);
+            Set(controller, "_helpSticker", sticker);
+
+            var customers = Obj("Customers");
+            foreach (var name in new[] { "Bear", "Boar" })
+            {
+                var customer = Obj(name, customers.transform, -11f, -1.2f);
+                Box(customer, 1.8f, 3f).enabled = false;
+                var character = Obj("character", customer.transform);
+                Sprite(character, name, 1.8f, 3f, "Characters", 10);
+                Animator(character, new RuntimeAnimatorController().State("walk_foot", 1f, loop: true).State("walk_talk_foot", 1f, loop: true)
+                    .State("wait", 2f, loop: true).State("joy", 1.2f, next: "walk_foot").On("wait_order", "wait").On("receive_order", "joy"));
+                var arm = Obj("Ruka_1", Obj("Telo", character.transform).transform, 0.6f, 0.2f);
+                Obj("stuff_ctrlr", arm.transform);
+                Sprite(Obj("a_0012", arm.transform), "arm", 0.3f, 0.6f, "Characters", 12);
+                var helper = Obj("Helper_clouds", customer.transform, 2f, 2.2f);
+                var clouds = Obj("Clouds", helper.transform);
+                foreach (var (part, cx, size) in new[] { ("cloud_main", 0.3f, 2.4f), ("cloud_middle", -0.8f, 0.5f), ("cloud_small", -1.1f, 0.25f) })
+                    Sprite(Obj(part, clouds.transform, cx, cx < 0 ? -1.1f - cx : 0), part, size, size * 0.8f, "Characters", 30);
+                Barbecue(Obj("Food", Obj("Orders", helper.transform, 0.3f, 0).transform).transform, 31);
+            }
+            Set(controller, "_customers", customers.transform);
+        }
     }
 }

@@ -25,6 +25,7 @@ namespace Host
             { "CircusSorter", CircusSorter },
             { "CircusCooking", CircusCooking },
             { "ForestFeeding", ForestFeeding },
+            { "ForestSorter", ForestSorter },
         };
 
         public static bool Build(string scene)

@@ -92,7 +92,7 @@ public class ForestSorterController : MonoBehaviour
 
     private void Update()
     {
-        if(_timeIsOver && _customer.TrueForAll(customer => customer.GetCustomerState() == ForestSorterCustomerState.STATE_RESET_CUSTOMER &&
+        if(_timeIsOver && _customer.TrueForAll(customer => (customer.GetCustomerState() == ForestSorterCustomerState.STATE_RESET_CUSTOMER || customer.GetCustomerState() == ForestSorterCustomerState.STATE_CUSTOMER_IS_READY_TO_START) &&
                                                             !_popUpWasShown))
         {
             _popUpWasShown = true;

@@ -287,6 +287,7 @@ public partial class ForestSorterCustomer : MonoBehaviour
                     _customerState = ForestSorterCustomerState.NONE;
 
                     _order.Clear();
+                    _madeOrder = false;
 
                     DOVirtual.DelayedCall(.5f, () =>
                     {
