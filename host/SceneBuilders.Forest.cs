@@ -260,5 +260,114 @@ namespace Host
             }
             Set(controller, "_customers", customers.transform);
         }
+
+        /// <summary>A forest segment: its background, a bush for each of the eight berry types, ten empty mushroom spots (a second, box
+        /// collider makes a mushroom tappable, as its circle is off), and an owl on the first.</summary>
+        static GameObject ForestPartObject(string name, NewForestFindController controller, List<ForestFindItem> allItems, float x, bool owl)
+        {
+            var part = Obj(name, null, x, 0);
+            Sprite(part, "forest_part", 16f, 10f, "Background");
+            var script = part.AddComponent<NewForestPart>();
+            var bushes = new List<Bush>();
+            for (int b = 0; b < 8; b++)
+            {
+                var bush = Obj("bush_" + b, part.transform, -7f + 2f * b, -2.6f);
+                Sprite(bush, "bush", 1.8f, 1.4f, order: 3);
+                Box(bush, 1.8f, 1.4f);
+                var leaves = Obj("LeavesFall", bush.transform);
+                var berries = new List<ForestFindItem>();
+                for (int k = 0; k < 3; k++)
+                {
+                    var berry = Obj("empty", bush.transform, -0.5f + 0.5f * k, 0.3f);
+                    Sprite(berry, "berry", 0.3f, 0.3f, order: 4);
+                    berry.AddComponent<CircleCollider2D>().radius = 0.2f;
+                    var item = berry.AddComponent<ForestFindItem>();
+                    Set(item, "_mainController", controller);
+                    berries.Add(item);
+                    allItems.Add(item);
+                }
+                var little = Obj("little_barries", bush.transform);
+                for (int k = 0; k < 2; k++) Sprite(Obj("little_" + k, little.transform, -0.3f + 0.6f * k, 0.5f), "little_berry", 0.2f, 0.2f, order: 4);
+                var bushScript = bush.AddComponent<Bush>();
+                Set(bushScript, "_mainController", controller);
+                Set(bushScript, "_barries", berries);
+                Set(bushScript, "LeavesFall", leaves.AddComponent<ParticleSystem>());
+                Set(bushScript, "_barriesContainer", bush.transform);
+                Set(bushScript, "_littleBarries", little.transform);
+                bushes.Add(bushScript);
+            }
+            var spots = new List<Transform>();
+            for (int m = 0; m < 10; m++)
+            {
+                var spot = Obj("empty", part.transform, -6.5f + 1.45f * m, m % 2 == 0 ? -1.2f : -0.2f);
+                spot.AddComponent<SpriteRenderer>().sortingOrder = 5;
+                spot.AddComponent<CircleCollider2D>().radius = 0.3f;
+                Box(spot, 0.5f, 0.5f);
+                var item = spot.AddComponent<ForestFindItem>();
+                Set(item, "_mainController", controller);
+                allItems.Add(item);
+                spots.Add(spot.transform);
+            }
+            if (owl)
+            {
+                var owlObject = Obj("owl", part.transform, 0f, 2f);
+                Sprite(owlObject, "owl", 1f, 1.2f, order: 6);
+                Box(owlObject, 1f, 1.2f);
+                Animator(owlObject, new RuntimeAnimatorController().State("owl_idle", 2f, loop: true).State("touched_owl", 1f));
+            }
+            Set(script, "_mainController", controller);
+            Set(script, "_mushrooms", new List<Transform>());
+            Set(script, "_barries", new List<Transform>());
+            Set(script, "_bushes", bushes);
+            Set(script, "_mushroomContainers", spots);
+            return part;
+        }
+
+        /// <summary>Forest find: the forest parts that scroll by, the falling trigger and the panel with a logo for every findable forest item.</summary>
+        static void ForestFind()
+        {
+            Camera();
+            var controller = Obj("NewForestFindController").AddComponent<NewForestFindController>();
+            var allItems = new List<ForestFindItem>();
+            var start = ForestPartObject("ForestPart_start", controller, allItems, -6f, true);
+            var parts = new List<GameObject> { start };
+            for (int p = 1; p <= 3; p++)
+            {
+                var part = ForestPartObject("ForestPart_" + p, controller, allItems, 10f + 16f * p, false);
+                part.SetActive(false);
+                parts.Add(part);
+            }
+            var falling = Obj("fallinTrigger", null, 0, -3.2f);
+            Box(falling, 40f, 0.2f).isTrigger = true;
+            falling.GetComponent<BoxCollider2D>().enabled = false;
+
+            var canvas = Canvas("FoodCanvas", 10);
+            var panel = UI("AllFoodToFind", canvas.transform, 0, 0, 800, 120);
+            panel.anchorMin = panel.anchorMax = panel.pivot = new Vector2(0, 1);
+            panel.anchoredPosition = new Vector2(20, -10);
+            int n = 0;
+            foreach (ItemsToFind type in System.Enum.GetValues(typeof(ItemsToFind)))
+            {
+                if (!type.ToString().StartsWith("FOREST_")) continue;
+                var logo = UI(type.ToString().ToLower() + "logo", panel, 0, 0, 100, 100);
+                logo.localPosition = new Vector3(55 + 110 * (n++ % 7), -60);
+                logo.gameObject.AddComponent<UnityEngine.UI.Image>().sprite = Blank(type.ToString().ToLower() + "_logo");
+                var count = UI("count", logo, 0, 0, 40, 40);
+                count.localPosition = new Vector3(35, -35);
+                count.gameObject.AddComponent<UnityEngine.UI.Text>().text = "1";
+                var check = UI("check", logo, 0, 0, 60, 60);
+                check.localPosition = Vector3.zero;
+                check.gameObject.AddComponent<UnityEngine.UI.Image>().sprite = Blank("galochka");
+                check.gameObject.SetActive(false);
+                logo.gameObject.SetActive(false);
+            }
+            OnCamera(canvas);
+
+            Set(controller, "_fallingCollider", falling.transform);
+            Set(controller, "_allFindContainers", allItems);
+            Set(controller, "_allFoodToFind", panel.gameObject);
+            Set(controller, "_startForestPart", start);
+            Set(controller, "ForestParts", parts);
+        }
     }
 }

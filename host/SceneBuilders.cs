@@ -26,6 +26,7 @@ namespace Host
             { "CircusCooking", CircusCooking },
             { "ForestFeeding", ForestFeeding },
             { "ForestSorter", ForestSorter },
+            { "ForestFind", ForestFind },
         };
 
         public static bool Build(string scene)

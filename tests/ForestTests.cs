@@ -100,3 +100,84 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class ForestFindTests
+    {
+        /// <summary>The wanted items: the logos shown on the panel, as item names ("FOREST_RIBES").</summary>
+        static string[] Wanted() => GameHost.Find("AllFoodToFind").transform.Cast<Transform>()
+            .Where(l => l.gameObject.activeSelf).Select(l => l.name.Replace("logo", "").ToUpper()).ToArray();
+
+        static bool InView(Transform t) => Mathf.Abs(t.position.x - Camera.main.transform.position.x) < 5.5f;
+
+        static void TapAt(Play play, Transform t) => play.Host.Tap(Camera.main.WorldToScreenPoint(t.position));
+
+        /// <summary>Finds one of the items, the first that the forest brings into view: a mushroom is tapped where it grows; a berry's
+        /// bush is shaken first and the fallen berry tapped. Returns the item found.</summary>
+        static string Find(Play play, params string[] items)
+        {
+            var all = new System.Collections.Generic.List<ForestFindItem>();
+            while (true)
+            {
+                all = Object.FindObjectsOfType<ForestFindItem>().Where(i => items.Contains(i.name) && InView(i.transform)).ToList();
+                if (all.Count > 0) break;
+                play.Host.Wait(0.5f);
+            }
+            var item = all[0].name;
+            all = all.Where(i => i.name == item).ToList();
+            var mushroom = all.FirstOrDefault(i => i.GetComponent<BoxCollider2D>() != null);
+            if (mushroom != null)
+                TapAt(play, mushroom.transform);
+            else
+            {
+                TapAt(play, all.First(i => i.transform.parent != null).transform.parent);
+                play.Host.Wait(1f);
+                TapAt(play, all.First(i => i.transform.parent == null && i.GetComponent<CircleCollider2D>().enabled).transform);
+            }
+            play.Host.Wait(2.5f);
+            return item;
+        }
+
+        [Fact]
+        public void FindingTheSevenWantedMushroomsAndBerriesEndsWithThreeStarsAndACoinEach()
+        {
+            var play = new Play("ForestFind");
+            play.Host.Wait(12f);
+            var wanted = Wanted();
+            Assert.Equal(7, wanted.Length);
+            var left = wanted.ToList();
+            while (left.Count > 0)
+                left.Remove(Find(play, left.ToArray()));
+            Assert.All(wanted, item => Assert.True(GameHost.Find(item.ToLower() + "logo/check").activeSelf));
+            play.Host.Wait(8f);
+            Assert.Equal(7, CoinsController.GetCoins());
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_FOREST).IsGameTypeFinished(GameType.GAME_FINDER));
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AnUnwantedMushroomIsAnsweredTheOwlHootsAndTheRoundEndsWhenTimeRunsOut()
+        {
+            var play = new Play("ForestFind");
+            play.Host.Wait(12f);
+            var wanted = Wanted();
+            var other = Object.FindObjectsOfType<ForestFindItem>()
+                .First(i => i.GetComponent<BoxCollider2D>() != null && i.name.StartsWith("FOREST") && !wanted.Contains(i.name) && InView(i.transform));
+            play.NewLines();
+            TapAt(play, other.transform);
+            Assert.Contains(play.NewLines(), l => l == "speech: hp-47" || l == "speech: hp-48" || l == "speech: hp-49");
+            Assert.True(other.gameObject.activeSelf);
+
+            play.Host.Tap("owl");
+            Assert.Contains("sound: owl", play.NewLines());
+            Assert.Equal("touched_owl", Play.Find<Animator>("owl").CurrentStateName);
+
+            Find(play, wanted[0]);
+            play.Host.Wait(60f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.Equal(1, CoinsController.GetCoins());
+        }
+    }
+}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using OBTAVEL_Prototype;
 using UnityEngine;
-using UnityStandardAssets.Utility;
 using Random = UnityEngine.Random;
 
 public class Bush : MonoBehaviour

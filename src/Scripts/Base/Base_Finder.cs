@@ -3,7 +3,6 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 using System.Linq;
-using ItemFinderFSMSystem;
 using UnityEngine.SceneManagement;
 
 public class BaseFinder : BaseSceneController

@@ -4,11 +4,9 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System.Linq;
 using Extensions;
-using GameData;
 using System;
 using UnityEngine.SceneManagement;
 using GoogleMobileAds.Api;
-using AD;
 
 public class MainForestFinder : BaseFinderController {
 

@@ -218,8 +218,31 @@ public static class CustomExtensions
     }
 }
 
+/// <summary>Where the screen's edges are in the world, seen by the main camera.</summary>
+public static class GetScreen
+{
+    public static float left
+    {
+        get { return Camera.main.ScreenToWorldPoint(Vector3.zero).x; }
+    }
+}
+
 public static class ListExtensions
 {
+    /// <summary>Shuffles the list in place and answers it.</summary>
+    public static List<T> Shuffle<T>(this List<T> list)
+    {
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = Random.Range(0, i + 1);
+            T swap = list[i];
+            list[i] = list[j];
+            list[j] = swap;
+        }
+
+        return list;
+    }
+
     /// <summary>Takes the last element out of the list and answers it; default when the list is empty.</summary>
     public static T GetLastAndRemove<T>(this List<T> list)
     {
