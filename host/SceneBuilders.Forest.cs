@@ -261,8 +261,8 @@ namespace Host
             Set(controller, "_customers", customers.transform);
         }
 
-        /// <summary>A forest segment: its background, a bush for each of the eight berry types, ten empty mushroom spots (a second, box
-        /// collider makes a mushroom tappable, as its circle is off), and an owl on the first.</summary>
+        /// <summary>A forest segment: its background, a bush for each of the eight berry types, ten empty mushroom
+        /// spots, and an owl on the first.</summary>
         static GameObject ForestPartObject(string name, NewForestFindController controller, List<ForestFindItem> allItems, float x, bool owl)
         {
             var part = Obj(name, null, x, 0);
@@ -302,7 +302,6 @@ namespace Host
                 var spot = Obj("empty", part.transform, -6.5f + 1.45f * m, m % 2 == 0 ? -1.2f : -0.2f);
                 spot.AddComponent<SpriteRenderer>().sortingOrder = 5;
                 spot.AddComponent<CircleCollider2D>().radius = 0.3f;
-                Box(spot, 0.5f, 0.5f);
                 var item = spot.AddComponent<ForestFindItem>();
                 Set(item, "_mainController", controller);
                 allItems.Add(item);

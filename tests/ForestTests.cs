@@ -111,6 +111,8 @@ namespace Tests
 
         static bool InView(Transform t) => Mathf.Abs(t.position.x - Camera.main.transform.position.x) < 5.5f;
 
+        static bool IsMushroom(ForestFindItem item) => item.transform.parent != null && item.transform.parent.GetComponent<NewForestPart>() != null;
+
         static void TapAt(Play play, Transform t) => play.Host.Tap(Camera.main.WorldToScreenPoint(t.position));
 
         /// <summary>Finds one of the items, the first that the forest brings into view: a mushroom is tapped where it grows; a berry's
@@ -126,7 +128,7 @@ namespace Tests
             }
             var item = all[0].name;
             all = all.Where(i => i.name == item).ToList();
-            var mushroom = all.FirstOrDefault(i => i.GetComponent<BoxCollider2D>() != null);
+            var mushroom = all.FirstOrDefault(IsMushroom);
             if (mushroom != null)
                 TapAt(play, mushroom.transform);
             else
@@ -164,7 +166,7 @@ namespace Tests
             play.Host.Wait(12f);
             var wanted = Wanted();
             var other = Object.FindObjectsOfType<ForestFindItem>()
-                .First(i => i.GetComponent<BoxCollider2D>() != null && i.name.StartsWith("FOREST") && !wanted.Contains(i.name) && InView(i.transform));
+                .First(i => IsMushroom(i) && i.name.StartsWith("FOREST") && !wanted.Contains(i.name) && InView(i.transform));
             play.NewLines();
             TapAt(play, other.transform);
             Assert.Contains(play.NewLines(), l => l == "speech: hp-47" || l == "speech: hp-48" || l == "speech: hp-49");

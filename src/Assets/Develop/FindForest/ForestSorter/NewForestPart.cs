@@ -53,7 +53,7 @@ public class NewForestPart : MonoBehaviour
 
                 if(point.name.Contains("empty"))
                 {
-                    point.GetComponent<ForestFindItem>().InitTypeItem(_mainController.GetMushroomTypes()[j]);
+                    point.GetComponent<ForestFindItem>().InitTypeItem(_mainController.GetMushroomTypes()[j], true);
                     count++;
                 }
                 else
