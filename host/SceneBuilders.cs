@@ -27,6 +27,7 @@ namespace Host
             { "ForestFeeding", ForestFeeding },
             { "ForestSorter", ForestSorter },
             { "ForestFind", ForestFind },
+            { "CafeFind", CafeFind },
         };
 
         public static bool Build(string scene)

@@ -170,7 +170,7 @@ namespace Tests
         [Fact]
         public void CoinsLeftOnTheTableAreCollectedByThemselvesAndAt2PlusTheyFlyStraightToTheWallet()
         {
-            var play = new Play("CafeFind");
+            var play = new Play("ForestFeeding"); // its timer has not started in these seconds: coins on the table are taken by themselves only when no time is left
             Build.Camera();
             var wallet = MoneyController.Instance;
             wallet.SetActiveState(true);

@@ -44,7 +44,7 @@ namespace VelbeLia.Tutorials
             }
         }
 
-        public IEnumerator ScaleTargetObject(GameObject targetObject, float targetScale, float startScale, float timeScale)
+        public IEnumerator ScaleTargetObject(GameObject targetObject, float targetScale, float startScale, float timeScale = 0.6f)
         {
             var currScale = targetScale;
             while (isScalingAvalible)

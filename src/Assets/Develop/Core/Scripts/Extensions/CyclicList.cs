@@ -31,6 +31,7 @@ namespace Extensions
     {
         private readonly int _min;
         private readonly int _max;
+        private int _last = int.MinValue;
 
         public RangeI(int min, int max)
         {
@@ -38,9 +39,18 @@ namespace Extensions
             _max = max;
         }
 
+        /// <summary>A value never the same as the one drawn just before, while the range holds another: a client's cloud draws
+        /// its two things one after the other.</summary>
         public int GetRandom()
         {
-            return UnityEngine.Random.Range(_min, _max);
+            int value;
+            do
+            {
+                value = UnityEngine.Random.Range(_min, _max);
+            } while (value == _last && _max - _min > 1);
+
+            _last = value;
+            return value;
         }
     }
 }
