@@ -28,6 +28,7 @@ namespace Host
             { "ForestSorter", ForestSorter },
             { "ForestFind", ForestFind },
             { "CafeFind", CafeFind },
+            { "CafeFeeding", CafeFeeding },
         };
 
         public static bool Build(string scene)

@@ -70,3 +70,69 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class CafeFeedingTests
+    {
+        /// <summary>The picked client's order, as its cloud shows it: a dessert and a coffee.</summary>
+        static string Ordered(string kind) => GameHost.Find(kind + "_container").transform.Cast<Transform>().Single(i => i.gameObject.activeSelf).name;
+
+        /// <summary>Chooses a product from its machine's menu and, once it is out, puts it on the salver.</summary>
+        static void Serve(Play play, string product)
+        {
+            var kind = product.Split('_')[0];
+            play.Host.Tap(kind + "_menu_list/" + product);
+            play.Host.Wait(kind == "coffee" ? 3f : 2f);
+            play.Host.Tap("available_orders/" + product);
+            play.Host.Wait(2f);
+        }
+
+        static void PickClient(Play play)
+        {
+            play.Host.Wait(2f);
+            play.Host.Tap("clients_pool/" + GameHost.Find("clients_pool").transform.Cast<Transform>().First(c => c.gameObject.activeSelf).name + "/character");
+            play.Host.Wait(12f);
+        }
+
+        [Fact]
+        public void ThreePickedClientsGetTheOrderedDessertAndCoffeeEachPayTwoCoinsForEachAndTheRoundEndsWithStars()
+        {
+            var play = new Play("CafeFeeding");
+            for (int client = 1; client <= 3; client++)
+            {
+                PickClient(play);
+                Serve(play, Ordered("dessert"));
+                Serve(play, Ordered("coffee"));
+                play.Host.Wait(12f);
+                Assert.Equal(4 * client, CoinsController.GetCoins());
+            }
+            play.Host.Wait(10f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AClientGivenTwoWrongThingsThrowsTheSecondAwayPaysOnlyForTheFirstAndTheRoundEndsAtThePopUp()
+        {
+            var play = new Play("CafeFeeding");
+            PickClient(play);
+            string Other(string kind) => kind + "_" + (Ordered(kind) == kind + "_1" ? 2 : 1);
+            var dessert = Other("dessert");
+            var coffee = Other("coffee");
+            Serve(play, dessert);
+            Serve(play, coffee);
+            play.NewLines();
+            play.Host.Wait(15f);
+            var lines = play.NewLines();
+            Assert.Contains("sound: hp-26", lines);
+            Assert.Equal(coffee, Play.Find<SpriteRenderer>("trash/thrown").sprite.name);
+            Assert.Equal(1, CoinsController.GetCoins());
+
+            play.Host.Wait(200f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CAFE).IsGameTypeFinished(GameType.GAME_FEEDER));
+            Assert.Equal(0, play.Exceptions);
+        }
+    }
+}

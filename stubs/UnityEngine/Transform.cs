@@ -122,7 +122,10 @@ namespace UnityEngine
             foreach (var c in _children.ToList())
                 foreach (var d in c.SelfAndDescendants()) yield return d;
         }
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        /// <summary>The first component of the type on this object (searched whether active or not) or on an active descendant.</summary>
+        public T GetComponentInChildren<T>(bool includeInactive = false) =>
+            SelfAndDescendants().Where(t => t == this || includeInactive || t.gameObject.activeInHierarchy)
+                .SelectMany(t => t.gameObject._components).Where(c => !c._destroyed).OfType<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             SelfAndDescendants().Where(t => includeInactive || t.gameObject.activeInHierarchy)
                 .SelectMany(t => t.gameObject._components).Where(c => !c._destroyed).OfType<T>().ToArray();

@@ -1,6 +1,9 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace Extensions
 {
@@ -78,6 +81,25 @@ namespace Extensions
         {
             List<Transform> none = null;
             root.ChangeOrderRecursively(delta, ref none);
+        }
+
+        /// <summary>Throws the transform in an arc to the target within a fixed time, its top height above the middle of the way and
+        /// shifted sideways by height.x; then calls back. Local moves it in its parent's space.</summary>
+        public static IEnumerator ProjectileMotion(this Transform transform, Vector3 target, Vector2 height, bool local, Action onComplete)
+        {
+            const float duration = 0.6f;
+            Vector3 start = local ? transform.localPosition : transform.position;
+            Vector3 top = (start + target) / 2f + (Vector3)height * 2f;
+            for (float t = 0f; t < 1f; t += Time.deltaTime / duration)
+            {
+                Vector3 point = (1 - t) * (1 - t) * start + 2 * (1 - t) * t * top + t * t * target;
+                if (local) transform.localPosition = point; else transform.position = point;
+                yield return null;
+            }
+
+            if (local) transform.localPosition = target; else transform.position = target;
+            if (onComplete != null)
+                onComplete();
         }
 
         /// <summary>Fades every sprite of the hierarchy to alpha; a zero duration sets it at once.</summary>
