@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using VelbeLia.Objects;
 using VelbeLia.Spawners;
@@ -241,6 +242,195 @@ namespace Host
             var spawner = pool.AddComponent<FeedingClientsSpawner>();
             Set(spawner, "_trash", trash);
             Set(spawner, "_chairs", chairList);
+        }
+    }
+}
+
+namespace Host
+{
+    public static partial class SceneBuilders
+    {
+        /// <summary>The four pizzas the cafe cooks, each with its ingredient groups and how many icons each group has on the recipe card.</summary>
+        static readonly (string pizza, (string group, int icons)[] groups)[] CafePizzas =
+        {
+            ("pizza_margarita", new[] { ("tomato", 3), ("cheese", 2) }),
+            ("pizza_pepperoni", new[] { ("sausage", 3), ("cheese", 2) }),
+            ("pizza_mushroom", new[] { ("mushroom", 3), ("olive", 2) }),
+            ("pizza_hawaii", new[] { ("pineapple", 2), ("ham", 3) }),
+        };
+        static readonly string[] CafeIngredients = { "tomato", "cheese", "sausage", "mushroom", "olive", "pineapple", "ham" };
+
+        /// <summary>Plays states by name for their length, then goes back to idle.</summary>
+        static RuntimeAnimatorController Clips(float length, params string[] states)
+        {
+            var controller = new RuntimeAnimatorController().State("idle", 1f, loop: true);
+            foreach (var state in states) controller.State(state, length, next: "idle");
+            return controller;
+        }
+
+        /// <summary>Cafe sorter: the counter where clients order pizza, the hippo cook, the stove and the pizza box.</summary>
+        static void CafeSorter()
+        {
+            Camera();
+            CafeTutorials();
+            // Made first, so it starts before the spawner (as the scripts' execution order had it).
+            Obj("CafeSorterController").AddComponent<VelbeLia.Controllers.CafeSorterController>();
+            var root = Obj("cafe_sorter").transform;
+            Sprite(Obj("background", root), "cafe_sorter_background", 18f, 10f, "Background");
+            var pizzas = Obj("pizza_container", root, 0, -20f);
+            foreach (var (pizza, _) in CafePizzas) Sprite(Obj(pizza, pizzas.transform), pizza, 2f, 2f);
+            Obj("rack", root);
+            Obj("serviced_client", root);
+
+            var stove = Obj("stove_anim", Obj("stove", root, -5f, 0.5f).transform);
+            Sprite(stove, "stove", 2.5f, 2f, order: 2);
+            Animator(stove, Clips(1f, "stove_open", "stove_close").State("cocking_pizza", 2f, next: "idle"));
+            Obj("steam", stove.transform).AddComponent<ParticleSystem>();
+            for (int i = 1; i <= 3; i++) Obj("stove_part_" + i, stove.transform);
+            Sprite(Obj("pizza", stove.transform), "stove_pizza", 1.2f, 1.2f, order: 3);
+
+            var pack = Obj("pissa_pack", root, -2f, -2.6f);
+            Box(pack, 1.6f, 1.6f).enabled = false;
+            var packAnim = Obj("pissa anim", pack.transform);
+            Sprite(packAnim, "pizza_box", 1.6f, 1.6f, order: 5);
+            Animator(packAnim, Clips(0.5f, "open_pack", "close_pack"));
+            Sprite(Obj("pizza", Obj("pisssa_1", packAnim.transform).transform), "box_pizza", 1.2f, 1.2f, order: 6);
+
+            var cook = Obj("char_hippo_cook", root, -3.5f, -0.5f);
+            Sprite(cook, "char_hippo_cook", 1.6f, 2.8f, "Characters", 10);
+            Animator(cook, Clips(0.8f, "get_pizza_on_shovel", "walk_with_shovel_pizza", "cook_with_pizza_idle", "pizza_to_oven", "pizza_from_oven",
+                "pizza_to_pack", "walk_with_shovel", "hide_shovel").State("Char_idle", 1f, loop: true));
+            var shovel = Obj("lopata", Obj("Ruka_2", Obj("Telo", cook.transform).transform, 0.6f, 0).transform);
+            Sprite(Obj("Pizza", shovel.transform), "shovel_pizza", 1f, 1f, "Characters", 12).enabled = false;
+            Obj("steam", shovel.transform).AddComponent<ParticleSystem>();
+            var cooker = cook.AddComponent<CookerController>();
+            Set(cooker, "pizzaInStove", stove.transform.Find("pizza").gameObject);
+            Set(cooker, "pizzaInPack", packAnim.transform.Find("pisssa_1").gameObject);
+
+            var doors = Obj("spawn_points", root).transform;
+            var spawnPoints = new List<Transform> { Obj("spawn_pos_left", doors, -11f, -1.8f).transform, Obj("spawn_pos_right", doors, 11f, -1.8f).transform };
+            var pool = Obj("clients_pool", root);
+            foreach (var name in new[] { "char_dog_mom", "char_raccoon_dad", "char_cat_mom", "char_bear_dad" })
+            {
+                var client = Obj(name, pool.transform, -11f, -1.8f);
+                var character = Obj("character", client.transform);
+                Sprite(character, name, 1.4f, 2.6f, "Characters", 10);
+                Animator(character, new RuntimeAnimatorController().State("idle", 1f, loop: true).State("walk", 1f, loop: true)
+                    .State("talk", 1f, next: "idle").State("joy", 1.2f, next: "idle")
+                    .On("Char_walk", "walk").On("Char_idle", "idle").On("Char_idle_talk", "talk").On("Char_walk_out", "walk"));
+                var inHand = Obj("pizza", Obj("Ruka_2", Obj("Telo", character.transform).transform, 0.5f, 0).transform);
+                Sprite(inHand, "hand_pizza", 0.8f, 0.8f, "Characters", 12);
+                inHand.SetActive(false);
+                var wishes = Obj("pizza_container", CafeCloud(client.transform, 1.2f, 2f));
+                foreach (var (pizza, _) in CafePizzas)
+                {
+                    var icon = Obj(pizza, wishes.transform);
+                    Sprite(icon, "icon_" + pizza, 0.9f, 0.9f, "Characters", 21);
+                    icon.SetActive(false);
+                }
+                client.AddComponent<AnimalCafeSorterBehavior>();
+                client.SetActive(false);
+            }
+            Set(pool.AddComponent<CafeSorterSpawner>(), "_spawnPoints", spawnPoints);
+        }
+
+        /// <summary>Cafe cooking: the board where the dough is rolled and the sauce rubbed on, the recipe cards, the dough and the ingredient boxes.</summary>
+        static void CafeCooking()
+        {
+            Camera();
+            CafeTutorials();
+            var controller = Obj("CookingPizzaController").AddComponent<VelbeLia.Controllers.CookingPizzaController>();
+            var root = Obj("\u0441ooking_pizza").transform;
+            Sprite(Obj("background", root), "cafe_kitchen_background", 18f, 10f, "Background");
+            Sprite(Obj("table_surface", root, 1.3f, 1f), "table_surface", 6f, 6f, order: 0);
+            var roll = Obj("roll_dough", root, 1.3f, 1f);
+            Sprite(roll, "roll_dough", 10f, 10f, order: 2);
+            Box(roll, 10f, 10f).enabled = false;
+            roll.transform.localScale = Vector3.zero;
+            roll.SetActive(false);
+            var pin = Obj("rolling_pin", root, 1.32f, -0.7f);
+            Sprite(pin, "rolling_pin", 4f, 0.6f, order: 4);
+            pin.SetActive(false);
+
+            var pizzas = Obj("pizza_container", root, 1.3f, 1f);
+            var menus = Obj("menu_list", root);
+            var products = Obj("product_containers", Obj("containers", root).transform);
+            foreach (var (pizza, groups) in CafePizzas)
+            {
+                var pizzaObject = Obj(pizza, pizzas.transform);
+                Sprite(pizzaObject, pizza + "_base", 5f, 5f, order: 1);
+                var pieces = Obj("ingridients", pizzaObject.transform);
+                foreach (var (group, icons) in groups)
+                {
+                    var groupObject = Obj(group, pieces.transform);
+                    for (int k = 0; k <= icons; k++)
+                    {
+                        var piece = Obj(group + "_piece_" + k, groupObject.transform, -1.5f + 0.75f * k, group == groups[0].group ? 0.8f : -0.8f);
+                        Sprite(piece, group + "_piece", 0.6f, 0.6f, order: 5);
+                        piece.SetActive(false);
+                    }
+                }
+                var parsley = Obj("parsley", pizzaObject.transform);
+                Sprite(Obj("leaf", parsley.transform), "parsley", 0.4f, 0.4f, order: 6);
+                parsley.transform.GetChild(0).gameObject.SetActive(false);
+                pizzaObject.SetActive(false);
+
+                var card = Obj("menu_" + pizza, menus.transform, -11.55f, 0.95f);
+                Sprite(card, "recipe_card", 3f, 5f, order: 8);
+                var cardIcons = Obj("ingredients", card.transform);
+                var names = Obj("ingridient_name", card.transform);
+                var substrates = Obj("substrates", card.transform);
+                for (int g = 0; g < groups.Length; g++)
+                {
+                    var (group, icons) = groups[g];
+                    var row = Obj(group, cardIcons.transform, 0.4f, 1.2f - 1.5f * g);
+                    for (int k = 1; k <= icons; k++) Sprite(Obj(group + "_" + k, row.transform, -0.6f + 0.5f * k, 0), "card_" + group, 0.4f, 0.4f, order: 10);
+                    Sprite(Obj(group, names.transform, -0.9f, 1.2f - 1.5f * g), "name_" + group, 1f, 0.4f, order: 10);
+                    Sprite(Obj(group, substrates.transform, 0, 1.2f - 1.5f * g), "substrate", 2.6f, 0.8f, order: 9);
+                }
+                Sprite(Obj("back_light", card.transform, 0, 1.2f), "back_light", 2.8f, 1f, order: 9).transform.localScale = Vector3.zero;
+                card.SetActive(false);
+
+                var boxes = Obj(pizza, products.transform);
+                var order = groups.Select(g => g.group).Concat(CafeIngredients.Where(i => groups.All(g => g.group != i))).ToList();
+                for (int i = 0; i < order.Count; i++)
+                {
+                    var box = Obj(order[i], boxes.transform, -0.9f + 1.2f * i, -3.9f);
+                    box.transform.localScale = Vector3.one * 0.47f;
+                    Sprite(box, "box_" + order[i], 2f, 2f, order: 3);
+                    Box(box, 2f, 2f).enabled = false;
+                }
+                boxes.SetActive(false);
+            }
+            var dough = Obj("dough", products.transform.parent);
+            for (int d = 0; d < 3; d++)
+            {
+                var piece = Obj("dough_" + d, dough.transform, -6.5f + 1.1f * d, -3.6f);
+                piece.transform.localScale = Vector3.one * 0.61f;
+                Sprite(piece, "dough", 1.6f, 1.6f, order: 3);
+                Box(piece, 1.6f, 1.6f);
+            }
+            var copies = Obj("ingredients", root);
+            foreach (var ingredient in CafeIngredients)
+            {
+                var copy = Obj(ingredient, copies.transform);
+                Sprite(copy, "box_" + ingredient, 0.9f, 0.9f, order: 10);
+                copy.SetActive(false);
+            }
+
+            var sauce = Obj("sauce", root, 1.3f, 1f);
+            Sprite(sauce, "sauce", 5f, 5f, order: 3);
+            var rubArea = Obj("sauce_area", root, 1.3f, 1f);
+            Box(rubArea, 5f, 5f);
+            var maskCameraObject = Obj("MaskCamera");
+            maskCameraObject.AddComponent<UnityEngine.Camera>().targetTexture = new RenderTexture(100, 75, 0);
+            var mask = maskCameraObject.AddComponent<MaskCamera>();
+            mask._dust = sauce;
+            mask._eraserMaterial = new Material(Shader.Find("eraser")) { mainTexture = new Texture2D(100, 100) };
+            mask._backgroundCollider = rubArea.GetComponent<Collider2D>();
+
+            Set(controller, "_rollDough", new List<Transform> { Obj("roll_from", root, 0.3f, 1f).transform, Obj("roll_to", root, 2.3f, 1f).transform });
+            Set(controller, "_useSouse", new List<Transform> { Obj("sauce_from", root, 0.3f, 1.5f).transform, Obj("sauce_to", root, 2.3f, 0.5f).transform });
         }
     }
 }

@@ -29,6 +29,8 @@ namespace Host
             { "ForestFind", ForestFind },
             { "CafeFind", CafeFind },
             { "CafeFeeding", CafeFeeding },
+            { "CafeSorter", CafeSorter },
+            { "CafeCooking", CafeCooking },
         };
 
         public static bool Build(string scene)

@@ -136,3 +136,83 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class CafeSorterTests
+    {
+        static Vector2 At(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
+
+        /// <summary>Makes the ordered pizza's base in the kitchen: the dough to the board, rolled out, and the sauce rubbed on; the recipe card then comes.</summary>
+        static void MakeBase(Play play)
+        {
+            play.Host.Tap("dough/dough_0");
+            play.Host.Wait(1.5f);
+            for (int swipe = 0; swipe < 20 && GameHost.Find("\u0441ooking_pizza").transform.Find("roll_dough").gameObject.activeSelf; swipe++)
+                play.Host.Drag(At(1.3f, 1f), At(9.3f, 1f + swipe % 2));
+            play.Host.Wait(2.5f);
+            foreach (var y in new[] { 0.2f, 1f, 1.8f })
+                play.Host.Drag(At(-0.9f, y), At(3.5f, y));
+            play.Host.Wait(6f);
+        }
+
+        static Transform[] CardGroups() => GameHost.Find("menu_" + VelbeLia.Settings.CafeSettings.pizzaName + "/ingredients").transform.Cast<Transform>().ToArray();
+
+        /// <summary>Cooks the ordered pizza: its base, then the ingredients the card asks for.</summary>
+        static void Cook(Play play)
+        {
+            MakeBase(play);
+            foreach (var group in CardGroups())
+                for (int icon = 0; icon < group.childCount; icon++)
+                {
+                    play.Host.Tap("product_containers/" + VelbeLia.Settings.CafeSettings.pizzaName + "/" + group.name);
+                    play.Host.Wait(1f);
+                }
+            play.Host.Wait(3f);
+        }
+
+        [Fact]
+        public void TheKitchenGoesOnWithTheCafesTimeAndRefusesAWrongIngredientWithAVoice()
+        {
+            var play = new Play("CafeSorter");
+            play.Host.Wait(8f);
+            Assert.InRange(TimeController.Instance.LeftTime, 175f, 186f);
+            MakeBase(play);
+            var pizza = VelbeLia.Settings.CafeSettings.pizzaName;
+            var group = CardGroups()[0].name;
+            var pieces = GameHost.Find("pizza_container/" + pizza + "/ingridients/" + group).transform;
+            var wrong = GameHost.Find("product_containers/" + pizza).transform.Cast<Transform>().Select(b => b.name).First(b => CardGroups().All(g => g.name != b));
+            play.NewLines();
+            play.Host.Tap("product_containers/" + pizza + "/" + wrong);
+            play.Host.Wait(1f);
+            Assert.Contains("sound: hp-72", play.NewLines());
+            Assert.DoesNotContain(pieces.Cast<Transform>(), p => p.gameObject.activeSelf);
+
+            play.Host.Tap("product_containers/" + pizza + "/" + group);
+            play.Host.Wait(1f);
+            Assert.Single(pieces.Cast<Transform>(), p => p.gameObject.activeSelf);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void ThreeClientsOrderPizzasCookedInTheKitchenBakedAndBroughtToThemPayAndTheRoundEndsWithThreeStars()
+        {
+            var play = new Play("CafeSorter");
+            play.Host.Wait(8f);
+            for (int client = 1; client <= 3; client++)
+            {
+                Assert.Equal("CafeCooking", play.Scene);
+                Cook(play);
+                Assert.Equal("CafeSorter", play.Scene);
+                play.Host.Wait(14f);
+                play.Host.Tap("pissa_pack");
+                play.Host.Wait(3f);
+                Assert.Equal(2 * client, CoinsController.GetCoins());
+                play.Host.Wait(7f);
+            }
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CAFE).IsGameTypeFinished(GameType.GAME_SORTER));
+            Assert.Equal(0, play.Exceptions);
+        }
+    }
+}

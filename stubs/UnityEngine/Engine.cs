@@ -295,8 +295,11 @@ namespace UnityEngine
             foreach (var l in due) { _later.Remove(l); try { l.action(); } catch (Exception e) { ReportException(e); } }
             foreach (var cam in Objects.ToList().SelectMany(g => g._components.OfType<Camera>().ToList()))
                 if (cam.isActiveAndEnabled)
+                {
+                    RenderTexture.active = cam.targetTexture; // a camera renders into its target (the screen when it has none)
                     foreach (var b in cam.gameObject._components.OfType<MonoBehaviour>().ToList())
                         if (Runs(b)) Send(b, "OnPostRender");
+                }
             foreach (var o in _pendingDestroy.ToList()) Destroy(o, true);
             _pendingDestroy.Clear();
             Input.EndFrame();

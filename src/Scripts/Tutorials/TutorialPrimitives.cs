@@ -100,3 +100,20 @@ public class DragNDrop : TutorialPrimitiveBase
             .AppendInterval(0.3f);
     }
 }
+
+namespace VelbeLia.Tutorials
+{
+    /// <summary>The cafe kitchen's finger drag: through the places of some objects, or from one point to another.</summary>
+    public class Drag : global::Drag
+    {
+        private const float DURATION = 1.2f;
+
+        public Drag(Transform[] points) : base(System.Array.ConvertAll(points, point => point.position), DURATION)
+        {
+        }
+
+        public Drag(Vector2 from, Vector2 to) : base(new Vector3[] { from, to }, DURATION)
+        {
+        }
+    }
+}

@@ -96,7 +96,7 @@ namespace VelbeLia.Controllers
         {
             startCleaning = false;
 
-            if (AgeController.IsAge(VelbeLia.Settings.Age.AGE_TWO_PLUS))
+            if (AgeController.IsAge(Age.AGE_TWO_PLUS))
             {
                 _swipeOff = true;
             }
