@@ -49,16 +49,8 @@ namespace Host
             panel.gameObject.AddComponent<Image>().sprite = Blank("objects_panel");
             for (int t = 0; t < BeachItems.Length; t++)
             {
-                var logo = UI("beach_" + BeachItems[t] + "_logo", panel, 0, 0, 100, 100);
-                logo.localPosition = new Vector3(55 + 110 * t, -60);
-                logo.gameObject.AddComponent<Image>().sprite = Blank("beach_" + BeachItems[t] + "_logo");
-                var count = UI("count", logo, 0, 0, 40, 40);
-                count.localPosition = new Vector3(35, -35);
-                count.gameObject.AddComponent<Text>().text = "1";
-                var check = UI("check", logo, 0, 0, 60, 60);
-                check.localPosition = Vector3.zero;
-                check.gameObject.AddComponent<Image>().sprite = Blank("galochka");
-                check.gameObject.SetActive(false);
+                var name = "beach_" + BeachItems[t] + "_logo";
+                var logo = FindLogo(panel, name, name, new Vector3(55 + 110 * t, -60), true);
                 Set(controller, "_" + BeachItems[t] + "Logo", logo);
             }
             OnCamera(canvas);

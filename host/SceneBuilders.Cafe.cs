@@ -27,6 +27,16 @@ namespace Host
             return Obj("staff_\u0441ontainer", cloudBase.transform).transform;
         }
 
+        /// <summary>A client's patience bar above it: a frame, a back when asked for, and the progress line, last.</summary>
+        static GameObject PatienceBar(Transform client, float y, bool withBack)
+        {
+            var patience = Obj("patience_bar", client, 0, y);
+            Sprite(Obj("frame", patience.transform), "patience_frame", 2f, 0.3f, "Characters", 22);
+            if (withBack) Sprite(Obj("back", patience.transform), "patience_back", 2f, 0.25f, "Characters", 22);
+            Sprite(Obj("progress", patience.transform), "patience_progress", 2f, 0.25f, "Characters", 23);
+            return patience;
+        }
+
         /// <summary>Cafe find: the door at the left, the table of lost things at the right, the clients who come for two things each.</summary>
         static void CafeFind()
         {
@@ -74,10 +84,7 @@ namespace Host
                     .On("Char_walk_out", "walk").On("Char_find_idle", "find_idle").On("Char_joy", "joy").On("Char_sad", "sad"));
                 Sprite(Obj("given_thing", Obj("Ruka_2", Obj("Telo", character.transform).transform, 0.6f, 0).transform), "given_thing", 0.9f, 0.9f, "Characters", 12).sprite = null;
                 Obj("lost_things", CafeCloud(client.transform, 1.4f, 2.2f));
-                var patience = Obj("patience_bar", client.transform);
-                Sprite(Obj("frame", patience.transform), "patience_frame", 2f, 0.3f, "Characters", 22);
-                Sprite(Obj("progress", patience.transform), "patience_progress", 2f, 0.25f, "Characters", 23);
-                patience.transform.localScale = Vector3.zero;
+                PatienceBar(client.transform, 0f, false).transform.localScale = Vector3.zero;
                 client.AddComponent<AnimalCafeFindBehavior>();
                 client.SetActive(false);
             }
@@ -230,11 +237,7 @@ namespace Host
                         icon.SetActive(false);
                     }
                 }
-                var patience = Obj("patience_bar", client.transform, 0, 1.1f);
-                Sprite(Obj("frame", patience.transform), "patience_frame", 2f, 0.3f, "Characters", 22);
-                Sprite(Obj("back", patience.transform), "patience_back", 2f, 0.25f, "Characters", 22);
-                Sprite(Obj("progress", patience.transform), "patience_progress", 2f, 0.25f, "Characters", 23);
-                patience.transform.localScale = Vector3.zero;
+                PatienceBar(client.transform, 1.1f, true).transform.localScale = Vector3.zero;
                 Obj("coin_pos", client.transform, 0, -0.5f);
                 client.AddComponent<AnimalFeedingBehavior>();
                 client.SetActive(false);

@@ -56,14 +56,8 @@ namespace Host
             panel.gameObject.AddComponent<Image>().sprite = Blank("objects_panel");
             for (int t = 0; t < FairItems.Length; t++)
             {
-                var logo = UI("fair_" + FairItems[t].ToLower() + "_logo", panel, 0, 0, 100, 100);
-                logo.localPosition = new Vector3(-55 - 110 * (FairItems.Length - 1 - t), -60);
-                logo.gameObject.AddComponent<Image>().sprite = Blank("fair_" + FairItems[t].ToLower() + "_logo");
-                UI("frame", logo, 0, 0, 100, 100).localPosition = Vector3.zero;
-                var check = UI("check", logo, 0, 0, 60, 60);
-                check.localPosition = Vector3.zero;
-                check.gameObject.AddComponent<Image>().sprite = Blank("galochka");
-                check.gameObject.SetActive(false);
+                var name = "fair_" + FairItems[t].ToLower() + "_logo";
+                var logo = FindLogo(panel, name, name, new Vector3(-55 - 110 * (FairItems.Length - 1 - t), -60), false);
                 Set(controller, "_" + FairItems[t] + "Logo", logo);
             }
             OnCamera(canvas);
@@ -151,9 +145,7 @@ namespace Host
                 var wishedLollipops = Obj("lollipop_container", staff.transform, 0.15f, 0);
                 foreach (var l in Lollipops) Sprite(Obj("icon_lollipop_" + l, wishedLollipops.transform), "icon_lollipop_" + l, 0.15f, 0.3f, "Characters", 21);
                 helper.SetActive(false);
-                var patience = Obj("patience_bar", client.transform, 0, 0.6f);
-                Sprite(Obj("frame", patience.transform), "patience_frame", 2f, 0.3f, "Characters", 22);
-                Sprite(Obj("progress", patience.transform), "patience_progress", 2f, 0.25f, "Characters", 23);
+                PatienceBar(client.transform, 0.6f, false);
                 client.AddComponent<FairFeedingClient>();
                 client.SetActive(false);
             }

@@ -348,17 +348,8 @@ namespace Host
             foreach (ItemsToFind type in System.Enum.GetValues(typeof(ItemsToFind)))
             {
                 if (!type.ToString().StartsWith("FOREST_")) continue;
-                var logo = UI(type.ToString().ToLower() + "logo", panel, 0, 0, 100, 100);
-                logo.localPosition = new Vector3(55 + 110 * (n++ % 7), -60);
-                logo.gameObject.AddComponent<UnityEngine.UI.Image>().sprite = Blank(type.ToString().ToLower() + "_logo");
-                var count = UI("count", logo, 0, 0, 40, 40);
-                count.localPosition = new Vector3(35, -35);
-                count.gameObject.AddComponent<UnityEngine.UI.Text>().text = "1";
-                var check = UI("check", logo, 0, 0, 60, 60);
-                check.localPosition = Vector3.zero;
-                check.gameObject.AddComponent<UnityEngine.UI.Image>().sprite = Blank("galochka");
-                check.gameObject.SetActive(false);
-                logo.gameObject.SetActive(false);
+                var name = type.ToString().ToLower();
+                FindLogo(panel, name + "logo", name + "_logo", new Vector3(55 + 110 * (n++ % 7), -60), true).gameObject.SetActive(false);
             }
             OnCamera(canvas);
 

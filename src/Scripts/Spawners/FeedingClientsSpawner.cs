@@ -24,7 +24,6 @@ namespace VelbeLia.Spawners
 
         private float _minPatienceValue = 0.0005f;
         private float _maxPatienceValue = 0.001f;
-        private Vector3 _startScale;
         private Tween _tweenCallback;
 
         public AnimalFeedingBehavior activeClient { get; private set; }
@@ -35,7 +34,6 @@ namespace VelbeLia.Spawners
             foreach (Transform client in transform)
             {
                 client.GetComponent<AnimalFeedingBehavior>().InitClient(_trash);
-                _startScale = client.localScale;
             }
 
             countServedClients = 3;
@@ -51,13 +49,14 @@ namespace VelbeLia.Spawners
         {
             var controller = ClientsFeedingController.Instance;
             activeClient = GetObjectFromPool() as AnimalFeedingBehavior;
+            var startScale = activeClient.transform.localScale;
             controller.SetActiveClient(activeClient);
 
             activeClient.OnConsumedProduct += controller.DisablesSelectedOrder;
             activeClient.OnReleseClient += (client, xScale, startPos) =>
             {
                 client.transform.SetParent(transform);
-                client.transform.localScale = new Vector3(xScale, _startScale.y, _startScale.z);
+                client.transform.localScale = new Vector3(xScale, startScale.y, startScale.z);
                 client.transform.position = startPos;
                 client.Release();
                 controller.ClearSalver(client);

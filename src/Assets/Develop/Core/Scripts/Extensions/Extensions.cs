@@ -184,8 +184,7 @@ namespace Extensions
         /// <summary>Moves every sprite of the hierarchy delta places in its sorting order.</summary>
         public static void ChangeOrder(this Transform root, int delta)
         {
-            foreach (var sprite in root.GetComponentsInChildren<SpriteRenderer>(true))
-                sprite.sortingOrder += delta;
+            root.ChangeOrderRecursively(delta);
         }
 
         /// <summary>The length in seconds of the animator's clip of that name; 0 when it has none.</summary>
