@@ -55,7 +55,9 @@ namespace Host
                     case "drag":
                         var rest = parts.Skip(1).ToList();
                         var from = Point(rest, out int used);
-                        Drag(from, Point(rest.Skip(used).ToList(), out _));
+                        rest = rest.Skip(used).ToList();
+                        var to = Point(rest, out used);
+                        Drag(from, to, rest.Count > used ? float.Parse(rest[used], CultureInfo.InvariantCulture) : 0f);
                         break;
                     case "wait": Wait(float.Parse(parts[1], CultureInfo.InvariantCulture)); break;
                     case "look": foreach (var l in Look()) Console.WriteLine(l); break;
@@ -132,13 +134,15 @@ namespace Host
 
         public void Tap(string name) => Tap(ScreenPointOf(name));
 
-        public void Drag(Vector2 from, Vector2 to)
+        /// <summary>Presses at from, moves to to over several frames (or over the given seconds, held all along), releases there.</summary>
+        public void Drag(Vector2 from, Vector2 to, float seconds = 0f)
         {
+            int frames = Math.Max(DragFrames, Mathf.CeilToInt(seconds / Engine.FrameStep - 1e-4f));
             Input.Press(from);
             Engine.Step();
-            for (int i = 1; i <= DragFrames; i++)
+            for (int i = 1; i <= frames; i++)
             {
-                Input.SetPointer(Vector2.Lerp(from, to, (float)i / DragFrames));
+                Input.SetPointer(Vector2.Lerp(from, to, (float)i / frames));
                 Engine.Step();
             }
             Input.Release(to);

@@ -940,7 +940,7 @@ public class CicrusSorterCookingController : BaseSceneController
                 CircusSorterIngridient ingridient;
                 if (touched.transform.parent != _ingridientsParent && touched.transform.parent != _sausages)
                     break;
-                if (!IsIngridient(touched.name, out ingridient) || !IsIngridientRequested(ingridient))
+                if (!IsIngridient(touched.name, out ingridient) || !IsIngridientRequested(ingridient) || !IsFoodType(touched.name, _order.foodType))
                 {
                     RefuseFoodPart(touched.transform);
                     break;

@@ -72,6 +72,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AFivePlusPlayerSpinsTheCandyAndTheCustomerAtTheBarWhenTheBellRingsIsServedBeforeThePopUp()
+        {
+            var play = new Play("CircusFeeding");
+            AgeController.SetAge(Age.AGE_FIVE_PLUS);
+            play.Host.Wait(12f);
+            play.Host.Tap("PopcornPackages/popcorn_package_" + Wished("corn"));
+            play.Host.Wait(4f);
+            play.Host.Tap("sugar_" + Wished("candy"));
+            play.Host.Wait(2.5f);
+            play.Host.Execute("drag CottonCandyDummy 2 -1 3");
+            TimeController.Instance.LeftTime = 0.05f;
+            play.Host.Wait(1f);
+            play.Host.Tap("Tray");
+            play.Host.Wait(8f);
+            Assert.DoesNotContain("speech: hp-27", play.Host.Output);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CIRCUS).IsGameTypeFinished(GameType.GAME_FEEDER));
+        }
+
+        [Fact]
         public void ACustomerLeavesDisappointedWhenPatienceRunsOutAndTheRoundEndsAtThePopUp()
         {
             var play = new Play("CircusFeeding");
@@ -114,11 +134,19 @@ namespace Tests
             play.Host.Tap($"bun_{food}_{colour}_top");
         }
 
+        /// <summary>The shown parts of an order display: three ingredients, one bun and one sauce.</summary>
+        static void AssertShowsOneOrder(string display) =>
+            Assert.Equal(new[] { "buns", "ingridients", "ingridients", "ingridients", "sauce" },
+                GameHost.Find(display).GetComponentsInChildren<SpriteRenderer>().Where(s => s.transform.parent.name != display)
+                    .Select(s => s.transform.parent.parent.name == "buns" ? "buns" : s.transform.parent.name).OrderBy(n => n));
+
         [Fact]
         public void ACustomerOrdersTheKitchenCooksItAndTheCustomerPaysForThePackedFood()
         {
             var play = new Play("CircusSorter");
-            play.Host.Wait(8f);
+            play.Host.Wait(4f);
+            AssertShowsOneOrder("FoodOrdered");
+            play.Host.Wait(4f);
             Assert.Equal("CircusCooking", play.Scene);
             Cook(play);
             play.Host.Wait(3f);
@@ -126,9 +154,11 @@ namespace Tests
             play.Host.Wait(1f);
             play.Host.Tap("Food");
             play.Host.Wait(1.5f);
+            AssertShowsOneOrder("Food");
             play.Host.Tap("Food");
             play.Host.Wait(4f);
             Assert.Equal(4, CoinsController.GetCoins());
+            AssertShowsOneOrder("FoodOrdered");
 
             TimeController.Instance.LeftTime = 0.05f;
             play.Host.Wait(6f);
@@ -159,6 +189,18 @@ namespace Tests
             play.NewLines();
             play.Host.Tap(outOfTurn == "sausage" ? "sausage_" + food : outOfTurn + "_hotdog_burger");
             Assert.Contains("speech: hp-47", play.NewLines());
+
+            play.Host.Wait(2f);
+            foreach (var ingridient in order.ingridients.Take(order.ingridients.Count - 1))
+            {
+                play.Host.Tap(Suffix(ingridient) + "_hotdog_burger");
+                play.Host.Wait(0.7f);
+            }
+            Assert.Equal("sausage", outOfTurn);
+            play.NewLines();
+            play.Host.Tap(food == "hotdog" ? "sausage_burger" : "sausage_hotdog");
+            Assert.Contains("speech: hp-47", play.NewLines());
+            Assert.Equal(2, GameHost.Find("FoodParts").transform.Cast<Transform>().Count(t => t.name.StartsWith("sausage_")));
         }
     }
 }

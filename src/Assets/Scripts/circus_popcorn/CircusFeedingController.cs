@@ -837,7 +837,7 @@ public class CircusFeedingController : BaseSceneController
             return;
         }
 
-        if (!mouseDown || _barCustomer == null || _timeIsOver)
+        if (!mouseDown || _barCustomer == null)
             return;
 
         Collider2D touched = TouchedColliderWorld();

@@ -282,8 +282,9 @@ public class CircusSorterController : BaseSceneController
 
         //buns 
         Transform bunsTypeTF = preparedFoodTransform.Find("buns").Find(order.foodType.ToString().ToLower().Remove(0, "FOOD_".Length));
-        Transform bunstypeColorRootTF = preparedFoodTransform.Find("buns").Find(order.foodType == CircusSorterFoodType.FOOD_HOTDOG? "hotdog" : "burger");
+        Transform bunstypeColorRootTF = preparedFoodTransform.Find("buns");
         bunstypeColorRootTF.GetComponentsInChildrenRecursively<Transform>(ref disabledParts);
+        enabledParts.Push(bunsTypeTF.gameObject);
         foreach (Transform part in bunsTypeTF)
         {
             if (part.name.ToLower().Contains(order.bunsColor.ToString().ToLower().Remove(0, "COLOR_".Length)))
@@ -294,7 +295,7 @@ public class CircusSorterController : BaseSceneController
 
         //sauce 
         Transform preparedFoodSauce = preparedFoodTransform.Find("sauce").FindByNamePartToLowerInChildren(order.sauce.ToString().ToLower().Remove(0, "SAUСE_".Length));
-        preparedFoodSauce.GetComponentsInChildrenRecursively<Transform>(ref disabledParts);
+        preparedFoodTransform.Find("sauce").GetComponentsInChildrenRecursively<Transform>(ref disabledParts);
         enabledParts.Push(preparedFoodSauce.gameObject);
 
         while (disabledParts.Count != 0)

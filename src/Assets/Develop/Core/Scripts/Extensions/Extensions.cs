@@ -55,13 +55,15 @@ namespace Extensions
             return null;
         }
 
-        /// <summary>Pushes every component of the type found in the hierarchy, the root included, active or not.</summary>
+        /// <summary>Pushes every component of the type found below the root (not on the root itself), active or not.</summary>
         public static void GetComponentsInChildrenRecursively<T>(this Transform root, ref Stack<T> result) where T : Component
         {
-            foreach (var component in root.GetComponents<T>())
-                result.Push(component);
             for (int i = 0; i < root.childCount; i++)
+            {
+                foreach (var component in root.GetChild(i).GetComponents<T>())
+                    result.Push(component);
                 root.GetChild(i).GetComponentsInChildrenRecursively(ref result);
+            }
         }
 
         /// <summary>Moves every sprite of the hierarchy delta places in its sorting order, leaving out the ignored parts.</summary>
