@@ -235,7 +235,7 @@ namespace Host
 
         static readonly string[] Creams = { "CREAM_GREEN", "CREAM_PURPLE", "CREAM_WHITE", "CREAM_BLACK" };
 
-        /// <summary>Fair kitchen: the corn piles, the creams, the ingredients, the table, the prints panel and the recipe card.</summary>
+        /// <summary>Fair kitchen: the corn piles (five each, one more than a four-layer order takes: the kitchen reads the pile's first corn after the last), the creams, the ingredients, the table, the prints panel and the recipe card.</summary>
         static void FairCooking()
         {
             Camera();
@@ -245,7 +245,7 @@ namespace Host
             foreach (var (field, colour, x) in new[] { ("_whiteCornsParent", "white", -6.5f), ("_blackCornsParent", "black", -3.8f) })
             {
                 var pile = Obj("corns_" + colour, null, x, -3f);
-                for (int c = 0; c < 4; c++)
+                for (int c = 0; c < 5; c++)
                 {
                     var corn = CakeLayer("corn_" + colour + "_" + (c + 1), pile.transform, 0, 1.2f - c * 0.4f, 10 - c, 2f);
                     corn.GetComponent<SpriteRenderer>().sprite = Blank("corn_" + colour, 2f, 0.5f);

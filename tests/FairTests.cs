@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -155,11 +156,31 @@ namespace Tests
             play.Host.Wait(4f);
             Assert.InRange(CoinsController.GetCoins(), 5, 7);
 
+            play.Host.Wait(3f); // the next customer has ordered; the kitchen is 2.2 s away
             TimeController.Instance.LeftTime = 0.05f;
             play.Host.Wait(8f);
             Assert.Equal("LevelSelection", play.Scene);
             Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_FAIR).IsGameTypeFinished(GameType.GAME_SORTER));
             Assert.Equal(0, play.Exceptions);
+
+            play.Host.OpenScene("FairSorter");
+            play.Host.Wait(6f);
+            Assert.Equal("FairCooking", play.Scene);
+        }
+
+        [Fact]
+        public void ACakeOfOneCornColourIsFinishedAndHandedBackToTheCustomer()
+        {
+            var play = new Play("MainMenu");
+            var layer = new FairSorterCookingRemadeController.FairSorterOrder.CakeLayer<FairSorterCream>(
+                FairSorterCorn.CORN_WHITE, FairSorterIngredient.INGREDIENT_RASPBERRY, 6, FairSorterCream.CREAM_GREEN);
+            BufferController.AddTemporaryData(BufferKey.KEY_FAIR_SORTER_CUSTOMER_ORDER, new FairSorterCookingRemadeController.FairSorterOrder(
+                new List<FairSorterCookingRemadeController.FairSorterOrder.CakeLayer<FairSorterCream>> { layer, layer, layer },
+                new FairSorterCookingRemadeController.FairSorterOrder.CakeLayer<FairSorterPrint>(FairSorterCorn.CORN_WHITE, FairSorterIngredient.INGREDIENT_RASPBERRY, 6, FairSorterPrint.Print_1)));
+            play.Host.OpenScene("FairCooking");
+            Cook(play);
+            play.Host.Wait(4.5f);
+            Assert.Equal("FairSorter", play.Scene);
         }
 
         [Fact]
@@ -174,10 +195,10 @@ namespace Tests
             play.Host.Execute($"drag {TopCorn(wrong)} 0 -2.4");
             Assert.Contains("speech: hp-108", play.NewLines());
             play.Host.Wait(1f);
-            Assert.Equal(4, GameHost.Find(wrong == FairSorterCorn.CORN_BLACK ? "corns_black" : "corns_white").transform.childCount);
+            Assert.Equal(5, GameHost.Find(wrong == FairSorterCorn.CORN_BLACK ? "corns_black" : "corns_white").transform.childCount);
 
             play.Host.Execute($"drag {TopCorn(wanted)} 0 -2.4");
-            Assert.Equal(3, GameHost.Find(wanted == FairSorterCorn.CORN_BLACK ? "corns_black" : "corns_white").transform.childCount);
+            Assert.Equal(4, GameHost.Find(wanted == FairSorterCorn.CORN_BLACK ? "corns_black" : "corns_white").transform.childCount);
             Assert.Equal(1, GameHost.Find("TableStarting").transform.childCount);
         }
     }

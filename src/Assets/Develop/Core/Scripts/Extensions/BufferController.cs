@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine.SceneManagement;
 
 /// <summary>What one scene hands on to the next (an order, a customer, a count).</summary>
 public enum BufferKey
@@ -11,8 +12,9 @@ public enum BufferKey
 }
 
 /// <summary>
-/// Keeps data between two scenes. A value is read once: reading it takes it out, so a round started afresh
-/// never resumes an old order.
+/// Keeps data between two scenes. A value is read once: reading it takes it out. The next scene reads what it is
+/// handed in its Awake; what it leaves unread is forgotten when its load ends, so a round started afresh never
+/// resumes an old order.
 /// </summary>
 public static class BufferController
 {
@@ -20,7 +22,14 @@ public static class BufferController
 
     public static void AddTemporaryData(BufferKey key, object value)
     {
+        SceneManager.sceneLoaded -= ForgetUnread;
+        SceneManager.sceneLoaded += ForgetUnread;
         _data[key] = value;
+    }
+
+    private static void ForgetUnread(Scene scene, LoadSceneMode mode)
+    {
+        _data.Clear();
     }
 
     public static object GetTemporaryDataByKey(BufferKey key)
