@@ -245,7 +245,7 @@ namespace Host
             var points = Obj("Points");
             Obj("Start_point", points.transform, -16f, -1.6f);
             Obj("Final_point", points.transform, -8f, -1.6f);
-            Obj("End_point", points.transform, -14f, -1.6f);
+            Obj("End_point", points.transform, 14f, -1.6f); // served customers walk on past the decor machine, out to the right
 
             var customers = Obj("Customers");
             foreach (var name in new[] { "Crocodile", "Hippo", "Monkey" })

@@ -80,16 +80,20 @@ namespace Tests
         }
 
         [Fact]
-        public void ATwoPlusCustomerGetsTheWishedFoodByTapsEatsAndPays()
+        public void TwoPlusCustomersGetTheWishedFoodByTapsEatAndPayOnTraysThatComeBackVisible()
         {
             var play = new Play("BeachFeeding");
-            play.Host.Wait(4f);
-            var wished = Wished();
-            Assert.Single(wished);
-            Take(play, wished[0]);
-            play.Host.Wait(6f);
+            for (int customer = 1; customer <= 3; customer++)
+            {
+                play.Host.Wait(4f);
+                var wished = Wished();
+                Assert.Single(wished);
+                Assert.All(GameHost.Find("Tray").GetComponentsInChildren<SpriteRenderer>(), s => Assert.Equal(1f, s.color.a));
+                Take(play, wished[0]);
+                play.Host.Wait(6f);
+                Assert.Equal(customer, CoinsController.GetCoins());
+            }
             Assert.Contains("sound: Klient est", play.Host.Output);
-            Assert.Equal(1, CoinsController.GetCoins());
             Assert.Equal(0, play.Exceptions);
         }
 
@@ -161,6 +165,12 @@ namespace Tests
             Serve(play, order);
             play.Host.Wait(3f);
             Assert.Equal(4, CoinsController.GetCoins());
+            Assert.Contains("sound: Zvyk morya (loop)", play.Host.Output);
+
+            play.Host.Wait(4f);
+            Serve(play, Order());
+            play.Host.Wait(3f);
+            Assert.True(CoinsController.GetCoins() > 4);
             Assert.Equal(0, play.Exceptions);
         }
 

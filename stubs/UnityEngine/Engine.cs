@@ -313,7 +313,10 @@ namespace UnityEngine
         {
             var old = SceneManager.GetActiveScene();
             if (mode == LoadSceneMode.Single)
+            {
                 foreach (var go in Objects.Where(g => g.transform.parent == null && !g._dontDestroy).ToList()) Destroy(go, true);
+                SceneManager.FireUnloaded(old);
+            }
             var scene = new Scene(name);
             if (mode == LoadSceneMode.Single) SceneManager.SetActive(scene);
             Print($"scene: {name}");

@@ -130,9 +130,14 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single) => Engine.RequestLoad(name, mode);
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single) { Engine.RequestLoad(name, mode); return new AsyncOperation(); }
 
+        // As in Unity: sceneUnloaded once the old scene's objects are destroyed, before the next scene is loaded.
+        internal static void FireUnloaded(Scene old)
+        {
+            if (old.name != null) Invoke(sceneUnloaded, old);
+        }
+
         internal static void Fire(Scene scene, LoadSceneMode mode, Scene old)
         {
-            if (mode == LoadSceneMode.Single && old.name != null) Invoke(sceneUnloaded, old);
             Invoke(sceneLoaded, scene, mode);
             if (mode == LoadSceneMode.Single) Invoke(activeSceneChanged, old, scene);
         }

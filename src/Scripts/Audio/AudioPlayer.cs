@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 /// Plays the game's sounds, speech and music by clip name. Sounds are loaded from Resources "Sounds/NonLanguage",
 /// speech from "Sounds/Speech"; each play returns the clip's length. Sounds and speech follow the sounds setting,
 /// music the music setting (GameSettings). It lives on one object that survives scene loads: the music goes on
-/// across scenes, while a scene's sounds and speech stop when another scene is loaded.
+/// across scenes, while a scene's sounds and speech stop when the scene is unloaded.
 /// </summary>
 public class AudioPlayer : MonoBehaviour
 {
@@ -47,18 +47,17 @@ public class AudioPlayer : MonoBehaviour
         _speech = CreateChild("speech").AddComponent<AudioSource>();
         _music = CreateChild("music").AddComponent<AudioSource>();
         _music.loop = true;
-        SceneManager.sceneLoaded += OnSceneLoaded;
+        SceneManager.sceneUnloaded += OnSceneUnloaded;
     }
 
     private void OnDestroy()
     {
-        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneUnloaded -= OnSceneUnloaded;
     }
 
-    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    private void OnSceneUnloaded(Scene scene)
     {
-        if (mode == LoadSceneMode.Single)
-            Stop();
+        Stop();
     }
 
     private GameObject CreateChild(string childName)

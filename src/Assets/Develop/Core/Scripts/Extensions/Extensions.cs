@@ -174,13 +174,25 @@ namespace Extensions
             return list;
         }
 
-        /// <summary>Fades every sprite of the hierarchy to alpha over the duration.</summary>
+        /// <summary>Fades every sprite of the active hierarchy to alpha over the duration; then each sprite gets its own alpha
+        /// back and the object stays active only if alpha is above 0, so what faded out is seen again when it is next shown.</summary>
         public static Tween FadeToActiveRecursively(this Transform root, float alpha, float duration)
         {
             Sequence sequence = DOTween.Sequence();
-            foreach (var sprite in root.GetComponentsInChildren<SpriteRenderer>())
-                sequence.Join(sprite.DOFade(alpha, duration));
-            return sequence;
+            SpriteRenderer[] sprites = root.GetComponentsInChildren<SpriteRenderer>();
+            float[] ownAlphas = new float[sprites.Length];
+            for (int i = 0; i < sprites.Length; i++)
+            {
+                ownAlphas[i] = sprites[i].color.a;
+                sequence.Join(sprites[i].DOFade(alpha, duration));
+            }
+
+            return sequence.OnComplete(() =>
+            {
+                for (int i = 0; i < sprites.Length; i++)
+                    sprites[i].color = new Color(sprites[i].color.r, sprites[i].color.g, sprites[i].color.b, ownAlphas[i]);
+                root.gameObject.SetActive(alpha > 0f);
+            });
         }
 
         /// <summary>Moves every sprite of the hierarchy delta places in its sorting order.</summary>
