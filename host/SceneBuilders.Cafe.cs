@@ -376,6 +376,17 @@ namespace Host
                 var parsley = Obj("parsley", pizzaObject.transform);
                 Sprite(Obj("leaf", parsley.transform), "parsley", 0.4f, 0.4f, order: 6);
                 parsley.transform.GetChild(0).gameObject.SetActive(false);
+                // The sauce, its rub area and the mask camera that sees the rubbing belong to the pizza: they are live once its dough is rolled out.
+                var sauce = Obj("sauce", pizzaObject.transform);
+                Sprite(sauce, "sauce", 5f, 5f, order: 3);
+                var rubArea = Obj("sauce_area", pizzaObject.transform);
+                Box(rubArea, 5f, 5f);
+                var maskCameraObject = Obj("MaskCamera", pizzaObject.transform);
+                maskCameraObject.AddComponent<UnityEngine.Camera>().targetTexture = new RenderTexture(100, 75, 0);
+                var mask = maskCameraObject.AddComponent<MaskCamera>();
+                mask._dust = sauce;
+                mask._eraserMaterial = new Material(Shader.Find("eraser")) { mainTexture = new Texture2D(100, 100) };
+                mask._backgroundCollider = rubArea.GetComponent<Collider2D>();
                 pizzaObject.SetActive(false);
 
                 var card = Obj("menu_" + pizza, menus.transform, -11.55f, 0.95f);
@@ -421,16 +432,6 @@ namespace Host
                 copy.SetActive(false);
             }
 
-            var sauce = Obj("sauce", root, 1.3f, 1f);
-            Sprite(sauce, "sauce", 5f, 5f, order: 3);
-            var rubArea = Obj("sauce_area", root, 1.3f, 1f);
-            Box(rubArea, 5f, 5f);
-            var maskCameraObject = Obj("MaskCamera");
-            maskCameraObject.AddComponent<UnityEngine.Camera>().targetTexture = new RenderTexture(100, 75, 0);
-            var mask = maskCameraObject.AddComponent<MaskCamera>();
-            mask._dust = sauce;
-            mask._eraserMaterial = new Material(Shader.Find("eraser")) { mainTexture = new Texture2D(100, 100) };
-            mask._backgroundCollider = rubArea.GetComponent<Collider2D>();
 
             Set(controller, "_rollDough", new List<Transform> { Obj("roll_from", root, 0.3f, 1f).transform, Obj("roll_to", root, 2.3f, 1f).transform });
             Set(controller, "_useSouse", new List<Transform> { Obj("sauce_from", root, 0.3f, 1.5f).transform, Obj("sauce_to", root, 2.3f, 0.5f).transform });

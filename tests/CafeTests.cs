@@ -143,10 +143,13 @@ namespace Tests
     {
         static Vector2 At(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
 
-        /// <summary>Makes the ordered pizza's base in the kitchen: the dough to the board, rolled out, and the sauce rubbed on; the recipe card then comes.</summary>
+        /// <summary>Makes the ordered pizza's base in the kitchen: the dough to the board (tapped, or dragged at 5+), rolled out, and the sauce rubbed on; the recipe card then comes.</summary>
         static void MakeBase(Play play)
         {
-            play.Host.Tap("dough/dough_0");
+            if (AgeController.IsAge(Age.AGE_FIVE_PLUS))
+                play.Host.Drag(GameHost.ScreenPointOf("dough/dough_0"), At(1.3f, 1f));
+            else
+                play.Host.Tap("dough/dough_0");
             play.Host.Wait(1.5f);
             for (int swipe = 0; swipe < 20 && GameHost.Find("\u0441ooking_pizza").transform.Find("roll_dough").gameObject.activeSelf; swipe++)
                 play.Host.Drag(At(1.3f, 1f), At(9.3f, 1f + swipe % 2));
@@ -177,6 +180,7 @@ namespace Tests
             var play = new Play("CafeSorter");
             play.Host.Wait(8f);
             Assert.InRange(TimeController.Instance.LeftTime, 175f, 186f);
+            play.Host.Tap(At(1.3f, 1f)); // the empty board, before the dough is taken
             MakeBase(play);
             var pizza = VelbeLia.Settings.CafeSettings.pizzaName;
             var group = CardGroups()[0].name;
@@ -191,6 +195,27 @@ namespace Tests
             play.Host.Tap("product_containers/" + pizza + "/" + group);
             play.Host.Wait(1f);
             Assert.Single(pieces.Cast<Transform>(), p => p.gameObject.activeSelf);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AFivePlusSwipeFromAnEmptySpotAcrossThePizzaDoesNotTakeBackTheRolledDough()
+        {
+            var play = new Play("MainMenu");
+            AgeController.SetAge(Age.AGE_FIVE_PLUS);
+            play.Host.OpenScene("CafeSorter");
+            play.Host.Wait(8f);
+            MakeBase(play);
+            var pizza = VelbeLia.Settings.CafeSettings.pizzaName;
+            play.NewLines();
+            play.Host.Drag(At(-4f, -1.5f), At(4f, 2f));
+            play.Host.Wait(1f);
+            Assert.DoesNotContain("sound: hp-62", play.NewLines());
+
+            var group = CardGroups()[0].name;
+            play.Host.Execute($"drag product_containers/{pizza}/{group} 1.3 1");
+            play.Host.Wait(1f);
+            Assert.Single(GameHost.Find("pizza_container/" + pizza + "/ingridients/" + group).transform.Cast<Transform>(), p => p.gameObject.activeSelf);
             Assert.Equal(0, play.Exceptions);
         }
 

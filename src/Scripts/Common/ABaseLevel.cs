@@ -55,14 +55,18 @@ namespace VelbeLia.Common
             return Camera.main == null ? Vector3.zero : Camera.main.ScreenToWorldPoint(Input.mousePosition);
         }
 
-        /// <summary>Takes the object under the pointer, remembering where it was; the callback runs only when one was hit.</summary>
+        /// <summary>Takes the object under the pointer, remembering where it was; the callback runs only when one was hit.
+        /// A touch on nothing takes nothing: the object taken before is let go and nothing is dragged.</summary>
         protected void TakeObject(Action onTaken = null)
         {
             Collider2D hit = Physics2D.OverlapPoint(PointerWorld());
+            _takenObject = hit ? hit.gameObject : null;
             if (!hit)
+            {
+                _isDragable = false;
                 return;
+            }
 
-            _takenObject = hit.gameObject;
             _oldPos = _takenObject.transform.position;
             if (onTaken != null)
                 onTaken();
