@@ -24,7 +24,7 @@ namespace Host
             {
                 var tray = Obj("tray_" + t, trays.transform);
                 Sprite(tray, "forest_tray", 2.6f, 0.7f, "Characters", 105);
-                Box(tray, 2.6f, 0.9f);
+                Box(tray, 2.6f, 0.9f).enabled = false; // a press on the counter's tray is the tray_pool's; the controller only ever disables a tray's box
                 var light = Obj("tray_illumination", tray.transform);
                 Sprite(light, "tray_illumination", 2.8f, 0.9f, "Characters", 104);
                 light.SetActive(false);
@@ -85,7 +85,7 @@ namespace Host
                 Sprite(character, name, 1.6f, 2.6f, "Characters", 10);
                 Animator(character, new RuntimeAnimatorController()
                     .State("walk_foot", 1f, loop: true).State("walk_talk_foot", 1f, loop: true).State("idle_sit", 2f, loop: true)
-                    .State("forest_eating", 2f, next: "idle_sit").State("forest_drinkin", 2f, next: "idle_sit")
+                    .State("forest_eating", 2f).State("forest_drinkin", 2f) // held at their end until the controller sets idle_sit
                     .State("sit_on_chair_joy", 1.5f, next: "idle_sit").State("sit_on_chair_sad", 1.5f, next: "idle_sit")
                     .On("Char_sit", "idle_sit").On("idle_sit", "idle_sit").On("eat_food", "forest_eating").On("drink_juice", "forest_drinkin")
                     .On("char_joy", "sit_on_chair_joy").On("Char_sad_on_chair", "sit_on_chair_sad").On("Char_walk_out", "walk_foot"));

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -31,11 +33,67 @@ namespace Tests
             Assert.Equal(2, wish.Length);
             Fill(play, wish.First(w => !w.Contains("juice")), wish.First(w => w.Contains("juice")));
             play.Host.Tap("tray_pool");
-            play.Host.Wait(12f);
+            play.Host.Wait(7f); // the tray goes over, the food and the juice take one eating clip each, and the coins come
             Assert.Equal(2, CoinsController.GetCoins());
             Assert.Equal(0, play.Exceptions);
         }
     
+        [Fact]
+        public void AFivePlusPlayerDragsTheFilledTrayFromTheCounterToTheAnimalAndIsPaid()
+        {
+            var play = new Play("MainMenu");
+            AgeController.SetAge(Age.AGE_FIVE_PLUS);
+            play.Host.OpenScene("ForestFeeding");
+            play.Host.Wait(12f);
+            var waiting = Object.FindObjectsOfType<ForestFeedingCustomer>().Single(c => c.state == CustomerForestState.STATE_WAITING_ORDER);
+            Fill(play, waiting._activeFood.name, waiting._activeDrink.name);
+            var tray = GameHost.Find("tray_pool").transform.Cast<Transform>().First(t => t.gameObject.activeSelf);
+            play.Host.Drag(Camera.main.WorldToScreenPoint(tray.position), Camera.main.WorldToScreenPoint(waiting.customer.position));
+            play.Host.Wait(7f);
+            Assert.Equal(2, MoneyController.Instance.CoinsOnTable.Count); // a 5+ player taps them
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AfterAFailedTrayEachWaitingAnimalIsServedUntilThePopUp()
+        {
+            var play = new Play("ForestFeeding");
+            play.Host.Wait(12f);
+            var wish = Wish();
+            Fill(play, FoodTaps.Select(t => t.ToLower()).First(f => !wish.Contains(f)), new[] { "apple_juice", "kiwi_juice", "orange_juice" }.First(j => !wish.Contains(j)));
+            play.Host.Tap("tray_pool");
+            int served = 0;
+            while (play.Scene == "ForestFeeding" && TimeController.Instance.LeftTime > 10f)
+            {
+                play.Host.Wait(0.5f);
+                var waiting = Object.FindObjectsOfType<ForestFeedingCustomer>().FirstOrDefault(c => c.state == CustomerForestState.STATE_WAITING_ORDER);
+                if (waiting == null)
+                    continue;
+                Fill(play, waiting._activeFood.name, waiting._activeDrink.name);
+                play.Host.Tap("tray_pool");
+                served++;
+            }
+            play.Host.Wait(60f);
+            Assert.True(served >= 3);
+            Assert.Equal(2 * served, CoinsController.GetCoins());
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void AnAnimalThatGaveUpComesBackWithFullPatience()
+        {
+            var play = new Play("ForestFeeding");
+            play.Host.Wait(12f);
+            var first = Object.FindObjectsOfType<ForestFeedingCustomer>().Single(c => c.state == CustomerForestState.STATE_WAITING_ORDER);
+            play.Host.Wait(13f);
+            foreach (var other in Object.FindObjectsOfType<ForestFeedingCustomer>().Where(c => c != first))
+                other.state = CustomerForestState.NONE; // only the first animal is free to come next
+            play.Host.Wait(15f);
+            Assert.Equal(CustomerForestState.STATE_WAITING_ORDER, first.state);
+            Assert.True(first._patienceAmount > 0.6f);
+        }
+
         [Fact]
         public void AWrongJuicePaysOneCoinAndTheRoundEndsAtThePopUpOnceTheCoinsAreTaken()
         {
@@ -65,16 +123,13 @@ namespace Tests
                 && s.transform.parent.parent.parent.name == "Food" && s.color.a > 0.5f)
             .OrderBy(s => s.transform.parent.GetSiblingIndex()).Select(s => s.name).ToArray();
 
-        [Fact]
-        public void TheCustomerGetsTheSkewerWithTheOrderedPiecesRoastedAndSaucedAndTheRoundEndsWithStars()
+        /// <summary>Makes the waiting customer's skewer: the pieces tapped (a wrong one first), roasted, sauced, and given.</summary>
+        static void Serve(Play play)
         {
-            var play = new Play("ForestSorter");
-            play.Host.Wait(6f);
             var order = Order();
             Assert.True(order.Length >= 3);
             play.Host.Tap("skewerpool");
             play.Host.Wait(4f);
-            play.NewLines();
             play.Host.Tap(order[1] == "1meat" ? "pepper" : "meat");
             foreach (var piece in order.Skip(1))
             {
@@ -89,14 +144,31 @@ namespace Tests
             play.Host.Execute("drag -2.7 -2.15 0 -2.15");
             play.Host.Wait(2.5f);
             play.Host.Tap("skewer_1");
+        }
+
+        [Fact]
+        public void TheCustomerGetsTheSkewerWithTheOrderedPiecesRoastedAndSaucedEvenWhenDrawnAgainAndTheRoundEndsWithStars()
+        {
+            var play = new Play("ForestSorter");
+            play.Host.Wait(6f);
+            Serve(play);
             play.Host.Wait(2f);
             Assert.Equal(1, ForestSorterController.Instance.GetSuccessfulBarbecueCount());
             Assert.Equal(0, play.Exceptions);
 
+            // The same animal is drawn again as soon as it leaves the bar.
+            var customers = (List<ForestSorterCustomer>)typeof(ForestSorterController).GetField("_customer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ForestSorterController.Instance);
+            typeof(ForestSorterController).GetField("_randomCustomer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ForestSorterController.Instance,
+                new Extensions.RandomList<ForestSorterCustomer>(customers.Where(c => c.GetIsMadeOrder()).ToList()));
+            play.Host.Wait(6f);
+            Serve(play);
+            play.Host.Wait(2f);
+            Assert.Equal(2, ForestSorterController.Instance.GetSuccessfulBarbecueCount());
+
             TimeController.Instance.LeftTime = 0.05f;
             play.Host.Wait(12f);
             Assert.Equal("LevelSelection", play.Scene);
-            Assert.Equal(2, CoinsController.GetCoins());
+            Assert.Equal(4, CoinsController.GetCoins());
         }
     }
 }

@@ -117,6 +117,7 @@ public class ForestFeedingCustomer : MonoBehaviour
 
         customer.transform.position = _startpoint.position;
         _duration = Vector3.Distance(_startpoint.position, _targetpoint.position) / _speed;
+        _patienceAmount = _maxPatience;
 
         state = CustomerForestState.STATE_MOVING_TO_FINAL_POINT;
     }
@@ -254,7 +255,7 @@ public class ForestFeedingCustomer : MonoBehaviour
             state = CustomerForestState.STATE_CUSTOMER_IS_READY_TO_START;
             if (_forestFeedingController.FreePlacesIsAvailable())
             {
-                _forestFeedingController.CurrentServicedCustomer = null;
+                if (_forestFeedingController.CurrentServicedCustomer == this) _forestFeedingController.CurrentServicedCustomer = null;
                 _forestFeedingController.CustomerGeneratorController();
             }
             _forestFeedingController.IncreaseCurrentCostumersCount();

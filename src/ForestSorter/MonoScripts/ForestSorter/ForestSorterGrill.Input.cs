@@ -4,6 +4,7 @@ using UnityEngine;
 public partial class ForestSorterGrill
 {
     private bool _skewerDragged;
+    private Vector3? _servedAt;
 
     /// <summary>
     /// The grill, each frame, by its state: take a skewer from the pool; tap the ordered pieces (a hint shows the
@@ -12,6 +13,13 @@ public partial class ForestSorterGrill
     /// </summary>
     public void ForestGrillUpdate()
     {
+        // A served customer is reset, and its skewer taken back, as soon as it leaves the bar: before it can be drawn again.
+        if (_servedAt.HasValue && _customer.GetCustomerTransform().position != _servedAt.Value)
+        {
+            _servedAt = null;
+            Scene4();
+        }
+
         bool pressed = Input.GetMouseButtonDown(0);
         if (pressed)
         {
@@ -188,7 +196,7 @@ public partial class ForestSorterGrill
             HideFood();
             _fController.SetSuccessfulBarbecuesCount(_fController.GetSuccessfulBarbecueCount() + 1);
             _customer.SetCustomerState(ForestSorterCustomerState.STATE_CUSTOMER_RECEIVE_ORDER);
-            _destroyableTweens.Push(DOVirtual.DelayedCall(4f, Scene4, false));
+            _servedAt = _customer.GetCustomerTransform().position;
         });
     }
 
