@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.Build;
@@ -27,34 +28,9 @@ namespace Host
             Set(Obj("Dolphins").AddComponent<DolphinsController>(), "_dolphinsOnScene", dolphins);
 
             var controller = Obj("BeachFindController").AddComponent<BeachFindController>();
-            for (int t = 0; t < BeachItems.Length; t++)
-            {
-                var pool = Obj("beach_" + BeachItems[t] + "_pool");
-                for (int k = 0; k < 4; k++)
-                {
-                    // A 7 x 4 grid of spots, mixed so that each type's spots lie apart.
-                    int spot = (t + 3 * k) % 7;
-                    var item = Obj("beach_" + BeachItems[t] + "_" + (k + 1), pool.transform, -7f + spot * 2.3f, 2f - k * 1.9f + (t % 2) * 0.4f);
-                    Sprite(item, "beach_" + BeachItems[t], 0.8f, 0.8f, order: 5);
-                    item.AddComponent<CircleCollider2D>().radius = 0.4f;
-                    item.SetActive(false);
-                }
-                Set(controller, "_" + BeachItems[t] + "Pool", pool);
-            }
-
-            var canvas = Canvas("ObjectsCanvas", 10);
-            var panel = UI("AllObjectsToFind", canvas.transform, 0, 0, BeachItems.Length * 110, 120);
-            panel.anchorMin = panel.anchorMax = panel.pivot = new Vector2(0, 1);
-            panel.anchoredPosition = new Vector2(153, 70);
-            panel.gameObject.AddComponent<Image>().sprite = Blank("objects_panel");
-            for (int t = 0; t < BeachItems.Length; t++)
-            {
-                var name = "beach_" + BeachItems[t] + "_logo";
-                var logo = FindLogo(panel, name, name, new Vector3(55 + 110 * t, -60), true);
-                Set(controller, "_" + BeachItems[t] + "Logo", logo);
-            }
-            OnCamera(canvas);
-            Set(controller, "_allObjectsToFind", panel);
+            // A 7 x 4 grid of spots, mixed so that each type's spots lie apart.
+            FindItems(controller, BeachItems.Select(i => (i, "beach_" + i)).ToArray(), 4, 0.8f, "Default",
+                (t, k) => new Vector2(-7f + (t + 3 * k) % 7 * 2.3f, 2f - k * 1.9f + (t % 2) * 0.4f), new Vector2(0, 1), new Vector2(153, 70), true);
         }
 
         static readonly string[] BeachDrinks = { "ORANGE", "RED", "YELLOW", "GREEN" };

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.Build;
@@ -34,34 +35,8 @@ namespace Host
             Set(controller, "_customersParent", walkers.transform);
             Set(controller, "_positionsPoolParent", path.transform);
 
-            for (int t = 0; t < FairItems.Length; t++)
-            {
-                var type = "fair_" + FairItems[t].ToLower();
-                var pool = Obj(type + "_pool");
-                for (int k = 0; k < 3; k++)
-                {
-                    int spot = (t + 2 * k) % 7;
-                    var item = Obj(type + "_" + (k + 1), pool.transform, -4.5f + spot * 1.5f, 2.2f - k * 1.7f + (t % 2) * 0.3f);
-                    Sprite(item, type, 0.6f, 0.6f, "Closest", 5);
-                    item.AddComponent<CircleCollider2D>().radius = 0.3f;
-                    item.SetActive(false);
-                }
-                Set(controller, "_" + FairItems[t] + "Pool", pool);
-            }
-
-            var canvas = Canvas("ObjectsCanvas", 10);
-            var panel = UI("AllObjectsToFind", canvas.transform, 0, 0, FairItems.Length * 110, 120);
-            panel.anchorMin = panel.anchorMax = panel.pivot = new Vector2(1, 1);
-            panel.anchoredPosition = new Vector2(-55, 130);
-            panel.gameObject.AddComponent<Image>().sprite = Blank("objects_panel");
-            for (int t = 0; t < FairItems.Length; t++)
-            {
-                var name = "fair_" + FairItems[t].ToLower() + "_logo";
-                var logo = FindLogo(panel, name, name, new Vector3(-55 - 110 * (FairItems.Length - 1 - t), -60), false);
-                Set(controller, "_" + FairItems[t] + "Logo", logo);
-            }
-            OnCamera(canvas);
-            Set(controller, "_allObjectsToFind", panel);
+            FindItems(controller, FairItems.Select(i => (i, "fair_" + i.ToLower())).ToArray(), 3, 0.6f, "Closest",
+                (t, k) => new Vector2(-4.5f + (t + 2 * k) % 7 * 1.5f, 2.2f - k * 1.7f + (t % 2) * 0.3f), new Vector2(1, 1), new Vector2(-55, 130), false);
         }
 
         static readonly string[] Candies = { "chocolate", "strawberry", "mint" };

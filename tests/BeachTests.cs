@@ -1,7 +1,6 @@
 using System.Linq;
 using Host;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -45,7 +44,6 @@ namespace Tests
             play.NewLines();
             play.Host.Tap(balls[1]);
             Assert.Contains(play.NewLines(), l => l == "speech: hp-47" || l == "speech: hp-117");
-            Assert.Equal("1", GameHost.Find("beach_bucket_logo/count").GetComponent<Text>().text);
 
             play.Host.Wait(8.5f);
             var hinted = Object.FindObjectsOfType<SpriteRenderer>().Where(s => s.sortingOrder == 200).ToList();

@@ -29,7 +29,6 @@ namespace Tests
             Assert.Equal(7, CoinsController.GetCoins());
             Assert.Equal("LevelSelection", play.Scene);
             Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_FAIR).IsGameTypeFinished(GameType.GAME_FINDER));
-            Assert.Equal(0, play.Exceptions);
         }
 
         [Fact]

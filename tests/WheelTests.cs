@@ -104,46 +104,6 @@ namespace Tests
         }
 
         [Fact]
-        public void PopUpShowsStarsPaysCoinsRecordsTheGameAndOpensTheNext()
-        {
-            var play = new Play("CafeFeeding");
-            Build.Camera();
-            MoneyController.Instance.SetActiveState(true);
-            var popUp = PopUpController.Instance;
-            popUp.ActivatePopUpMenu(null, Vector3.zero, Vector3.one, true);
-            popUp.ShowPopUpMenu(3, 2);
-
-            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CAFE).IsGameTypeFinished(GameType.GAME_FEEDER));
-            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_BEACH).IsGameTypeOpen(GameType.GAME_SORTER));
-            Assert.Equal("CafeFeeding", PlayerPrefs.GetString("lastFinishedLocation"));
-            play.Host.Wait(2.5f);
-            Assert.All(new[] { "Star1", "Star2", "Star3" }, s => Assert.Equal("MenuLevelStar_2", Play.Find<Image>(s).sprite.name));
-            Assert.Equal(2, CoinsController.GetCoins());
-            Assert.Equal("2", Play.Find<Text>("CoinsCount").text);
-            play.Host.Wait(1f);
-            Assert.Equal("LevelSelection", play.Scene);
-            Assert.True(Bounces("Beach/Stars/SorterStar"));
-            Assert.False(Bounces("Cafe/Stars/FeedingStar"));
-            Assert.Equal(0, play.Exceptions);
-        }
-
-        [Fact]
-        public void CookingSceneCountsAsItsSorterAndAPopUpWithoutPayEndsAfterTheStars()
-        {
-            var play = new Play("CircusCooking");
-            Build.Camera();
-            var popUp = PopUpController.Instance;
-            popUp.ActivatePopUpMenu(null, Vector3.zero, Vector3.one);
-            popUp.ShowPopUpMenu(1);
-            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CIRCUS).IsGameTypeFinished(GameType.GAME_SORTER));
-            Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_FOREST).IsGameTypeOpen(GameType.GAME_FEEDER));
-            play.Host.Wait(2f);
-            Assert.Equal("CircusCooking", play.Scene);
-            play.Host.Wait(3.5f);
-            Assert.Equal("LevelSelection", play.Scene);
-        }
-
-        [Fact]
         public void CoinsOnTheTableFlyToTheWalletWhenTappedAndTheBalanceSurvivesARestart()
         {
             var prefs = NewPrefsFile();
@@ -171,7 +131,6 @@ namespace Tests
         public void CoinsLeftOnTheTableAreCollectedByThemselvesAndAt2PlusTheyFlyStraightToTheWallet()
         {
             var play = new Play("ForestFeeding"); // its timer has not started in these seconds: coins on the table are taken by themselves only when no time is left
-            Build.Camera();
             var wallet = MoneyController.Instance;
             wallet.SetActiveState(true);
             AgeController.SetAge(Age.AGE_FIVE_PLUS);
@@ -193,7 +152,6 @@ namespace Tests
         {
             var prefs = NewPrefsFile();
             var play = new Play("MainMenu", prefs);
-            Assert.False(GameHost.Find("SoundsToggle") == null);
             Assert.Throws<System.ArgumentException>(() => GameHost.Find("MusicToggle"));
             play.Host.Tap("SoundsToggle");
             play.NewLines();

@@ -358,7 +358,7 @@ public class FairFindController : BaseFinderController
             );
 
             foundMark.gameObject.SetActive(true);
-            if (currentObjectType.TextCount) currentObjectType.TextCount.gameObject.SetActive(false);
+            currentObjectType.TextCount.gameObject.SetActive(false);
         }
     }
 

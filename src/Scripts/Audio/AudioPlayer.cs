@@ -204,11 +204,6 @@ public class AudioPlayer : MonoBehaviour
         return _sounds.Exists(source => source.isPlaying);
     }
 
-    public bool IsSoundPlaying(string clipName)
-    {
-        return FindSoundSource(clipName) != null;
-    }
-
     /// <summary>The music's current output level (linear amplitude, 0..1).</summary>
     public float GetCurrentMusicLinear()
     {

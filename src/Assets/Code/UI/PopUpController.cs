@@ -152,13 +152,6 @@ public class PopUpController : MonoBehaviour
         this._payForScene = payForScene;
     }
 
-    private static readonly Dictionary<Scenes, Scenes> _cookingSorterScenes = new Dictionary<Scenes, Scenes>
-    {
-        { Scenes.CafeCooking, Scenes.CafeSorter },
-        { Scenes.CircusCooking, Scenes.CircusSorter },
-        { Scenes.FairCooking, Scenes.FairSorter }
-    };
-
     private List<Sprite> _starsStartSprites;
     private Tween _showTween;
 
@@ -200,16 +193,10 @@ public class PopUpController : MonoBehaviour
         }, false);
     }
 
-    /// <summary>The game of this scene is finished (a cooking scene counts as its location's sorter) and the next game in the wheel's order opens.</summary>
+    /// <summary>The game of this scene is finished and the next game in the wheel's order opens.</summary>
     private void RecordFinishedGame()
     {
         Scenes scene = GetCurrentScene();
-        Scenes sorterScene;
-        if (_cookingSorterScenes.TryGetValue(scene, out sorterScene))
-        {
-            scene = sorterScene;
-        }
-
         LocationType location = LocationType.LOCATION_CAFE;
         GameType game = GameType.GAME_FEEDER;
         LevelSelectionController.GetLocationAndGameByScene(scene, ref location, ref game);

@@ -217,7 +217,7 @@ public class ForestController : BaseSceneController
             var mouseTouchPosition = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
             colliderTouched = Physics2D.OverlapPoint(mouseTouchPosition);
 
-            if (colliderTouched && _allTrays.Count > 0)
+            if (colliderTouched)
             {
                 currentTray = _allTrays[0];
                 currentTray._trayObject.SetActive(true);
