@@ -25,6 +25,7 @@ namespace Tests
             foreach (LocationType location in Enum.GetValues(typeof(LocationType)))
                 DataController.levelsInformation[location] = new DataController.LocationInfo(location);
             SetStatic(typeof(LevelSelectionController), "_saidIntro", false);
+            ((System.Collections.IDictionary)typeof(BufferController).GetField("_data", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             Host.OpenScene(scene);
         }
 
