@@ -9,7 +9,7 @@ namespace Host
 {
     public static partial class SceneBuilders
     {
-        const int CafeLostThings = 18;
+        const int CafeLostThings = 28;
 
         /// <summary>The tutorial helper every cafe scene holds: the pulsing hints and the hand.</summary>
         static void CafeTutorials() => Obj("TutorialController").AddComponent<VelbeLia.Tutorials.TutorialController>();
@@ -366,7 +366,7 @@ namespace Host
                 foreach (var (group, icons) in groups)
                 {
                     var groupObject = Obj(group, pieces.transform);
-                    for (int k = 0; k <= icons; k++)
+                    for (int k = 0; k < icons; k++)
                     {
                         var piece = Obj(group + "_piece_" + k, groupObject.transform, -1.5f + 0.75f * k, group == groups[0].group ? 0.8f : -0.8f);
                         Sprite(piece, group + "_piece", 0.6f, 0.6f, order: 5);

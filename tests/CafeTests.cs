@@ -12,9 +12,12 @@ namespace Tests
         static string[] Wished() => Object.FindObjectsOfType<SpriteRenderer>()
             .Where(s => s.transform.parent != null && s.transform.parent.name == "lost_things").Select(s => s.name).ToArray();
 
+        /// <summary>The set of lost things on the table this round: a name ending such as "things_set_1/".</summary>
+        static string Table() => GameHost.Find("available_things").transform.Cast<Transform>().Single(s => s.gameObject.activeSelf).name + "/";
+
         static void Give(Play play, string thing)
         {
-            play.Host.Tap("available_things/things_set_0/" + thing);
+            play.Host.Tap("available_things/" + Table() + thing);
             play.Host.Wait(2f);
         }
 
@@ -40,6 +43,19 @@ namespace Tests
         }
     
         [Fact]
+        public void AClientGivenNothingPutsBothItsThingsAwayAndTheRoundGoesOnUntilTimeRunsOut()
+        {
+            var play = new Play("CafeFind");
+            var used = GameHost.Find("used_things").transform;
+            while (used.childCount == 0)
+                play.Host.Wait(0.5f);
+            Assert.Equal(2, used.childCount);
+            play.Host.Wait(100f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
         public void AFivePlusPlayerDragsThingsAWrongOneIsRefusedAndTheRoundEndsWhenTimeRunsOut()
         {
             var play = new Play("MainMenu");
@@ -49,17 +65,17 @@ namespace Tests
             var wished = Wished();
             var wrong = Enumerable.Range(1, 18).Select(k => "thing_" + k).First(t => !wished.Contains(t));
             var client = Camera.main.WorldToScreenPoint(GameHost.Find("clients_pool").GetComponent<CafeFindClientsSpawner>().ClientCurrPos());
-            var wrongThing = GameHost.Find("things_set_0/" + wrong);
+            var wrongThing = GameHost.Find(Table() + wrong);
             var wrongPlace = wrongThing.transform.position;
             play.NewLines();
-            play.Host.Drag(GameHost.ScreenPointOf("things_set_0/" + wrong), client);
+            play.Host.Drag(GameHost.ScreenPointOf(Table() + wrong), client);
             Assert.Contains(play.NewLines(), l => l == "sound: hp-47" || l == "sound: hp-48" || l == "sound: hp-49");
             play.Host.Wait(1f);
             Assert.Equal(wrongPlace, wrongThing.transform.position);
             Assert.True(wrongThing.activeSelf);
 
-            var rightThing = GameHost.Find("things_set_0/" + wished[0]);
-            play.Host.Drag(GameHost.ScreenPointOf("things_set_0/" + wished[0]), client);
+            var rightThing = GameHost.Find(Table() + wished[0]);
+            play.Host.Drag(GameHost.ScreenPointOf(Table() + wished[0]), client);
             play.Host.Wait(4f);
             Assert.False(rightThing.activeSelf);
             Assert.Single(MoneyController.Instance.CoinsOnTable);
@@ -191,10 +207,17 @@ namespace Tests
             play.Host.Wait(1f);
             Assert.Contains("sound: hp-72", play.NewLines());
             Assert.DoesNotContain(pieces.Cast<Transform>(), p => p.gameObject.activeSelf);
+            Assert.False(GameHost.Find("\u0441ooking_pizza").transform.Find("ingredients/" + wrong).gameObject.activeSelf);
 
             play.Host.Tap("product_containers/" + pizza + "/" + group);
             play.Host.Wait(1f);
             Assert.Single(pieces.Cast<Transform>(), p => p.gameObject.activeSelf);
+            for (int icon = 1; icon < CardGroups()[0].childCount; icon++)
+            {
+                play.Host.Tap("product_containers/" + pizza + "/" + group);
+                play.Host.Wait(1f);
+            }
+            Assert.Equal(CardGroups()[0].childCount, pieces.Cast<Transform>().Count(p => p.gameObject.activeSelf));
             Assert.Equal(0, play.Exceptions);
         }
 
@@ -238,6 +261,22 @@ namespace Tests
             Assert.Equal("LevelSelection", play.Scene);
             Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CAFE).IsGameTypeFinished(GameType.GAME_SORTER));
             Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
+        public void LeftWhileThePizzaBakesTheOvenGoesQuiet()
+        {
+            var play = new Play("CafeSorter");
+            play.Host.Wait(8f);
+            Cook(play);
+            Assert.Equal("CafeSorter", play.Scene);
+            play.Host.Wait(2f);
+            play.Host.Tap("BackButton");
+            play.Host.Wait(1f);
+            Assert.Equal("LevelSelection", play.Scene);
+            play.NewLines();
+            play.Host.Wait(15f);
+            Assert.DoesNotContain(play.NewLines(), l => l.StartsWith("sound: open_mic") || l.StartsWith("sound: mik") || l == "sound: microwave");
         }
     }
 }

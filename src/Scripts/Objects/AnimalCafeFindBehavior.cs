@@ -281,6 +281,7 @@ namespace VelbeLia.Objects
      
 
                     _thingsCloudContainer[indexScale].transform.localScale = tempStoret;
+                    _startScaleThings.RemoveAt(indexScale);
 
                     item.SetActive(false);
                     _thingsCloudContainer.Remove(item);
@@ -665,7 +666,7 @@ namespace VelbeLia.Objects
 
             _spawner.checkThingOnce = false;
 
-            DeactivationLostThing(_thingsCloudContainer[0]);
+            while (_thingsCloudContainer.Count > 0) DeactivationLostThing(_thingsCloudContainer[0]);
 
             _thingsCloudContainer.Clear();
             _startScaleThings.Clear();

@@ -82,7 +82,7 @@ namespace VelbeLia.Controllers
 
         protected override void InitStart()
         {
-            var randThingChoice = Random.Range(0, _availableThings.transform.childCount - 1);
+            var randThingChoice = Random.Range(0, _availableThings.transform.childCount);
             
 
             if(AgeController.IsAge(Age.AGE_TWO_PLUS))
@@ -139,6 +139,7 @@ namespace VelbeLia.Controllers
                     _fullDistanceToClient = Vector2.Distance(_oldPos, _endPoss);
                     Vector2 _lastScale = thing.transform.localScale;
                     _finalScale = new Vector2(_lastScale.x + (_lastScale.x * 0.25f), _lastScale.y + (_lastScale.y * 0.25f));
+                    _lerpEnabled = true;
                     StartCoroutine(ChangeThingScale(thing));
                     _isDragable = true;
                 } else 

@@ -506,7 +506,7 @@ namespace VelbeLia.Controllers
                         {
                             _productPivotPoint = 0;
                             _avalibleSalvers.Remove(_salver);
-                            _salver = _avalibleSalvers[Random.Range(0, _avalibleSalvers.Count - 1)].gameObject;
+                            _salver = _avalibleSalvers[Random.Range(0, _avalibleSalvers.Count)].gameObject;
                         }
 
                         activeClient.MoveCharToChair();
@@ -606,6 +606,7 @@ namespace VelbeLia.Controllers
             }
 
             MoneyController.Instance.OnCoinsReceived -= OnCoinsRecievedHandler;
+            TimeController.Instance.TimeIsOverEvent -= IsResivedAllCoins;
             MoneyController.Instance.SetActiveState(false);
             TimeController.Instance.DeactivateTimer();
             PopUpController.Instance.DeactivatePopUpMenu();

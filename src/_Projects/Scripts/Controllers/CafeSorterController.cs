@@ -267,33 +267,33 @@ namespace VelbeLia.Controllers
 			{
 				cookerAnimator.Play("get_pizza_on_shovel");
 				
-				DOVirtual.DelayedCall(showShovelTime, () =>
+				_destroyableTweens.Push(DOVirtual.DelayedCall(showShovelTime, () =>
 				{
 					_cooker.transform.localScale =
 						new Vector3(_cooker.transform.localScale.x * (-1), 
 							_cooker.transform.localScale.y, 
-							_cooker.transform.localScale.y);
+							_cooker.transform.localScale.z);
 					
 					cookerAnimator.Play("walk_with_shovel_pizza");
 					cookerAnimator.Play("cook_with_pizza_idle");
 					
 					AudioPlayer.Instance.Play("open_mic", 0, 0.3f);
 					stoveAnimator.Play("stove_open");
-					DOVirtual.DelayedCall(stoveOpenTime, () =>
+					_destroyableTweens.Push(DOVirtual.DelayedCall(stoveOpenTime, () =>
 					{
 						cookerAnimator.Play("pizza_to_oven");
 						
-						DOVirtual.DelayedCall(pizzaToOvenTime, () =>
+						_destroyableTweens.Push(DOVirtual.DelayedCall(pizzaToOvenTime, () =>
 						{
 							stoveAnimator.Play("stove_close");
 							AudioPlayer.Instance.Play("mik zak");
 							
-							DOVirtual.DelayedCall(stoveCloseTime, () =>
+							_destroyableTweens.Push(DOVirtual.DelayedCall(stoveCloseTime, () =>
 							{
 								stoveAnimator.Play("cocking_pizza");
 								AudioPlayer.Instance.Play("mik rabotaet", 0, 1, true);
 								
-								DOVirtual.DelayedCall(pizzaCookingTime, () =>
+								_destroyableTweens.Push(DOVirtual.DelayedCall(pizzaCookingTime, () =>
 								{
 									steanOnStoove.GetComponent<ParticleSystem>().Play();
 									AudioPlayer.Instance.Stop("mik rabotaet");
@@ -302,10 +302,10 @@ namespace VelbeLia.Controllers
 									stoveAnimator.Play("stove_open");
 									AudioPlayer.Instance.Play("open_mic");
 									
-									DOVirtual.DelayedCall(stoveOpenTime, () =>
+									_destroyableTweens.Push(DOVirtual.DelayedCall(stoveOpenTime, () =>
 									{
 										cookerAnimator.Play("pizza_from_oven");
-										DOVirtual.DelayedCall(pizzaFromOvenTime, () =>
+										_destroyableTweens.Push(DOVirtual.DelayedCall(pizzaFromOvenTime, () =>
 										{
 											HideWishCloudClient();
 											stoveAnimator.Play("stove_close");
@@ -313,27 +313,27 @@ namespace VelbeLia.Controllers
 											pizzaPackAnimator.Play("open_pack");
 
 											
-											DOVirtual.DelayedCall(packOpenTime, () =>
+											_destroyableTweens.Push(DOVirtual.DelayedCall(packOpenTime, () =>
 											{
 												cookerAnimator.Play("pizza_to_pack");
 												
-												DOVirtual.DelayedCall(pizzaToPackTime, () =>
+												_destroyableTweens.Push(DOVirtual.DelayedCall(pizzaToPackTime, () =>
 												{
 													steam.GetComponent<ParticleSystem>().Stop();
 													cookerAnimator.Play("walk_with_shovel");
 													_cooker.transform.localScale =
 														new Vector3(_cooker.transform.localScale.x * (-1), 
 															_cooker.transform.localScale.y, 
-															_cooker.transform.localScale.y);
+															_cooker.transform.localScale.z);
 													cookerAnimator.Play("hide_shovel");
 													
-													DOVirtual.DelayedCall(hideShovelTime, () =>
+													_destroyableTweens.Push(DOVirtual.DelayedCall(hideShovelTime, () =>
 													{
 														cookerAnimator.Play("Char_idle");													
-													});
+													}));
 													
 													pizzaPackAnimator.Play("close_pack");
-													DOVirtual.DelayedCall(packCloseTime, () =>
+													_destroyableTweens.Push(DOVirtual.DelayedCall(packCloseTime, () =>
 													{
 														_pizzaPack.transform.parent.GetComponent<Collider2D>().enabled = true;
 														_isMovePizzaToClient = true;
@@ -349,16 +349,16 @@ namespace VelbeLia.Controllers
 															_finger = new FingerTutorial(new Drag (_pizzaPack.transform.parent, _spawner.lastSpawnClient.transform, 1.2f));
 															_finger.Play();	
 														}
-													});
-												});
-											});
-										});
-									});
-								});
-							});
-						});
-					});
-				});
+													}));
+												}));
+											}));
+										}));
+									}));
+								}));
+							}));
+						}));
+					}));
+				}));
 			}));
 		}
 

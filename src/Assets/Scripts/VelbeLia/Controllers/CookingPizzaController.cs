@@ -330,7 +330,7 @@ namespace VelbeLia.Controllers
 
         void MoveIngredientToBack()
         {
-            if (!_swipeOff && !_ingredientTargetReached)
+            if (!_ingredientTargetReached)
             {
                 var ingredientObject = _takenObject;
                 _cafeCookingState = CafeCookingState.NONE;
