@@ -89,6 +89,7 @@ namespace Tests
             Assert.DoesNotContain("speech: hp-27", play.Host.Output);
             Assert.Equal("LevelSelection", play.Scene);
             Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CIRCUS).IsGameTypeFinished(GameType.GAME_FEEDER));
+            Assert.Equal(0, play.Exceptions);
         }
 
         [Fact]
@@ -97,7 +98,13 @@ namespace Tests
             var play = new Play("CircusFeeding");
             play.Host.Wait(45f);
             Assert.Contains("speech: hp-27", play.Host.Output);
-            play.Host.Wait(55f);
+            int stars = 0;
+            for (int second = 0; second < 55 && play.Scene == "CircusFeeding"; second++)
+            {
+                play.Host.Wait(1f);
+                stars = System.Math.Max(stars, Object.FindObjectsOfType<UnityEngine.UI.Image>().Count(i => i.sprite != null && i.sprite.name == "MenuLevelStar_2"));
+            }
+            Assert.Equal(1, stars); // nobody served: the least there is
             Assert.Equal("LevelSelection", play.Scene);
             Assert.True(DataController.GetLocationInfo(LocationType.LOCATION_CIRCUS).IsGameTypeFinished(GameType.GAME_FEEDER));
         }
@@ -157,7 +164,7 @@ namespace Tests
             AssertShowsOneOrder("Food");
             play.Host.Tap("Food");
             play.Host.Wait(4f);
-            Assert.Equal(4, CoinsController.GetCoins());
+            Assert.InRange(CoinsController.GetCoins(), 4, 5);
             AssertShowsOneOrder("FoodOrdered");
 
             TimeController.Instance.LeftTime = 0.05f;

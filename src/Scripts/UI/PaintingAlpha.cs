@@ -331,6 +331,7 @@ public class PaintingAlpha : MonoBehaviour
                     OnPaintingFinishedEvent();
                 }
 
+                _texture.Apply();
                 return;
             }
 

@@ -177,7 +177,7 @@ public class CircusFeedingController : BaseSceneController
                                           .OnComplete(() => { ReturnCharacter(newCustomer); });
         float activationDelay = move.Duration(true) / 3f + UnityEngine.Random.Range(-.5f, .5f);
 
-        DOVirtual.DelayedCall(activationDelay * 0.9f, () =>
+        _destroyableTweens.Push(DOVirtual.DelayedCall(activationDelay * 0.9f, () =>
         {
             if (_selectableCustomer != null && _barCustomer == null && _timeIsOver == false)
             {
@@ -189,8 +189,8 @@ public class CircusFeedingController : BaseSceneController
                 });
                 _destroyableTweens.Push(closeUp);
             }
-        }, false);
-        DOVirtual.DelayedCall(activationDelay, CallCustomer, false);
+        }, false));
+        _destroyableTweens.Push(DOVirtual.DelayedCall(activationDelay, CallCustomer, false));
     }
 
     public bool IsCloudsActive
@@ -230,8 +230,6 @@ public class CircusFeedingController : BaseSceneController
     void OnTrayGiven()
     {
         HideFingerTutorial();
-        if (_timeIsOver)
-            GameOver();
         IsBarActive = false;
         IsCloudsActive = false;
         int coinCount = 0;
@@ -253,6 +251,8 @@ public class CircusFeedingController : BaseSceneController
         {
             ReturnTray(going);
             MoveCustomerToEnd();
+            if (_timeIsOver)
+                GameOver();
         });
         PutTrayOnTable();
         sugarReady = false;
@@ -629,7 +629,7 @@ public class CircusFeedingController : BaseSceneController
         {
             dec += _serveQuality.Pop();
         }
-        dec = dec / comparison;
+        dec = comparison > 0 ? dec / comparison : 0;
         dec = (float)dec.Normalize(0, 1); 
         comparisone = (float)comparisone.Normalize(0, 1); 
         float totateQuanlity = comparisone * dec;
@@ -764,6 +764,7 @@ public class CircusFeedingController : BaseSceneController
         IsBarActive = false;
         Color color1 = _clownsThroat.color;
         color1.a = 0;
+        _clownsThroat.color = color1;
         _cabinsParent = _wheel.Find("Cabins");
         _isMovingWheel = true;
         _destroyableTweens.Push(_speechDelay = DOVirtual.DelayedCall(AudioPlayer.Instance.PlaySpeech("hp-29"), () =>

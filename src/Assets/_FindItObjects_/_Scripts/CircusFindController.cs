@@ -104,6 +104,7 @@ public class CircusFindController : BaseFinderController
     private void EndOfTheGame()
     {    
         _winThisGame = true;
+        _isReadyToFind = false;
         TimeController.Instance.HideTimer(new Vector3(0f, 220f, 0f), 1f);
         PopUpController.Instance.ShowPopUpMenu(SetStarsCount(_foundObjectsCount, _packageTargetCount), _foundObjectsCount, 0f);
     }
@@ -116,6 +117,7 @@ public class CircusFindController : BaseFinderController
     }
     private void AllElementsFoundHandler()
     {
+        _winThisGame = true;
         TimeController.Instance.TimeIsOverEvent -= EndOfTheGame;
         TimeController.Instance.HideTimer(new Vector3(0f, 220f, 0f), 1f);
         PopUpController.Instance.ShowPopUpMenu(SetStarsCount(_foundObjectsCount, _packageTargetCount), _foundObjectsCount, 0f);

@@ -178,7 +178,7 @@ public class CircusSorterController : BaseSceneController
         _isCustomerServed = true;
         AudioPlayer.Instance.Play("vubor nyjnux predmetov");
         AudioPlayer.Instance.Play("Zvyk zaleta");
-        MoneyController.Instance.ReceiveMoney(currentCustomer.hand.position, UnityEngine.Random.Range(4, 5));
+        MoneyController.Instance.ReceiveMoney(currentCustomer.hand.position, UnityEngine.Random.Range(4, 6));
         _foodReady.ChangeOrder(-_foodReadyOrderOffset + _foodReadyToHandOffset);
         _foodReady.SetParent(currentCustomer.hand);
         _destroyableTweens.Push(_foodReady.DOLocalMove(Vector3.zero, 0.5f).OnComplete(() =>
