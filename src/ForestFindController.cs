@@ -67,6 +67,8 @@ public class ForestFindController : BaseFinderController
         _dubovikLogo = _allFoodToFind.transform.Find(ItemsToFind.FOREST_DUBOVIK.ToString().ToLower() + "logo").gameObject;
         _boletusLogo = _allFoodToFind.transform.Find(ItemsToFind.FOREST_BOLETUS.ToString().ToLower() + "logo").gameObject;
 
+        _strawberryTextCount = _allFoodToFind.transform.Find("forest_strawberrylogo/count").gameObject.GetComponent<Text>();
+        _cranberryTextCount = _allFoodToFind.transform.Find("forest_cranberrylogo/count").gameObject.GetComponent<Text>();
         _blueberryTextCount = _allFoodToFind.transform.Find(ItemsToFind.FOREST_BLUEBERRIES.ToString().ToLower() + "logo/count").gameObject.GetComponent<Text>();
         _chanterelleTextCount = _allFoodToFind.transform.Find(ItemsToFind.FOREST_CHANTERELLE.ToString().ToLower() + "logo/count").gameObject.GetComponent<Text>();
         _dubovikTextCount = _allFoodToFind.transform.Find(ItemsToFind.FOREST_DUBOVIK.ToString().ToLower() + "logo/count").gameObject.GetComponent<Text>();
@@ -80,6 +82,7 @@ public class ForestFindController : BaseFinderController
         _boletusTextCount.text = _boletusTargetCount.ToString();
         InitFindItemType(_foodToFind, _boletuspool, _boletusTargetCount, _findingBoletusCount, ItemsToFind.FOREST_BOLETUS, _boletusLogo.transform, _boletusTextCount);
         InitFindItemType(_foodToFind, _dubovikpool, _dubovikTargetCount, _findingDubovikCount, ItemsToFind.FOREST_DUBOVIK, _dubovikLogo.transform, _dubovikTextCount);
+        InitFindItemType(_foodToFind, _blueberryPool, _blueberryTargetCount, _findingBlueberryCount, ItemsToFind.FOREST_BLUEBERRIES, _blueberryLogo.transform, _blueberryTextCount);
         InitFindItemType(_foodToFind, _chanterellepool, _chanterelleTargetCount, _findingChanterelleCount, ItemsToFind.FOREST_CHANTERELLE, _chanterelleLogo.transform, _chanterelleTextCount);
         InitFindTypeObjects(_foodToFind, 0.75f);
     }

@@ -161,6 +161,7 @@ namespace Tests
             typeof(ForestSorterController).GetField("_randomCustomer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ForestSorterController.Instance,
                 new Extensions.RandomList<ForestSorterCustomer>(customers.Where(c => c.GetIsMadeOrder()).ToList()));
             play.Host.Wait(6f);
+            Assert.Equal(Quaternion.identity, GameHost.Find("skewerpool/skewer_1").transform.rotation);
             Serve(play);
             play.Host.Wait(2f);
             Assert.Equal(2, ForestSorterController.Instance.GetSuccessfulBarbecueCount());

@@ -24,6 +24,7 @@ public class Bush : MonoBehaviour
     {
         GetComponent<SpriteRenderer>().sprite = _mainController.GetBushSprite(type);
 
+        _activeBarries.Clear();
         _barries.Shuffle();
         for (int i = Random.Range(1, _barries.Count), j=0; j < i; j++)
         {

@@ -280,6 +280,7 @@ public class ForestFeedingCustomer : MonoBehaviour
             customer.GetComponent<BoxCollider2D>().enabled = true;
             AudioPlayer.Instance.Stop("shagi trava" , 0f);
             state = CustomerForestState.STATE_CUSTOMER_IS_READY_TO_START;
+            recievedOrder = false;
             _forestFeedingController.IncreaseCurrentCostumersCount();
             _forestFeedingController.CustomerGeneratorController();
         });

@@ -156,7 +156,7 @@ public partial class ForestSorterGrill
     {
         if (_finger != null && _finger.IsPlaying)
             _finger.Hide();
-        if (_lastSpreadPos == Vector2.zero)
+        if (_lastSpreadPos == Vector2.zero || Input.GetMouseButtonDown(0))
             _lastSpreadPos = finger;
 
         foreach (Transform point in _sauceOnSkever.transform)

@@ -651,7 +651,7 @@ public partial class ForestSorterGrill : BaseSceneController
         _skewer.transform.SetParent(_skewerPool.transform);
         _skewer.transform.localScale = new Vector3(1, 1, 1);
         _skewer.transform.localPosition = Vector3.zero;
-        _skewer.transform.rotation = new Quaternion(0, 0, 0, 0);
+        _skewer.transform.rotation = Quaternion.identity;
         _skewer.GetComponent<SpriteRenderer>().sortingOrder = 109;
         _skewer.GetComponent<PolygonCollider2D>().enabled = false;
         var temp = new List<GameObject>();

@@ -134,10 +134,8 @@ public partial class ForestSorterCustomer : MonoBehaviour
             {
                 DOVirtual.DelayedCall(1, () =>
                 {
-                    currentTypeIngredient.GetComponent<SpriteRenderer>().DOFade(1, 0.35f).OnComplete(() =>
-                    {
-                        currentTypeIngredient.gameObject.SetActive(true);
-                    });
+                    currentTypeIngredient.gameObject.SetActive(true);
+                    currentTypeIngredient.GetComponent<SpriteRenderer>().DOFade(1, 0.35f);
                 });
             }
 

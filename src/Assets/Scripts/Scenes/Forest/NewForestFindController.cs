@@ -302,6 +302,7 @@ public partial class NewForestFindController : BaseFinderController
             else if (_dragCollider.name.Contains("owl"))
             {
               var owlAnimator = _dragCollider.GetComponent<Animator>();
+              var owlCollider = _dragCollider;
               var touchedClipLength = owlAnimator.GetCurrentClipLength("touched_owl");
 
               owlAnimator.Play("touched_owl");
@@ -310,7 +311,7 @@ public partial class NewForestFindController : BaseFinderController
 
               DOVirtual.DelayedCall(touchedClipLength, () =>
               {
-                _dragCollider.enabled = true;
+                owlCollider.enabled = true;
                 owlAnimator.Play("owl_idle");
               });
             }

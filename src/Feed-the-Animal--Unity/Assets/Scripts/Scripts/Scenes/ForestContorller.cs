@@ -597,7 +597,6 @@ public class ForestController : BaseSceneController
         _lastGenerationTime = Time.time;
 
         _currentCustomerCountInSceene += 1;
-        IncreaseCurrentCostumersCount();
     }
     public void IncreaseCurrentCostumersCount()
     {
