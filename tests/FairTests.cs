@@ -96,6 +96,20 @@ namespace Tests
             play.Host.Wait(40f);
             Assert.Equal(1, FairFeedingController.Instance.servicedFailed);
         }
+
+        [Fact]
+        public void TheWalkersInTheBackgroundStopWhenTheRoundEndsEvenOnTheirWayOut()
+        {
+            var play = new Play("FairFeeding");
+            var walkers = GameHost.Find("Rand_ckients_on_background").transform.Cast<Transform>().Where(w => w.name.StartsWith("Walker_")).ToArray();
+            while (!walkers.Any(w => w.gameObject.activeSelf && w.position.x < -1f))
+                play.Host.Wait(0.1f);
+            TimeController.Instance.LeftTime = 0.05f;
+            play.Host.Wait(0.5f);
+            var stopped = walkers.Select(w => (w.gameObject.activeSelf, w.position)).ToArray();
+            play.Host.Wait(5f);
+            Assert.Equal(stopped, walkers.Select(w => (w.gameObject.activeSelf, w.position)));
+        }
     }
 }
 

@@ -104,6 +104,25 @@ namespace Tests
         }
 
         [Fact]
+        public void GamesLeftByTheBackButtonLeaveNothingRunningThatTheNextGameMeets()
+        {
+            var play = new Play("LevelSelection");
+            foreach (var game in new[] { "CafeFeeding", "FairFeeding", "FairFind" })
+            {
+                play.Host.OpenScene(game);
+                play.Host.Wait(3f);
+                play.Host.Tap("BackButton");
+                play.Host.Wait(1f);
+            }
+            play.Host.OpenScene("CafeFind");
+            play.Host.Wait(10f);
+            TimeController.Instance.LeftTime = 0.05f; // the feedings answered the timer's end, the fair went on calling customers
+            play.Host.Wait(15f);
+            Assert.Equal("LevelSelection", play.Scene);
+            Assert.Equal(0, play.Exceptions);
+        }
+
+        [Fact]
         public void CoinsOnTheTableFlyToTheWalletWhenTappedAndTheBalanceSurvivesARestart()
         {
             var prefs = NewPrefsFile();

@@ -134,6 +134,7 @@ public class FairCustomer
             summDistanceTime += (currentPoint - nextPoint).magnitude / walkSpeed; //(magnitude - длина вектора)
         }
         if (!fromStart) transformTurnedList.Push(transformList[0].position); //возвращаем покупателья в начальную точку
+        if (!fromStart) summDistanceTime += (transformList[0].position - transform.position).magnitude / walkSpeed;
 
         return _walkTween = transform
             .DOPath(transformTurnedList.ToArray(), summDistanceTime, PathType.CatmullRom, PathMode.Sidescroller2D)

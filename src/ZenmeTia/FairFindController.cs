@@ -246,7 +246,7 @@ public class FairFindController : BaseFinderController
         Tween walkTween = customer.Walk(movePoints.ToArray(), Vector3.one * 0.4f, true)
             .OnComplete(() => ReturnCharacter(customer));
         float delayTime = 3 + UnityEngine.Random.Range(-0.5f, 0.5f);
-        DOVirtual.DelayedCall(delayTime, CallCustomer);
+        _tweensToDestroy.Push(DOVirtual.DelayedCall(delayTime, CallCustomer));
     }
 
     /// <summary>

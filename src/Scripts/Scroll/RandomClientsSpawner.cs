@@ -30,7 +30,7 @@ public class RandomClientsSpawner : MonoBehaviour {
             randomCharacter.transform.DOMove(_wayPoints[1], 3.5f)
             .SetEase(Ease.Linear)
             .OnComplete(() => {
-                randomCharacter.transform.DOMove(_wayPoints[2], 3.5f)
+                _tweenCallback = randomCharacter.transform.DOMove(_wayPoints[2], 3.5f)
                     .SetEase(Ease.Linear)
                     .OnComplete(() => {
                         randomCharacter.SetActive(false);

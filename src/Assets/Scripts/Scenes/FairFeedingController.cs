@@ -427,6 +427,8 @@ public class FairFeedingController : ABaseLevel
 
         TimeController.Instance.DeactivateTimer();
         TimeController.Instance.StopCount();        
+        TimeController.Instance.TimeIsOverEvent -= IsResivedAllCoins;
+        MoneyController.Instance.OnCoinsReceived -= OnCoinsReceivedHandler;
 
         PopUpController.Instance.DeactivatePopUpMenu();
     }

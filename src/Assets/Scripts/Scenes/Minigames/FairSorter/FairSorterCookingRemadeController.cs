@@ -236,7 +236,7 @@ public class FairSorterCookingRemadeController : BaseSceneController
     PopUpController.Instance.ActivatePopUpMenu(null, new Vector3(-0.02f, -3.4f, 0f), Vector3.one * 5.3f, false);
     TimeController.Instance.ActivateTimer((Vector2)(new Vector2(350, 115)));
     TimeController.Instance.ShowTimer((Vector2)(new Vector2(350, -10)));
-    if (_order != null)
+    if (_customerName != null)
     {
       TimeController.Instance.Continue();
     }
