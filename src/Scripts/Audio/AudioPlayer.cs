@@ -111,6 +111,7 @@ public class AudioPlayer : MonoBehaviour
         if (GameSettings.IsSoundsEnabled())
         {
             var source = interrupt || !_speech.isPlaying ? _speech : GetFreeSoundSource();
+            source.DOKill();
             source.clip = clip;
             source.loop = false;
             source.volume = GameSettings.GetSoundsVol();

@@ -100,7 +100,7 @@ public class BaseFinder : BaseSceneController
         int random = Random.Range(1, 5);
         while (random < itemTargetCount)
         {
-            random = Random.Range(1, 5);
+            random = Random.Range(1, Mathf.Max(5, itemTargetCount + 1));
         }
         return random;
     }
@@ -153,7 +153,7 @@ public class BaseFinder : BaseSceneController
                         }
                     }
                 }
-                while (counter < countOfRandomItemObjects);
+                while (counter < countOfRandomItemObjects && item.AllItemObjects.Any(o => BaseFinderController.CanSpawnAt(item.typeOfItem, o, radius)));
             }
         }
     }
@@ -204,7 +204,7 @@ public class BaseFinder : BaseSceneController
                         }
                     }
                 }
-                while (counter < countOfRandomItemObjects);
+                while (counter < countOfRandomItemObjects && item.AllItemObjects.Any(o => BaseFinderController.CanSpawnAt(item.typeOfItem, o, radius)));
             }
         }
     }
@@ -231,7 +231,7 @@ public class BaseFinder : BaseSceneController
                         objId = Random.Range(0, item.AllItemObjects.Count);
                     }
                 }
-                while (counter < countOfRandomItemObjects);
+                while (counter < countOfRandomItemObjects && item.AllItemObjects.Any(o => !o.activeSelf));
             }
         }
     }

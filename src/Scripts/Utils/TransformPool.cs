@@ -63,6 +63,7 @@ public class TransformPool
         Transform resultObject = _inPool.GetLastAndRemove();
         if(!resultObject && spawnLacking) {
             resultObject = GameObject.Instantiate(exampleObject);
+            SetCorrectTransform(resultObject);
         }
 
         if(resultObject) {

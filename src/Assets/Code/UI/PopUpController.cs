@@ -154,6 +154,7 @@ public class PopUpController : MonoBehaviour
 
     private List<Sprite> _starsStartSprites;
     private Tween _showTween;
+    private Sequence _starsSequence;
 
     /// <summary>Ends the mini-game: records it as finished, opens the next game, then shows the stars and pays the coins.</summary>
     public void ShowPopUpMenu(int stars, int coins = 0, float delay = 0f)
@@ -213,6 +214,7 @@ public class PopUpController : MonoBehaviour
         OnEndSceneEvent -= EndThisScene;
 
         this._showTween.KillIfPlaying();
+        this._starsSequence.KillIfPlaying();
         StopAllCoroutines();
         this._canShinenigRotate = false;
         this._isCollectingCoins = false;
@@ -326,7 +328,7 @@ public class PopUpController : MonoBehaviour
 
     private IEnumerator StartStarsEffect(int starsCount)
     {
-        Sequence sequence = DOTween.Sequence();
+        Sequence sequence = this._starsSequence = DOTween.Sequence();
 
         for (int i = 0; i < starsCount; i++)
         {

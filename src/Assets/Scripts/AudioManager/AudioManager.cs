@@ -59,7 +59,7 @@ public class AudioManager : MonoBehaviour
         }
         else
         {
-            PlayChosenSong(_indexCurrentMusic);
+            PlayAvailableMusic();
         }
     }
 

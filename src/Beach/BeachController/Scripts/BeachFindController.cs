@@ -125,6 +125,7 @@ public class BeachFindController : BaseFinderController
 
 	private void AllElementsFoundHandler()
 	{
+		_winThisGame = true;
 		Collider2D[] array = UnityEngine.Object.FindObjectsOfType<CircleCollider2D>();
 		foreach (Collider2D collider2D in array)
 		{

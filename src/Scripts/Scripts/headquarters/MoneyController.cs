@@ -183,7 +183,7 @@ public class MoneyController : MonoBehaviour
                     Camera.main.WorldToScreenPoint(worldPositionStart) +
                     new Vector3(Random.Range(-_randomRangeCoinPosition.x, _randomRangeCoinPosition.x),
                         Random.Range(-_randomRangeCoinPosition.y, _randomRangeCoinPosition.y), 0),
-                    _coinsRectTransform.GetComponent<RectTransform>().position);
+                    _coinsRectTransform.GetComponent<RectTransform>().position, parent);
             }, false));
             delay += Random.Range(0.2f, 0.4f);
         }

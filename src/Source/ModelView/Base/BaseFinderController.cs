@@ -79,8 +79,15 @@ public class BaseFinderController : BaseSceneController
 	{
 		int count = UnityEngine.Random.Range (1, 5);
 		while (count < itemTargetCount)
-		{ count = UnityEngine.Random.Range (1, 5); }
+		{ count = UnityEngine.Random.Range (1, Mathf.Max (5, itemTargetCount + 1)); }
 		return count;
+	}
+
+	// An object of the type that can still be put on the scene: inactive, with nothing around it (blueberries grow on bushes only).
+	public static bool CanSpawnAt (ItemsToFind typeOfItem, GameObject item, float radius)
+	{
+		return !item.activeSelf && Physics2D.OverlapCircleAll (item.transform.position, radius).Length == 0
+			&& (typeOfItem != ItemsToFind.FOREST_BLUEBERRIES || item.name.Contains ("bush"));
 	}
 
 	// COMMON
@@ -130,7 +137,7 @@ public class BaseFinderController : BaseSceneController
 						else
 							index = UnityEngine.Random.Range (0, findType.AllItemObjects.Count);
 					}
-				} while (lastSpawnedIndex < countToSpawn);
+				} while (lastSpawnedIndex < countToSpawn && findType.AllItemObjects.Any (item => CanSpawnAt (findType.typeOfItem, item, radius)));
 			}
 		}
 	}
@@ -180,7 +187,7 @@ public class BaseFinderController : BaseSceneController
 						else
 							index = UnityEngine.Random.Range (0, findType.AllItemObjects.Count);
 					}
-				} while (lastSpawnedIndex < countToSpawn);
+				} while (lastSpawnedIndex < countToSpawn && findType.AllItemObjects.Any (item => CanSpawnAt (findType.typeOfItem, item, radius)));
 			}
 		}
 	}
@@ -205,7 +212,7 @@ public class BaseFinderController : BaseSceneController
 					}
 					else
 						index = UnityEngine.Random.Range (0, findType.AllItemObjects.Count);
-				} while (lastSpawnedIndex < countToSpawn);
+				} while (lastSpawnedIndex < countToSpawn && findType.AllItemObjects.Any (item => !item.activeSelf));
 			}
 		}
 	}
@@ -349,7 +356,7 @@ public class BaseFinderController : BaseSceneController
     {
         if(helpItemObject)
         {
-            helperSequence.Kill(false);
+            helperSequence.Kill(true);
             return helpItemObject.transform.DOScale(helpObjectStartScale, 0.5f);
         }
         return null;
