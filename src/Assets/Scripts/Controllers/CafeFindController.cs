@@ -179,7 +179,7 @@ namespace VelbeLia.Controllers
 
         private IEnumerator ChangeThingScale(GameObject thing)
         {
-            while (_lerpEnabled)
+            while (_lerpEnabled && !thingClientReached)
             {
                 var currDistance = Vector2.Distance(thing.transform.position, _oldPos);
                 var step = _fullDistanceToClient/currDistance * 0.1f;
