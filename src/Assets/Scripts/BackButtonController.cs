@@ -173,7 +173,7 @@ public class BackButtonController : MonoBehaviour
         AudioPlayer.Instance.Play("knopka");
         
         OnBackPressed?.Invoke();
-        CafeSettings.ReleseCafeSorter();
+        CafeSettings.ReleaseCafeSorter();
         OBTAVEL_Prototype.SceneLoader.Instance.SwitchToScene(GetBackableScene());
     }
 

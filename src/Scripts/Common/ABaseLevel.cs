@@ -73,7 +73,7 @@ namespace VelbeLia.Common
         }
 
         /// <summary>Lets the taken object go: the callback still sees it, then it is forgotten. Nothing happens when nothing was taken.</summary>
-        protected void ReleseObject(Action onReleased = null)
+        protected void ReleaseObject(Action onReleased = null)
         {
             if (!_takenObject)
                 return;

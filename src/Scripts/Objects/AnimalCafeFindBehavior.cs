@@ -340,7 +340,7 @@ namespace VelbeLia.Objects
 
                         CafeFindController.Instance.currStateCafeFind = AnimalCafeFindState.NONE;
 
-                        if (!_spawner.countServedClients.Equals(CafeSettings.randomCoutClients))
+                        if (!_spawner.countServedClients.Equals(CafeSettings.randomCountClients))
                         {
                             if (!CafeFindController.Instance.endOfGame)
                             {
@@ -398,7 +398,7 @@ namespace VelbeLia.Objects
 
             if (CafeFindController.Instance.swipeOff)
             {
-                TutorialController.Instance.isScalingAvalible = true;
+                TutorialController.Instance.isScalingAvailable = true;
 
                 StartCoroutine(TutorialController.Instance.ScaleTargetObject(corresThing, upScale, corresThingScale));
             }
@@ -609,7 +609,7 @@ namespace VelbeLia.Objects
                     }
                     else
                     {
-                        TutorialController.Instance.isScalingAvalible = false;
+                        TutorialController.Instance.isScalingAvailable = false;
 
                         CafeFindController.Instance.hasNextClient = false;
 

@@ -117,7 +117,7 @@ namespace VelbeLia.Objects
 							CafeSorterController.Instance.startCoockingScene = true;
 							if (!CafeSorterController.Instance.firstClient)
 							{
-								if (!CafeSettings.coutServicedClients.Equals(3))
+								if (!CafeSettings.countServicedClients.Equals(3))
 								{
 									if (MoneyController.Instance.CoinsOnTable.Count != 0)
 									{

@@ -68,12 +68,12 @@ public class MaskCamera : MonoBehaviour {
 
                 if (Input.GetMouseButton(0) &&  hitCollider == _backgroundCollider) {
                     Vector2 mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                    Rect curScreeneRect = _screenRect;
+                    Rect curScreenRect = _screenRect;
 
-                    if(curScreeneRect.Contains(mousePos)) {
+                    if(curScreenRect.Contains(mousePos)) {
                         _newHolePosition = 
-                            new Vector2((_width * (mousePos.x - curScreeneRect.xMin)) / curScreeneRect.width, 
-                                        (_height * (mousePos.y - curScreeneRect.yMin)) / curScreeneRect.height);
+                            new Vector2((_width * (mousePos.x - curScreenRect.xMin)) / curScreenRect.width, 
+                                        (_height * (mousePos.y - curScreenRect.yMin)) / curScreenRect.height);
                     }
                 }
             } else if(_imageShowing) {

@@ -108,7 +108,7 @@ public class SpriteOrderAndLayerController : MonoBehaviour {
         return max - min;
     }    
 
-    private void ChangeEditorLayerRecoursevly(Transform parentTransform, int newEditorLayer) {
+    private void ChangeEditorLayerRecursively(Transform parentTransform, int newEditorLayer) {
         Stack<SpriteRenderer> spriteRenderers = new Stack<SpriteRenderer>();
         parentTransform
             .GetComponentsInChildrenRecursively(ref spriteRenderers);
@@ -157,7 +157,7 @@ public class SpriteOrderAndLayerController : MonoBehaviour {
 
     public void CheckEditorLayer() {
         if(editorLayer != _currentEditorLayer) {
-            ChangeEditorLayerRecoursevly(transform, editorLayer);
+            ChangeEditorLayerRecursively(transform, editorLayer);
         }
     }
 

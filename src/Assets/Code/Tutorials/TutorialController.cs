@@ -7,9 +7,9 @@ namespace VelbeLia.Tutorials
     public class TutorialController : MonoBehaviour
     {
         public static TutorialController Instance;
-        public bool isScalingAvalible { get; set; }
+        public bool isScalingAvailable { get; set; }
 
-        private GameObject _tuttorialPref;
+        private GameObject _tutorialPref;
         private GameObject _tutorialHand;
         private Tween _tweenCallback;
         private bool _endOfScale;
@@ -30,8 +30,8 @@ namespace VelbeLia.Tutorials
 
         void Start()
         {
-            _tuttorialPref = Resources.Load("Game/Prefabs/handTutorial") as GameObject;
-            _tutorialHand = Instantiate(_tuttorialPref);
+            _tutorialPref = Resources.Load("Game/Prefabs/handTutorial") as GameObject;
+            _tutorialHand = Instantiate(_tutorialPref);
 
             _tutorialHand.SetActive(false);
         }
@@ -47,7 +47,7 @@ namespace VelbeLia.Tutorials
         public IEnumerator ScaleTargetObject(GameObject targetObject, float targetScale, float startScale, float timeScale = 0.6f)
         {
             var currScale = targetScale;
-            while (isScalingAvalible)
+            while (isScalingAvailable)
             {
                 if (_endOfScale == false)
                 {

@@ -23,16 +23,16 @@ public class PopUpController : MonoBehaviour
     private static readonly string _prefabPath = "Game/Prefabs/Canvas_Pop_Up";
     private static PopUpController _instance;
 
-    private bool _canShinenigRotate;
+    private bool _canShineRotate;
     private bool _payForScene;
     private bool _isCollectingCoins;
     private bool _showStars;
-    private bool _allCoinsRecieved;
+    private bool _allCoinsReceived;
     private bool _allStarsShowed;
 
     private int _rewardForSceneCount;
-    private int _targetRecieveCoins;
-    private int _beforeRecieveCount;
+    private int _targetReceiveCoins;
+    private int _beforeReceiveCount;
     private int _targetShowingStars;
     private int _currentShowingStars;
 
@@ -125,7 +125,7 @@ public class PopUpController : MonoBehaviour
 
     private void Update()
     {
-        if (this._canShinenigRotate)
+        if (this._canShineRotate)
         {
             this._shineOutline.Rotate(new Vector3(0, 0, -0.3f));
         }
@@ -135,7 +135,7 @@ public class PopUpController : MonoBehaviour
     {
         DontDestroyOnLoad(gameObject);
 
-        MoneyController.Instance.OnCoinsReceived += IsAllCoinsRecieve;
+        MoneyController.Instance.OnCoinsReceived += IsAllCoinsReceive;
         OnStarsShownEvent += IsAllStarsShown;
         OnEndSceneEvent += EndThisScene;
 
@@ -162,9 +162,9 @@ public class PopUpController : MonoBehaviour
         this._targetShowingStars = Mathf.Clamp(stars, 0, this.Stars.Count);
         this._currentShowingStars = 0;
         this._rewardForSceneCount = coins;
-        this._beforeRecieveCount = CoinsController.GetCoins();
+        this._beforeReceiveCount = CoinsController.GetCoins();
         this._isCollectingCoins = true;
-        this._allCoinsRecieved = false;
+        this._allCoinsReceived = false;
         this._allStarsShowed = false;
         _isShowing = true;
         timesShown++;
@@ -178,7 +178,7 @@ public class PopUpController : MonoBehaviour
 
         this._showTween = DOVirtual.DelayedCall(delay, () =>
         {
-            this._canShinenigRotate = true;
+            this._canShineRotate = true;
             this._popUpMenu.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
             {
                 StartCoroutine(StartStarsEffect(this._targetShowingStars));
@@ -209,14 +209,14 @@ public class PopUpController : MonoBehaviour
 
     public void DeactivatePopUpMenu()
     {
-        MoneyController.Instance.OnCoinsReceived -= IsAllCoinsRecieve;
+        MoneyController.Instance.OnCoinsReceived -= IsAllCoinsReceive;
         OnStarsShownEvent -= IsAllStarsShown;
         OnEndSceneEvent -= EndThisScene;
 
         this._showTween.KillIfPlaying();
         this._starsSequence.KillIfPlaying();
         StopAllCoroutines();
-        this._canShinenigRotate = false;
+        this._canShineRotate = false;
         this._isCollectingCoins = false;
         _isShowing = false;
 
@@ -259,15 +259,15 @@ public class PopUpController : MonoBehaviour
         }
     }
 
-    private void IsAllCoinsRecieve(int count)
+    private void IsAllCoinsReceive(int count)
     {
         if (this._payForScene)
         {
             if (this._isCollectingCoins)
             {
-                if (CoinsController.GetCoins() >= this._beforeRecieveCount + this._rewardForSceneCount)
+                if (CoinsController.GetCoins() >= this._beforeReceiveCount + this._rewardForSceneCount)
                 {
-                    this._allCoinsRecieved = true;
+                    this._allCoinsReceived = true;
 
                     try
                     {
@@ -305,7 +305,7 @@ public class PopUpController : MonoBehaviour
 
         if (this._payForScene)
         {
-            if (this._allStarsShowed && this._allCoinsRecieved)
+            if (this._allStarsShowed && this._allCoinsReceived)
             {
                 SceneLoader.Instance.SwitchToScene(Scenes.LevelSelection, SceneLoader.TransitionMethod.Default, -1, LoadSceneMode.Single);
             }

@@ -101,7 +101,7 @@ namespace VelbeLia.Controllers
         {
             if (MoneyController.Instance.CoinsOnTable.Count == 0)
             {
-                if (_spawner.countServedClients.Equals(CafeSettings.randomCoutClients))
+                if (_spawner.countServedClients.Equals(CafeSettings.randomCountClients))
                 {
                     EndOfTheGame();
                 }
@@ -128,7 +128,7 @@ namespace VelbeLia.Controllers
             {
                 var thing = _takenObject;
                 AudioPlayer.Instance.Play("vubor nyjnux predmetov");
-                if (!swipeOff) TutorialController.Instance.isScalingAvalible = false;
+                if (!swipeOff) TutorialController.Instance.isScalingAvailable = false;
                 thing.GetComponent<SpriteRenderer>().sortingOrder = 25;
                 if (!swipeOff)
                 {
@@ -298,10 +298,10 @@ namespace VelbeLia.Controllers
             switch (currStateCafeFind)
             {
                 case AnimalCafeFindState.STATE_CHOICE_CLIENT:
-                    ReleseObject();
+                    ReleaseObject();
                     break;
                 case AnimalCafeFindState.STATE_MOVE_THING_TO_CLIENT:
-                    ReleseObject(() => { MoveThingToback(); });
+                    ReleaseObject(() => { MoveThingToback(); });
                     break;
                 case AnimalCafeFindState.NONE:
                     break;

@@ -257,7 +257,7 @@ namespace VelbeLia.Controllers
                                                         _selectedProduct.transform.GetChild(0).gameObject
                                                             .SetActive(true);
 
-                                                        TutorialController.Instance.isScalingAvalible = true;
+                                                        TutorialController.Instance.isScalingAvailable = true;
                                                         _selectedProduct.transform.GetChild(0)
                                                             .GetComponent<SpriteRenderer>()
                                                             .sortingOrder = 10;
@@ -277,7 +277,7 @@ namespace VelbeLia.Controllers
                                                 _lightDessertMachine.SetActive(true);
                                                 _selectedProduct.transform.GetChild(0).gameObject.SetActive(true);
 
-                                                TutorialController.Instance.isScalingAvalible = true;
+                                                TutorialController.Instance.isScalingAvailable = true;
                                                 _selectedProduct.transform.GetChild(0).GetComponent<SpriteRenderer>()
                                                     .sortingOrder = 10;
                                                 StartCoroutine(TutorialController.Instance.ScaleTargetObject(
@@ -516,7 +516,7 @@ namespace VelbeLia.Controllers
 
         private void ResetScaleAndFade(GameObject choisenItem)
         {
-            TutorialController.Instance.isScalingAvalible = false;
+            TutorialController.Instance.isScalingAvailable = false;
             DOVirtual.DelayedCall(0.9f, () =>
             {
                 if (choisenItem.name.Contains("dessert"))
@@ -616,13 +616,13 @@ namespace VelbeLia.Controllers
         {
             _showSalverTutorial = false;
             _time = AudioPlayer.Instance.Play("hp-17");
-            TutorialController.Instance.isScalingAvalible = true;
+            TutorialController.Instance.isScalingAvailable = true;
             _salver.GetComponent<SpriteRenderer>().sortingOrder = 10;
             StartCoroutine(TutorialController.Instance.ScaleTargetObject(_salver, 0.35f, 0.23f, 0.45f));
 
             _tweenCallback = DOVirtual.DelayedCall(_time, () =>
             {
-                TutorialController.Instance.isScalingAvalible = false;
+                TutorialController.Instance.isScalingAvailable = false;
                 _salver.GetComponent<SpriteRenderer>().sortingOrder = 0;
                 ShowActiveOrderTutorial();
             }, true);
@@ -631,24 +631,24 @@ namespace VelbeLia.Controllers
         private void ShowActiveOrderTutorial()
         {
             AudioPlayer.Instance.Play("hp-18");
-            TutorialController.Instance.isScalingAvalible = true;
+            TutorialController.Instance.isScalingAvailable = true;
             StartCoroutine(TutorialController.Instance.ScaleTargetObject(_spawner.activeClient.activeCoffee, 0.75f,
                 0.65f,
                 0.25f));
 
             _tweenCallback = DOVirtual.DelayedCall(1.7f, () =>
             {
-                TutorialController.Instance.isScalingAvalible = false;
+                TutorialController.Instance.isScalingAvailable = false;
                 _tweenCallback = DOVirtual.DelayedCall(0.5f, () =>
                 {
-                    TutorialController.Instance.isScalingAvalible = true;
+                    TutorialController.Instance.isScalingAvailable = true;
                     StartCoroutine(TutorialController.Instance.ScaleTargetObject(
                         _spawner.activeClient.activeDessert,
                         0.6f, 0.5f, 0.25f));
 
                     _tweenCallback = DOVirtual.DelayedCall(2.2f, () =>
                     {
-                        TutorialController.Instance.isScalingAvalible = false;
+                        TutorialController.Instance.isScalingAvailable = false;
                         ShowMenuListTutorial();
                     }, true);
                 }, true);
@@ -681,7 +681,7 @@ namespace VelbeLia.Controllers
                 AudioPlayer.Instance.Stop(idCode);
             }
 
-            TutorialController.Instance.isScalingAvalible = false;
+            TutorialController.Instance.isScalingAvailable = false;
             TutorialController.Instance.tutorialHand.SetActive(false);
             _salver.GetComponent<SpriteRenderer>().sortingOrder = 0;
         }
@@ -942,15 +942,15 @@ namespace VelbeLia.Controllers
             switch (currStateCafe)
             {
                 case AnimalCafeFeedingState.STATE_CHOICE_CLIENT:
-                    ReleseObject();
+                    ReleaseObject();
                     break;
 
                 case AnimalCafeFeedingState.STATE_CHOICE_PRODUCT:
-                    ReleseObject();
+                    ReleaseObject();
                     break;
 
                 case AnimalCafeFeedingState.STATE_MOVE_TO_SALVER:
-                    ReleseObject();
+                    ReleaseObject();
                     break;
             }
         }

@@ -55,14 +55,14 @@ public static class DataController {
 
 		private void SetOpenedGameTypes() {
 			int[] gameTypes = Array.ConvertAll<GameType, int>(this._gameTypesOpened.ToArray(), value => (int) value);
-			string serializedGameTypes = string.Join(_INFO_SEPERATOR.ToString(), Array.ConvertAll(gameTypes, value => value.ToString()));
+			string serializedGameTypes = string.Join(_INFO_SEPARATOR.ToString(), Array.ConvertAll(gameTypes, value => value.ToString()));
 
 			PlayerPrefs.SetString(this.location + _PREFIX_GAMETYPES_OPENED, serializedGameTypes);
 		}
 
 		private void SetFinishedGameTypes() {
 			int[] gameTypes = Array.ConvertAll<GameType, int>(this._gameTypesFinished.ToArray(), value => (int) value);
-			string serializedGameTypes = string.Join(_INFO_SEPERATOR.ToString(), Array.ConvertAll(gameTypes, value => value.ToString()));
+			string serializedGameTypes = string.Join(_INFO_SEPARATOR.ToString(), Array.ConvertAll(gameTypes, value => value.ToString()));
 
 			PlayerPrefs.SetString(this.location + _PREFIX_GAMETYPES_FINISHED, serializedGameTypes);
 		}
@@ -70,7 +70,7 @@ public static class DataController {
 		private void LoadOpenedGameTypes() {
 			string serializedGameTypes = PlayerPrefs.GetString(this.location + _PREFIX_GAMETYPES_OPENED, string.Empty);
 			if (serializedGameTypes.Length > 0) {
-				int[] gameTypes = serializedGameTypes.Split(_INFO_SEPERATOR).Select(n => Convert.ToInt32(n)).ToArray();
+				int[] gameTypes = serializedGameTypes.Split(_INFO_SEPARATOR).Select(n => Convert.ToInt32(n)).ToArray();
 
 				int length = gameTypes.Length;
 				for (int i = 0; i < length; ++i) {
@@ -82,7 +82,7 @@ public static class DataController {
 		private void LoadFinishedGameTypes() {
 			string serializedGameTypes = PlayerPrefs.GetString(this.location + _PREFIX_GAMETYPES_FINISHED, string.Empty);
 			if (serializedGameTypes.Length > 0) {
-				int[] gameTypes = serializedGameTypes.Split(_INFO_SEPERATOR).Select(n => Convert.ToInt32(n)).ToArray();
+				int[] gameTypes = serializedGameTypes.Split(_INFO_SEPARATOR).Select(n => Convert.ToInt32(n)).ToArray();
 
 				int length = gameTypes.Length;
 				for (int i = 0; i < length; ++i) {
@@ -150,7 +150,7 @@ public static class DataController {
 		return null;
 	}
 
-	private const char _INFO_SEPERATOR = ' ';
+	private const char _INFO_SEPARATOR = ' ';
 	private const string _PREFIX_LOCATION_OPENED = "_is_location_opened";
 	private const string _PREFIX_GAMETYPES_OPENED = "_gametypes_opened";
 	private const string _PREFIX_GAMETYPES_FINISHED = "_gametypes_finished";

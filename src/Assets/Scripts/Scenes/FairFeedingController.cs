@@ -532,13 +532,13 @@ public class FairFeedingController : ABaseLevel
         {
             case FairFeedingState.STATE_CHOISE_ORDER:
                 {
-                    ReleseObject();
+                    ReleaseObject();
                     break;
                 }
 
             case FairFeedingState.STATE_MOVE_TRAY_TO_CLIENT:
                 {
-                    ReleseObject(() =>
+                    ReleaseObject(() =>
                     {
                         MoveThingToback();
                     });

@@ -41,7 +41,7 @@ public class BaseFinderController : BaseSceneController
 		public Transform itemLogoTarget;
 		public Text TextCount;
 		public List<GameObject> AllItemObjects = new List<GameObject>();
-		public List<GameObject> ItemObjectsOnSceene = new List<GameObject>();
+		public List<GameObject> ItemObjectsOnScene = new List<GameObject>();
 		public string itemTypeName { get; private set; }
 
 		public FindItemObject (int targetValue, int currentFinding, ItemsToFind itemType, Transform target, Text textcount)
@@ -110,7 +110,7 @@ public class BaseFinderController : BaseSceneController
 							//test coords
 							if (Physics2D.OverlapCircleAll (findType.AllItemObjects [index].transform.position, radius).Length == 0 )
 							{
-								findType.ItemObjectsOnSceene.Add (findType.AllItemObjects [index]);
+								findType.ItemObjectsOnScene.Add (findType.AllItemObjects [index]);
 								findType.AllItemObjects [index].SetActive (true);
 								lastSpawnedIndex++;
 							}
@@ -129,7 +129,7 @@ public class BaseFinderController : BaseSceneController
 							// обяъекты на спрайте куста
 							for (int i = 0; i < findType.AllItemObjects [index].transform.childCount; i++)
 							{
-								findType.ItemObjectsOnSceene.Add (findType.AllItemObjects [index].transform.GetChild (i).gameObject);
+								findType.ItemObjectsOnScene.Add (findType.AllItemObjects [index].transform.GetChild (i).gameObject);
 								findType.AllItemObjects [index].transform.GetChild (i).gameObject.SetActive (true);
 							}
 							lastSpawnedIndex++;
@@ -160,7 +160,7 @@ public class BaseFinderController : BaseSceneController
 							//test coords
 							if (Physics2D.OverlapCircleAll (findType.AllItemObjects [index].transform.position, radius).Length == 0 )
 							{
-								findType.ItemObjectsOnSceene.Add (findType.AllItemObjects [index]);
+								findType.ItemObjectsOnScene.Add (findType.AllItemObjects [index]);
 								findType.AllItemObjects [index].SetActive (true);
 								lastSpawnedIndex++;
 							}
@@ -179,7 +179,7 @@ public class BaseFinderController : BaseSceneController
 							// обяъекты на спрайте куста
 							for (int i = 0; i < findType.AllItemObjects [index].transform.childCount; i++)
 							{
-								findType.ItemObjectsOnSceene.Add (findType.AllItemObjects [index].transform.GetChild (i).gameObject);
+								findType.ItemObjectsOnScene.Add (findType.AllItemObjects [index].transform.GetChild (i).gameObject);
 								findType.AllItemObjects [index].transform.GetChild (i).gameObject.SetActive (true);
 							}
 							lastSpawnedIndex++;
@@ -206,7 +206,7 @@ public class BaseFinderController : BaseSceneController
 					int index = UnityEngine.Random.Range (0, findType.AllItemObjects.Count);
 					if (!findType.AllItemObjects [index].activeSelf)
 					{
-							findType.ItemObjectsOnSceene.Add (findType.AllItemObjects [index]);
+							findType.ItemObjectsOnScene.Add (findType.AllItemObjects [index]);
 							findType.AllItemObjects [index].SetActive (true);
 							lastSpawnedIndex++;
 					}
@@ -365,15 +365,15 @@ public class BaseFinderController : BaseSceneController
     public GameObject FindHelpObject(List<FindItemObject> _allLevelItems)
     {
         //Last not found object type in _allLevelItems
-        if (AvaliableWasntFindItem(_allLevelItems))
+        if (AvailableWasntFindItem(_allLevelItems))
         {
             FindItemObject lastType = _allLevelItems.Last(item => item.ItemIsFound == false);
-            return lastType.ItemObjectsOnSceene.First(helpTypeObject => helpTypeObject.activeSelf == true);
+            return lastType.ItemObjectsOnScene.First(helpTypeObject => helpTypeObject.activeSelf == true);
         }
         return null;
     }
 
-    private bool AvaliableWasntFindItem(List<FindItemObject> _allLevelItems)
+    private bool AvailableWasntFindItem(List<FindItemObject> _allLevelItems)
     {
         for (int i = 0; i < _allLevelItems.Count; i++)
         {
@@ -386,7 +386,7 @@ public class BaseFinderController : BaseSceneController
     }
     #endregion HELP
 
-    #region Utilites
+    #region Utilities
     protected bool IsObjectOfSomeFindType(string objName, List<FindItemObject> findTypesPool)
 	{
 		for(int i = 0; i < findTypesPool.Count; i++)
@@ -423,5 +423,5 @@ public class BaseFinderController : BaseSceneController
 
 	protected GameObject GetItemObjectByType (string objName, List<GameObject> allObjectsOfType)
 	{ return allObjectsOfType.First (item => item.name.Contains (objName)); }
-	#endregion Utilites
+	#endregion Utilities
 }

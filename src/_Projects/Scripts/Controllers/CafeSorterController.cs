@@ -91,7 +91,7 @@ namespace VelbeLia.Controllers
 				TimeController.Instance.ActivateTimer(new Vector2(343, 115), true);
 				TimeController.Instance.ShowTimer(new Vector2(343, -10));
 				TimeController.Instance.Continue();
-				CafeSettings.coutServicedClients++;
+				CafeSettings.countServicedClients++;
 			}
 			else
 			{
@@ -171,8 +171,8 @@ namespace VelbeLia.Controllers
 				_spawner.activeClient.GetComponent<AnimalCafeSorterBehavior>().KillTween();
 			}
 			
-			PopUpController.Instance.ShowPopUpMenu(CafeSettings.coutServicedClients);
-			CafeSettings.ReleseCafeSorter();
+			PopUpController.Instance.ShowPopUpMenu(CafeSettings.countServicedClients);
+			CafeSettings.ReleaseCafeSorter();
 		}
 
 		private void OnDestroy()
@@ -456,13 +456,13 @@ namespace VelbeLia.Controllers
 						character.GetComponent<Animator>().SetTrigger("Char_walk_out");
 						CafeSettings.lastSpawnClient.Add(character.transform.parent.name);
 						
-						if (!CafeSettings.coutServicedClients.Equals(3) && !CafeSettings.endOfGame 
+						if (!CafeSettings.countServicedClients.Equals(3) && !CafeSettings.endOfGame 
 						                                                 && TimeController.Instance.LeftTime > 0.001f)
 						{
 							_spawner.SpawnClient();
 						}
 
-						if (CafeSettings.coutServicedClients == 3)
+						if (CafeSettings.countServicedClients == 3)
 						{
 							CafeSettings.endOfGame = true;
 							MoneyRecieveHandler(1);
@@ -525,7 +525,7 @@ namespace VelbeLia.Controllers
 		public int SetCoins()
 		{
 			var retCoin = 0;
-			switch (CafeSettings.coutServicedClients)
+			switch (CafeSettings.countServicedClients)
 			{
 				case 1 : 
 					retCoin = 2;
@@ -575,7 +575,7 @@ namespace VelbeLia.Controllers
 		{
 			if (_isMovePizzaToClient && _takenObject != null)
 			{
-				ReleseObject(()=>
+				ReleaseObject(()=>
 				{
 					MovePizzaToBack();
 				});

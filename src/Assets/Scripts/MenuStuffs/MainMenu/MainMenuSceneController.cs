@@ -12,7 +12,7 @@ public class MainMenuSceneController : BaseSceneController
     [SerializeField] private Button               _fivePlusButton;
     [SerializeField] private Animator             _tabAnimator;
 
-    private RandomList<string> phrazes = new RandomList<string>(new List<string>()
+    private RandomList<string> phrases = new RandomList<string>(new List<string>()
     {
         "hp-1",
         "hp-2",
@@ -41,7 +41,7 @@ public class MainMenuSceneController : BaseSceneController
     {
         _speechDelayer = DOVirtual.DelayedCall(Random.Range(_minHelperDelay, _maxHelperDelay), () =>
         {
-            AudioPlayer.Instance.PlaySpeech(phrazes.Get());
+            AudioPlayer.Instance.PlaySpeech(phrases.Get());
             SayHi();
         }, false);
         

@@ -80,7 +80,7 @@ public class JukeboxButtonsController : BaseSceneController
 
     private ToggableButton LoadButton(Transform button)
     {
-        var buttonBackgrount    = button.GetComponent<SpriteRenderer>();
+        var buttonBackground    = button.GetComponent<SpriteRenderer>();
         var buttonImage         = button.Find("Status").GetComponent<SpriteRenderer>();
         var index               = button.GetSiblingIndex();
         Sprite activeImage      = _activeButtonImages[index];
@@ -88,7 +88,7 @@ public class JukeboxButtonsController : BaseSceneController
 
         var collider = button.GetComponent<Collider2D>();
 
-        return new ToggableButton(buttonBackgrount, buttonImage, collider, _activeButtonBackground, _inactiveButtonBackground, activeImage, inactiveImage);
+        return new ToggableButton(buttonBackground, buttonImage, collider, _activeButtonBackground, _inactiveButtonBackground, activeImage, inactiveImage);
     }
 
     private void LoadButtons()

@@ -188,7 +188,7 @@ namespace VelbeLia.Controllers
 
                     if (_swipeOff)
                     {
-                        TutorialController.Instance.isScalingAvalible = true;
+                        TutorialController.Instance.isScalingAvailable = true;
                         StartCoroutine(TutorialController.Instance.ScaleTargetObject(currProduct, 0.52f, 0.47f, 0.6f));
                     }
                     else
@@ -225,7 +225,7 @@ namespace VelbeLia.Controllers
 
                 if (!_takenObject.name.Contains("dough"))
                 {
-                    TutorialController.Instance.isScalingAvalible = false;
+                    TutorialController.Instance.isScalingAvailable = false;
                     var ingridient = FindChoiceIngredient();
                     ingridient.transform.position = Camera.main.ScreenToWorldPoint(Input.mousePosition);
                     ingridient.SetActive(true);
@@ -241,7 +241,7 @@ namespace VelbeLia.Controllers
             {
                 KillTween();
                 AudioPlayer.Instance.Stop("hp-61");
-                TutorialController.Instance.isScalingAvalible = false;
+                TutorialController.Instance.isScalingAvailable = false;
                 TutorialController.Instance.tutorialHand.SetActive(false);
                 var ingridient = _takenObject;
                 SetActiveIngridientsList(_doughObject, false);
@@ -266,7 +266,7 @@ namespace VelbeLia.Controllers
                     AudioPlayer.Instance.Play("Zvyk zaleta");
                     AudioPlayer.Instance.Stop("hp-70");
 
-                    TutorialController.Instance.isScalingAvalible = false;
+                    TutorialController.Instance.isScalingAvailable = false;
                     _destroyableTweens.Push(ingridient.transform.DOMove(
                         _pizzasAssortment[_pizza].transform.position, 0.5f)
                         .SetEase(Ease.Linear).
@@ -365,7 +365,7 @@ namespace VelbeLia.Controllers
                     _ingredientTargetReached = true;
                     AudioPlayer.Instance.Stop("hp-70");
 
-                    TutorialController.Instance.isScalingAvalible = false;
+                    TutorialController.Instance.isScalingAvailable = false;
                     _takenObject.transform.DOMove(
                         _targetObject.transform.position, 0.5f).OnComplete(() =>
                         {
@@ -623,7 +623,7 @@ namespace VelbeLia.Controllers
             if (_swipeOff)
             {
                 AudioPlayer.Instance.Play("hp-61");
-                TutorialController.Instance.isScalingAvalible = true;
+                TutorialController.Instance.isScalingAvailable = true;
                 StartCoroutine(TutorialController.Instance.ScaleTargetObject(dough.gameObject, 0.85f, 0.61f, 0.6f));
             }
             else
@@ -675,7 +675,7 @@ namespace VelbeLia.Controllers
                 if (_swipeOff)
                 {
                     AudioPlayer.Instance.Play("hp-70");
-                    TutorialController.Instance.isScalingAvalible = true;
+                    TutorialController.Instance.isScalingAvailable = true;
                     StartCoroutine(TutorialController.Instance.ScaleTargetObject(_firstNeedIngridient, 0.52f, 0.47f, 0.6f));
                 }
                 else
@@ -730,7 +730,7 @@ namespace VelbeLia.Controllers
             switch (_cafeCookingState)
             {
                 case CafeCookingState.MOVE_INGREDIENT_STATE:
-                    ReleseObject(() =>
+                    ReleaseObject(() =>
                     {
                         MoveIngredientToBack();
                     });
@@ -740,7 +740,7 @@ namespace VelbeLia.Controllers
                     _moveOne = false;
                     _showOne = false;
                     _rollingDough.Kill();
-                    ReleseObject();
+                    ReleaseObject();
                     _rollingPin.GetComponent<SpriteRenderer>().DOFade(0, 1f).OnComplete(() =>
                    _rollingPin.SetActive(true));
                     AudioPlayer.Instance.Stop("testo");

@@ -385,7 +385,7 @@ public class LevelSelectionController : BaseSceneController
         {
             Transform starTransform = starsTransform.Find(_nameByGameType[type]);
             Sprite activeStarSprite = GetSpriteByGame(true, type, locationType);
-            Sprite inativeStarSprite = GetSpriteByGame(false, type, locationType);
+            Sprite inactiveStarSprite = GetSpriteByGame(false, type, locationType);
             SpriteRenderer spriteRenderer = starTransform.GetComponent<SpriteRenderer>();
             Collider2D collider2d = starTransform.GetComponent<Collider2D>();
             stars.Add(type, new Star(location,
@@ -395,7 +395,7 @@ public class LevelSelectionController : BaseSceneController
                                      spriteRenderer,
                                      collider2d,
                                      activeStarSprite,
-                                     inativeStarSprite,
+                                     inactiveStarSprite,
                                      Vector3.one * 0.19f,
                                      Vector3.up * 0.1f,
                                      0.9f,

@@ -12,7 +12,7 @@ namespace VelbeLia.Settings
 		public static Vector2 clientPos;
 		public static bool isSpawnClient;
 		public static bool endOfGame;
-		public static int coutServicedClients;
+		public static int countServicedClients;
 		public static List<Vector2> targetPosChair = new List<Vector2>
         {
 			new Vector3 (-1.79f, -1.783248f, 0f), //left chair
@@ -52,7 +52,7 @@ namespace VelbeLia.Settings
 			new Vector3(-4.17f, 3.14f, 0),
 			new Vector3(0.29f , 3.14f, 0)
 		};
-		public static int randomCoutClients = 3;
+		public static int randomCountClients = 3;
 		#endregion CAFE-SORTER
 
 		#region CAFE-COOKIES
@@ -72,14 +72,14 @@ namespace VelbeLia.Settings
 		};
 		#endregion CAFE-RESTAURANT
 
-		public static void ReleseCafeSorter()
+		public static void ReleaseCafeSorter()
 		{
 			pizzaName = "NONE";
 			spawnClientName = "NONE";
 			lastSpawnClient.Clear();
 			isSpawnClient = false;
 			endOfGame = false;
-			coutServicedClients = 0;
+			countServicedClients = 0;
 		}
 	}
 }

@@ -17,7 +17,7 @@ public class BaseFinder : BaseSceneController
         public Transform itemLogoTarget;
         public Text TextCount;
         public List<GameObject> AllItemObjects = new List<GameObject>();
-        public List<GameObject> ItemObjectsOnSceene = new List<GameObject>();
+        public List<GameObject> ItemObjectsOnScene = new List<GameObject>();
 
         public FindItemObject(int targetValue, int currentFinding, ItemsToFind itemType, Transform target, Text textcount)
         {
@@ -51,7 +51,7 @@ public class BaseFinder : BaseSceneController
             targetFindingCount++;
         }
 
-        public void UpdateObjectsCound()
+        public void UpdateObjectsCount()
         {
             TextCount.text = targetFindingCount.ToString();
         }
@@ -124,7 +124,7 @@ public class BaseFinder : BaseSceneController
                         if (!item.AllItemObjects[objId].activeSelf &&
                             Physics2D.OverlapCircleAll(item.AllItemObjects[objId].transform.position, radius).Length == 0)
                         {
-                            item.ItemObjectsOnSceene.Add(item.AllItemObjects[objId]);
+                            item.ItemObjectsOnScene.Add(item.AllItemObjects[objId]);
                             item.AllItemObjects[objId].SetActive(true);
                             counter++;
                         }
@@ -142,7 +142,7 @@ public class BaseFinder : BaseSceneController
                             item.AllItemObjects[objId].SetActive(true);
                             for (int i = 0; i < item.AllItemObjects[objId].transform.childCount; i++)
                             {
-                                item.ItemObjectsOnSceene.Add(item.AllItemObjects[objId].transform.GetChild(i).gameObject);
+                                item.ItemObjectsOnScene.Add(item.AllItemObjects[objId].transform.GetChild(i).gameObject);
                                 item.AllItemObjects[objId].transform.GetChild(i).gameObject.SetActive(true);
                             }
                             counter++;
@@ -175,7 +175,7 @@ public class BaseFinder : BaseSceneController
                         if (!item.AllItemObjects[objId].activeSelf &&
                             Physics2D.OverlapCircleAll(item.AllItemObjects[objId].transform.position, radius).Length == 0)
                         {
-                            item.ItemObjectsOnSceene.Add(item.AllItemObjects[objId]);
+                            item.ItemObjectsOnScene.Add(item.AllItemObjects[objId]);
                             item.AllItemObjects[objId].SetActive(true);
                             counter++;
                         }
@@ -193,7 +193,7 @@ public class BaseFinder : BaseSceneController
                             item.AllItemObjects[objId].SetActive(true);
                             for (int i = 0; i < item.AllItemObjects[objId].transform.childCount; i++)
                             {
-                                item.ItemObjectsOnSceene.Add(item.AllItemObjects[objId].transform.GetChild(i).gameObject);
+                                item.ItemObjectsOnScene.Add(item.AllItemObjects[objId].transform.GetChild(i).gameObject);
                                 item.AllItemObjects[objId].transform.GetChild(i).gameObject.SetActive(true);
                             }
                             counter++;
@@ -222,7 +222,7 @@ public class BaseFinder : BaseSceneController
                     int objId = Random.Range(0, item.AllItemObjects.Count);
                     if (!item.AllItemObjects[objId].activeSelf)
                     {
-                        item.ItemObjectsOnSceene.Add(item.AllItemObjects[objId]);
+                        item.ItemObjectsOnScene.Add(item.AllItemObjects[objId]);
                         item.AllItemObjects[objId].SetActive(true);
                         counter++;
                     }
@@ -329,8 +329,8 @@ public class BaseFinder : BaseSceneController
         float punchAnimDuration = 1.0f;
         float itemMovingDuration = itemDistance / itemMovingspeed;
 
-        SpriteRenderer backGoundItemRenderer = currentObject.GetComponent<SpriteRenderer>();
-        backGoundItemRenderer.sortingOrder += 15;
+        SpriteRenderer backgroundItemRenderer = currentObject.GetComponent<SpriteRenderer>();
+        backgroundItemRenderer.sortingOrder += 15;
 
         Sequence tweenSequence = DOTween.Sequence();
         Vector3 tempItemScale = currentObject.transform.localScale;
@@ -362,7 +362,7 @@ public class BaseFinder : BaseSceneController
 
         currentObjectType.decrementTargetCount();
         currentObjectType.decrementCurrentCount();
-        currentObjectType.UpdateObjectsCound();
+        currentObjectType.UpdateObjectsCount();
 
         if (currentObjectType.targetFindingCount <= 0)
         {
@@ -385,8 +385,8 @@ public class BaseFinder : BaseSceneController
             GameObject illuminator = helpItemObject.transform.GetChild(0).gameObject;
             SpriteRenderer objSprite = helpItemObject.GetComponent<SpriteRenderer>();
             objSprite.sortingOrder += 15;
-            SpriteRenderer liluminatorSprite = illuminator.GetComponent<SpriteRenderer>();
-            liluminatorSprite.sortingOrder += 14;
+            SpriteRenderer illuminatorSprite = illuminator.GetComponent<SpriteRenderer>();
+            illuminatorSprite.sortingOrder += 14;
             tweenSequence.Append(helpItemObject.transform.DOPunchScale(new Vector3(1.1f, 1.1f, 1.1f), 0.5f, 0, 0.0f))
                         .OnStart(() => 
                             { 
@@ -396,26 +396,24 @@ public class BaseFinder : BaseSceneController
                         .Append(helpItemObject.transform.DOPunchScale(new Vector3(1.1f, 1.1f, 1.1f), 0.5f, 0, 0.0f)
                         .OnComplete(() => {
                             illuminator.SetActive(false);
-                            SpriteRenderer objSprite2 = helpItemObject.GetComponent<SpriteRenderer>();
-                            objSprite2.sortingOrder -= 15;
-                            SpriteRenderer liluminatorSprite2 = illuminator.GetComponent<SpriteRenderer>();
-                            liluminatorSprite2.sortingOrder -= 14;
+                            objSprite.sortingOrder -= 15;
+                            illuminatorSprite.sortingOrder -= 14;
                         }));
         }
     }
 
     public GameObject FindHelpObject(List<FindItemObject> _allLevelItems)
     {
-        if (AvaliableWasntFindItem(_allLevelItems))
+        if (AvailableWasntFindItem(_allLevelItems))
         {
             FindItemObject helpTypeItemObject = _allLevelItems.Last((item) => !item.ItemIsFound);
 
-            return helpTypeItemObject.ItemObjectsOnSceene.First((helpTypeObject) => helpTypeObject.activeSelf);
+            return helpTypeItemObject.ItemObjectsOnScene.First((helpTypeObject) => helpTypeObject.activeSelf);
         }
         return null;
     }
 
-    private bool AvaliableWasntFindItem(List<FindItemObject> _allLevelItems)
+    private bool AvailableWasntFindItem(List<FindItemObject> _allLevelItems)
     {
         for (int i = 0; i < _allLevelItems.Count; i++)
         {
@@ -448,7 +446,7 @@ public class BaseFinder : BaseSceneController
                         if (!item.AllItemObjects[objId].activeSelf &&
                             Physics2D.OverlapCircleAll(item.AllItemObjects[objId].transform.position, radius).Length == 0)
                         {
-                            item.ItemObjectsOnSceene.Add(item.AllItemObjects[objId]);
+                            item.ItemObjectsOnScene.Add(item.AllItemObjects[objId]);
                             item.AllItemObjects[objId].SetActive(true);
                             counter++;
                         }
@@ -466,7 +464,7 @@ public class BaseFinder : BaseSceneController
                             item.AllItemObjects[objId].SetActive(true);
                             for (int i = 0; i < item.AllItemObjects[objId].transform.childCount; i++)
                             {
-                                item.ItemObjectsOnSceene.Add(item.AllItemObjects[objId].transform.GetChild(i).gameObject);
+                                item.ItemObjectsOnScene.Add(item.AllItemObjects[objId].transform.GetChild(i).gameObject);
                                 item.AllItemObjects[objId].transform.GetChild(i).gameObject.SetActive(true);
                             }
                             counter++;
