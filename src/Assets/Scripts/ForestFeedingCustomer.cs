@@ -122,7 +122,7 @@ public class ForestFeedingCustomer : MonoBehaviour
         state = CustomerForestState.STATE_MOVING_TO_FINAL_POINT;
     }
 
-    private void DecreesePatience()
+    private void DecreasePatience()
     {
         _patienceAmount = Mathf.Clamp(_patienceAmount - _deltaDecrementOfPatience * Time.deltaTime * _multiplayerTime, 0f, _maxPatience);
     }
@@ -364,7 +364,7 @@ public class ForestFeedingCustomer : MonoBehaviour
                 break;
             case CustomerForestState.STATE_WAITING_ORDER:
                 UpdatePatience();
-                DecreesePatience();
+                DecreasePatience();
                 break;
             case CustomerForestState.STATE_SUCCESSFUL_ORDER:
                 SuccessfulOrder();

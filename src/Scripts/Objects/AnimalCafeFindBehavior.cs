@@ -21,7 +21,7 @@ namespace VelbeLia.Objects
 
         #endregion
 
-        public bool decreseOff { get; set; }
+        public bool decreaseOff { get; set; }
         public bool clientIsActive { get; set; }
         public float patienceAmount { get { return _patienceAmount; } }
 
@@ -72,7 +72,7 @@ namespace VelbeLia.Objects
         //Target reached
         bool _targetReached;
         //Start
-        bool _decreseStart;
+        bool _decreaseStart;
         //Global check time
         float _time;
         //Decrese patience amount
@@ -80,10 +80,10 @@ namespace VelbeLia.Objects
         //Impatience
         float _patienceAmount;
         //Cout active things
-        int _coutActiveThings;
+        int _countActiveThings;
 
 
-        void DecreesePatience()
+        void DecreasePatience()
         {
             // Please Use Time.deltaTime, fps is not stable
             _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTYPLAYER, 0, MAX_PATIENCE);
@@ -160,7 +160,7 @@ namespace VelbeLia.Objects
 
         }
 
-        void ResultOfChoise(GameObject activeOrder)
+        void ResultOfChoice(GameObject activeOrder)
         {
 
             float tempScaleX = activeOrder.transform.GetChild(0).localScale.x;
@@ -177,9 +177,9 @@ namespace VelbeLia.Objects
 
                 Vector2 givenScale;
 
-                var findedScale = _givenThingList.TryGetValue(activeOrder.GetComponent<SpriteRenderer>().sprite.name, out givenScale);
+                var foundScale = _givenThingList.TryGetValue(activeOrder.GetComponent<SpriteRenderer>().sprite.name, out givenScale);
 
-                if (findedScale)
+                if (foundScale)
                 {
                     _givenThing.transform.localScale = new Vector2(givenScale.x, givenScale.y);
                 }
@@ -196,10 +196,10 @@ namespace VelbeLia.Objects
                 //Increse current activ scene
                 CafeFindController.Instance.rewardForSceneCount++;
 
-                _coutActiveThings++;
+                _countActiveThings++;
 
                 //Statistic
-                if (_coutActiveThings.Equals(2))
+                if (_countActiveThings.Equals(2))
                 {
                     _spawner.countServedClients++;
                 }
@@ -207,7 +207,7 @@ namespace VelbeLia.Objects
                 //Coin
                 MoneyController.Instance.PutCoinOnTable(new Vector2(6.05f, -0.45f), _targetCoinsPos, 1, null, 0.1f);
 
-                if (!_coutActiveThings.Equals(2))
+                if (!_countActiveThings.Equals(2))
                 {
                     //Find used thing container
                     foreach (var item in _thingsCloudContainer)
@@ -227,7 +227,7 @@ namespace VelbeLia.Objects
                     //Show tutorial
                     ShowLostThingTutorial(0);
 
-                    _spawner.activeClient.decreseOff = false;
+                    _spawner.activeClient.decreaseOff = false;
 
                     CafeFindController.Instance.currStateCafeFind = AnimalCafeFindState.STATE_MOVE_THING_TO_CLIENT;
                 }
@@ -276,11 +276,11 @@ namespace VelbeLia.Objects
                     item.transform.localPosition = Vector2.zero;
 
                     var indexScale = _thingsCloudContainer.IndexOf(item);
-                    var tempStoret = new Vector2(_startScaleThings[indexScale].x, _startScaleThings[indexScale].y);
+                    var storedScale = new Vector2(_startScaleThings[indexScale].x, _startScaleThings[indexScale].y);
 
      
 
-                    _thingsCloudContainer[indexScale].transform.localScale = tempStoret;
+                    _thingsCloudContainer[indexScale].transform.localScale = storedScale;
                     _startScaleThings.RemoveAt(indexScale);
 
                     item.SetActive(false);
@@ -297,7 +297,7 @@ namespace VelbeLia.Objects
         {
 
             //Increse finished client count
-            CafeFindController.Instance.countRealeasedClient++;
+            CafeFindController.Instance.countReleasedClient++;
 
             var animation = trigger == "Char_joy" ? "joy" : "sad";
 
@@ -323,7 +323,7 @@ namespace VelbeLia.Objects
                     {
                         if (MoneyController.Instance.CoinsOnTable.Count == 0)
                         {
-                            if (CafeFindController.Instance.countRealeasedClient.Equals(3))
+                            if (CafeFindController.Instance.countReleasedClient.Equals(3))
                                 CafeFindController.Instance.EndOfTheGame();
                         }
 
@@ -505,10 +505,10 @@ namespace VelbeLia.Objects
 
                 SetTriggerHelperCloud("cloud_wish_show");
 
-                if (!CafeFindController.Instance.playSoudOnce)
+                if (!CafeFindController.Instance.playSoundOnce)
                 {
                     AudioPlayer.Instance.Play("hp-42", 0, 1, false);
-                    CafeFindController.Instance.playSoudOnce = true;
+                    CafeFindController.Instance.playSoundOnce = true;
                 }
 
                 DOVirtual.DelayedCall(0.5f, () =>
@@ -521,7 +521,7 @@ namespace VelbeLia.Objects
 
                     clientIsActive = true;
 
-                    _decreseStart = true;
+                    _decreaseStart = true;
 
                     //Show patience bar
                     _patienceBar.transform.position = new Vector2(10.9f, 5.5f);
@@ -549,9 +549,9 @@ namespace VelbeLia.Objects
 
             if (activeThing)
             {
-                if (_coutActiveThings.Equals(1))
+                if (_countActiveThings.Equals(1))
                 {
-                    decreseOff = true;
+                    decreaseOff = true;
                 }
 
                 if (!CafeFindController.Instance.swipeOff)
@@ -564,7 +564,7 @@ namespace VelbeLia.Objects
 
                             thingObject.SetActive(false);
 
-                            ResultOfChoise(activeThing);
+                            ResultOfChoice(activeThing);
 
                         });
 
@@ -575,7 +575,7 @@ namespace VelbeLia.Objects
 
                     thingObject.SetActive(false);
 
-                    ResultOfChoise(activeThing);
+                    ResultOfChoice(activeThing);
 
                 }
             }
@@ -595,16 +595,16 @@ namespace VelbeLia.Objects
         public void CharacterUpdate()
         {
 
-            if (_decreseStart)
+            if (_decreaseStart)
             {
-                if (!decreseOff)
+                if (!decreaseOff)
                 {
                     if (_patienceAmount > 0)
                     {
 
                         UpdatePatience();
 
-                        DecreesePatience();
+                        DecreasePatience();
 
                     }
                     else
@@ -613,7 +613,7 @@ namespace VelbeLia.Objects
 
                         CafeFindController.Instance.hasNextClient = false;
 
-                        _decreseStart = false;
+                        _decreaseStart = false;
 
                         _patienceBar.transform.localScale = Vector2.zero;
 
@@ -654,11 +654,11 @@ namespace VelbeLia.Objects
         public void Release()
         {
 
-            decreseOff = false;
+            decreaseOff = false;
 
-            _decreseStart = false;
+            _decreaseStart = false;
 
-            _coutActiveThings = 0;
+            _countActiveThings = 0;
 
             OnReleseClient = null;
 
@@ -684,7 +684,7 @@ namespace VelbeLia.Objects
 
         }
 
-        public delegate void ClientRelease(AnimalCafeFindBehavior currClien);
+        public delegate void ClientRelease(AnimalCafeFindBehavior currClient);
 
         public event ClientRelease OnReleseClient;
     }

@@ -114,7 +114,7 @@ namespace VelbeLia.Objects
 							CafeSettings.spawnClientName = base.gameObject.name;
 							CafeSettings.clientPos = new global::UnityEngine.Vector2(base.transform.position.x, base.transform.position.y);
 							CafeSettings.pizzaName = _activePizza.name;
-							CafeSorterController.Instance.startCoockingScene = true;
+							CafeSorterController.Instance.startCookingScene = true;
 							if (!CafeSorterController.Instance.firstClient)
 							{
 								if (!CafeSettings.countServicedClients.Equals(3))

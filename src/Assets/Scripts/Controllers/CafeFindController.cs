@@ -28,7 +28,7 @@ namespace VelbeLia.Controllers
         private float _time;
         private bool _lerpEnabled;
         private bool _callOne;
-        private bool _rotateIsAvalible;
+        private bool _rotateIsAvailable;
         private CafeFindClientsSpawner _spawner;
 
         #endregion
@@ -38,7 +38,7 @@ namespace VelbeLia.Controllers
 
         public Stack<Tween> destroyableTweens { get; set; } 
         public bool thingClientReached { get; set; }
-        public bool playSoudOnce { get; set; }
+        public bool playSoundOnce { get; set; }
         public bool swipeOff { get; set; }
         public bool endOfGame { get; set; }
         public bool hasNextClient { get; set; }
@@ -60,7 +60,7 @@ namespace VelbeLia.Controllers
             get { return _lostThings; }
         }
         public int rewardForSceneCount { get; set; }
-        public int countRealeasedClient { get; set; }
+        public int countReleasedClient { get; set; }
         public OBTAVEL_Tutorials.FingerTutorial finger{ get; set; }
         public AnimalCafeFindState currStateCafeFind { get; set; }
 
@@ -90,14 +90,14 @@ namespace VelbeLia.Controllers
             destroyableTweens = new Stack<Tween>();
             _lostThings = _availableThings.transform.GetChild(randThingChoice).gameObject;
             _lostThings.SetActive(true);
-            playSoudOnce = false;
+            playSoundOnce = false;
             _spawner = _clientsPool.GetComponent<CafeFindClientsSpawner>();
             currStateCafeFind = AnimalCafeFindState.NONE;
-            MoneyController.Instance.OnCoinsReceived += OnCoinsRecivedHandler;
-            TimeController.Instance.TimeIsOverEvent += IsResivedAllCoins;
+            MoneyController.Instance.OnCoinsReceived += OnCoinsReceivedHandler;
+            TimeController.Instance.TimeIsOverEvent += IsReceivedAllCoins;
         }
 
-        private void OnCoinsRecivedHandler(int count)
+        private void OnCoinsReceivedHandler(int count)
         {
             if (MoneyController.Instance.CoinsOnTable.Count == 0)
             {
@@ -108,7 +108,7 @@ namespace VelbeLia.Controllers
             }
         }
 
-        private void IsResivedAllCoins()
+        private void IsReceivedAllCoins()
         {
             if (TimeController.Instance.LeftTime < 0.001f)
             {
@@ -122,7 +122,7 @@ namespace VelbeLia.Controllers
 
         private void CheckThingChoice()
         {
-            if (!_spawner.activeClient.decreseOff)
+            if (!_spawner.activeClient.decreaseOff)
                 if (_spawner.activeClient.patienceAmount > 0.015f)
             if (_takenObject.name.Contains("thing"))
             {
@@ -135,8 +135,8 @@ namespace VelbeLia.Controllers
                     _spawner.checkThingOnce = false;
                     thingClientReached = false;
                     _startScale = thing.transform.localScale;
-                    var _endPoss = _spawner.ClientCurrPos();
-                    _fullDistanceToClient = Vector2.Distance(_oldPos, _endPoss);
+                    var _endPos = _spawner.ClientCurrPos();
+                    _fullDistanceToClient = Vector2.Distance(_oldPos, _endPos);
                     Vector2 _lastScale = thing.transform.localScale;
                     _finalScale = new Vector2(_lastScale.x + (_lastScale.x * 0.25f), _lastScale.y + (_lastScale.y * 0.25f));
                     _lerpEnabled = true;
@@ -205,7 +205,7 @@ namespace VelbeLia.Controllers
                                 thing.GetComponent<SpriteRenderer>().sortingOrder = 0;
                                 thing.GetComponent<Collider2D>().enabled = true;
                                 _lerpEnabled = false;
-                                if (!_spawner.activeClient.decreseOff)
+                                if (!_spawner.activeClient.decreaseOff)
                                     //появляется анимация потерянной даже если нажали рандомную вещь 
                                     if (_spawner.activeClient.patienceAmount > 0.015f)
                                     {
@@ -235,8 +235,8 @@ namespace VelbeLia.Controllers
             {
                 destroyableTweens.Pop().KillIfPlaying();
             }
-            TimeController.Instance.TimeIsOverEvent -= IsResivedAllCoins;
-            MoneyController.Instance.OnCoinsReceived -= OnCoinsRecivedHandler;
+            TimeController.Instance.TimeIsOverEvent -= IsReceivedAllCoins;
+            MoneyController.Instance.OnCoinsReceived -= OnCoinsReceivedHandler;
             MoneyController.Instance.SetActiveState(false);
             TimeController.Instance.DeactivateTimer();
             PopUpController.Instance.DeactivatePopUpMenu();

@@ -59,15 +59,15 @@ namespace VelbeLia.Controllers
         private Tween _tweenCallback;
 
         private float _startPosDessertMachine;
-        private float _startPosCoffeetMachine;
+        private float _startPosCoffeeMachine;
 
         private float _time;
         private int _productPivotPoint;
         private int _countOfServicedClients;
         private bool _coffeeMachineIsChoice;
-        private bool _isScalingAvalible;
+        private bool _isScalingAvailable;
         private bool _endOfScale;
-        private bool _hasRelised;
+        private bool _hasReleased;
         private bool _machineIsSelected;
         private bool _showSalverTutorial;
 
@@ -140,29 +140,29 @@ namespace VelbeLia.Controllers
             var bottomRight = (Vector2) Camera.main.ScreenToWorldPoint(new Vector2(width, 0));
 
             _startPosDessertMachine = bottomLeft.x - 1.94211f;
-            _startPosCoffeetMachine = bottomRight.x + 1.387111f;
+            _startPosCoffeeMachine = bottomRight.x + 1.387111f;
 
             _showSalverTutorial = true;
 
-            MoneyController.Instance.OnCoinsReceived += OnCoinsRecievedHandler;
-            TimeController.Instance.TimeIsOverEvent += IsResivedAllCoins;
+            MoneyController.Instance.OnCoinsReceived += OnCoinsReceivedHandler;
+            TimeController.Instance.TimeIsOverEvent += IsReceivedAllCoins;
         }
 
-        private void OnCoinsRecievedHandler(int count)
+        private void OnCoinsReceivedHandler(int count)
         {
             rewardForSceneCount -= count;
-            IsResivedAllCoins();
+            IsReceivedAllCoins();
         }
 
         private void EndOfTheGame()
         {
             TimeController.Instance.HideTimer(new Vector3(0, 220));
-            TimeController.Instance.TimeIsOverEvent -= IsResivedAllCoins;
+            TimeController.Instance.TimeIsOverEvent -= IsReceivedAllCoins;
 
             PopUpController.Instance.ShowPopUpMenu(SetStarsCount());
         }
 
-        private void IsResivedAllCoins()
+        private void IsReceivedAllCoins()
         {
             if (TimeController.Instance.LeftTime < 0.001f)
             {
@@ -177,12 +177,12 @@ namespace VelbeLia.Controllers
 
         private void ReleseSceneState()
         {
-            if (_hasRelised == false)
+            if (_hasReleased == false)
             {
                 isEndOflevel = true;
-                _hasRelised = true;
+                _hasReleased = true;
                 currStateCafe = AnimalCafeFeedingState.NONE;
-                ResetAllChoisenProduct();
+                ResetAllChosenProduct();
                 StopServicedTutorial();
                 _spawner.activeClient.KillTween();
                 if (isAllSpawned)
@@ -297,14 +297,14 @@ namespace VelbeLia.Controllers
 
         private void MoveProductToSalver()
         {
-            var choisenItem = _takenObject;
+            var chosenItem = _takenObject;
 
-            if (choisenItem.name.Contains("dessert") || choisenItem.name.Contains("coffee"))
+            if (chosenItem.name.Contains("dessert") || chosenItem.name.Contains("coffee"))
             {
                 AudioPlayer.Instance.Play("vubor nyjnux predmetov");
                 AudioPlayer.Instance.Play("Zvyk zaleta");
-                ResetScaleAndFade(choisenItem);
-                DOVirtual.DelayedCall(0.5f, () => { MachineLightOff(choisenItem); }, true);
+                ResetScaleAndFade(chosenItem);
+                DOVirtual.DelayedCall(0.5f, () => { MachineLightOff(chosenItem); }, true);
 
                 _selectedProduct.GetComponent<Collider2D>().enabled = false;
                 var index = _selectedProduct.name.Contains("dessert") ? 0 : 1;
@@ -318,7 +318,7 @@ namespace VelbeLia.Controllers
                 StartCoroutine(_selectedProduct.transform.ProjectileMotion(startPos.position, height, false,
                     () =>
                     {
-                        ResetActiveorder(choisenItem.name);
+                        ResetActiveorder(chosenItem.name);
                         ResetOrders(_selectedProduct);
 
                         var client = _spawner.activeClient;
@@ -328,7 +328,7 @@ namespace VelbeLia.Controllers
                             _productPivotPoint++;
                             if (_productPivotPoint.Equals(2) == false)
                             {
-                                if (choisenItem.name.Contains("dessert"))
+                                if (chosenItem.name.Contains("dessert"))
                                 {
                                     SetActiveListMenu(_coffeeMenuContainer, true);
                                 }
@@ -341,10 +341,10 @@ namespace VelbeLia.Controllers
                             }
                             else
                             {
-                                client.decreseOff = true;
+                                client.decreaseOff = true;
                                 client.HideIndicators(false);
                                 _salver.transform.DOScale(Vector2.zero, 0.22f)
-                                    .OnComplete(() => { PrepareOrderToСonsumption(); });
+                                    .OnComplete(() => { PrepareOrderToConsumption(); });
                             }
                         }
                     })
@@ -352,9 +352,9 @@ namespace VelbeLia.Controllers
             }
         }
 
-        private void ResetActiveorder(string choisenItem)
+        private void ResetActiveorder(string chosenItem)
         {
-            if (choisenItem.Contains("dessert"))
+            if (chosenItem.Contains("dessert"))
             {
                 _selectedProduct.transform.GetChild(0).gameObject.SetActive(false);
             }
@@ -383,9 +383,9 @@ namespace VelbeLia.Controllers
             }
         }
 
-        private void MachineLightOff(GameObject choisenItem)
+        private void MachineLightOff(GameObject chosenItem)
         {
-            if (choisenItem.name.Contains("dessert"))
+            if (chosenItem.name.Contains("dessert"))
             {
                 _lightDessertMachine.SetActive(false);
             }
@@ -486,11 +486,11 @@ namespace VelbeLia.Controllers
             _salver = _avalibleSalvers[Random.Range(0, 3)].gameObject;
         }
 
-        private void PrepareOrderToСonsumption()
+        private void PrepareOrderToConsumption()
         {
             var activeClient = _spawner.activeClient;
             MoveMachineToStartPos();
-            activeClient.decreseOff = true;
+            activeClient.decreaseOff = true;
             currStateCafe = AnimalCafeFeedingState.NONE;
             _salver.transform.DOScale(Vector2.zero, 0.22f)
                 .OnComplete(() =>
@@ -514,14 +514,14 @@ namespace VelbeLia.Controllers
                 });
         }
 
-        private void ResetScaleAndFade(GameObject choisenItem)
+        private void ResetScaleAndFade(GameObject chosenItem)
         {
             TutorialController.Instance.isScalingAvailable = false;
             DOVirtual.DelayedCall(0.9f, () =>
             {
-                if (choisenItem.name.Contains("dessert"))
+                if (chosenItem.name.Contains("dessert"))
                 {
-                    choisenItem.transform.localScale = Vector2.one * 0.3f;
+                    chosenItem.transform.localScale = Vector2.one * 0.3f;
                     if (_productPivotPoint.Equals(2) == false)
                     {
                         SetColorActiveIcons("coffee", "FFFFFFFF");
@@ -529,7 +529,7 @@ namespace VelbeLia.Controllers
                 }
                 else
                 {
-                    choisenItem.transform.localScale = Vector2.one * 0.32f;
+                    chosenItem.transform.localScale = Vector2.one * 0.32f;
                     if (_productPivotPoint.Equals(2) == false)
                     {
                         SetColorActiveIcons("dessert", "FFFFFFFF");
@@ -605,8 +605,8 @@ namespace VelbeLia.Controllers
                 destroyableTweens.Pop().KillIfPlaying();
             }
 
-            MoneyController.Instance.OnCoinsReceived -= OnCoinsRecievedHandler;
-            TimeController.Instance.TimeIsOverEvent -= IsResivedAllCoins;
+            MoneyController.Instance.OnCoinsReceived -= OnCoinsReceivedHandler;
+            TimeController.Instance.TimeIsOverEvent -= IsReceivedAllCoins;
             MoneyController.Instance.SetActiveState(false);
             TimeController.Instance.DeactivateTimer();
             PopUpController.Instance.DeactivatePopUpMenu();
@@ -686,7 +686,7 @@ namespace VelbeLia.Controllers
             _salver.GetComponent<SpriteRenderer>().sortingOrder = 0;
         }
 
-        public void OrderСonsumption(AnimalFeedingBehavior currClient)
+        public void OrderConsumption(AnimalFeedingBehavior currClient)
         {
             GameObject salver = currClient.clientSalver;
 
@@ -776,7 +776,7 @@ namespace VelbeLia.Controllers
             Camera.main.DOOrthoSize(5f, 1.2f).SetEase(Ease.Linear).OnComplete(() =>
             {
                 _coffeeMenuContainer.transform.parent
-                    .DOMoveX(_startPosCoffeetMachine, 0.8f).SetEase(Ease.Linear);
+                    .DOMoveX(_startPosCoffeeMachine, 0.8f).SetEase(Ease.Linear);
                 _dessertMenuContainer.transform.parent
                     .DOMoveX(_startPosDessertMachine, 0.8f).SetEase(Ease.Linear).OnComplete(() =>
                     {
@@ -815,7 +815,7 @@ namespace VelbeLia.Controllers
             ChangeLayerName(salver.transform.GetChild(1).gameObject, layerName);
         }
 
-        public void ResetAllChoisenProduct()
+        public void ResetAllChosenProduct()
         {
             _lightDessertMachine.SetActive(false);
             _lightCoffeeMachine.SetActive(false);
@@ -899,19 +899,19 @@ namespace VelbeLia.Controllers
                 }
             }
 
-            var menuListContaiter = new List<Transform>();
+            var menuListContainer = new List<Transform>();
             foreach (var item in menuList.transform)
             {
-                menuListContaiter.Add(((Transform) item));
+                menuListContainer.Add(((Transform) item));
             }
 
-            menuListContaiter.Remove(currOrder.transform);
+            menuListContainer.Remove(currOrder.transform);
 
             for (int i = 1; i < iconsPos.Count; i++)
             {
-                menuListContaiter[i - 1].localPosition = iconsPos[i];
-                menuListContaiter[i - 1].gameObject.SetActive(true);
-                currCategoryList.Add(menuListContaiter[i - 1].gameObject);
+                menuListContainer[i - 1].localPosition = iconsPos[i];
+                menuListContainer[i - 1].gameObject.SetActive(true);
+                currCategoryList.Add(menuListContainer[i - 1].gameObject);
             }
         }
 

@@ -15,7 +15,7 @@ namespace VelbeLia.Objects
 
         public delegate void ConsumedEventHandler(GameObject salver, string holder);
 
-        public delegate void ClientRelease(AnimalFeedingBehavior currClien, float xScale, Vector2 startPos);
+        public delegate void ClientRelease(AnimalFeedingBehavior currClient, float xScale, Vector2 startPos);
 
         public event ClientReachedChair OnReachedChair;
 
@@ -62,14 +62,14 @@ namespace VelbeLia.Objects
         private bool _dessertIsGone = false;
         private bool _coffeeIsGone = false;
         private bool _doNotCharge = false;
-        private bool _decreseStart = false;
+        private bool _decreaseStart = false;
         private bool _fullPayment = false;
         private bool _coffeeIsActive = false;
 
         private int _processedOrders = 0;
 
         public bool clientIsActive { get; set; }
-        public bool decreseOff { get; set; }
+        public bool decreaseOff { get; set; }
         public bool servicedFailed { get; set; }
         public GameObject activeCoffee { get { return _activeCoffee; } }
         public GameObject activeDessert { get { return _activeDessert; } }
@@ -82,14 +82,14 @@ namespace VelbeLia.Objects
 
         private void InitClientsAssortment()
         {
-            Transform desserContainer = _staffContainer.transform.Find("dessert_container");
+            Transform dessertContainer = _staffContainer.transform.Find("dessert_container");
             Transform coffeeContainer = _staffContainer.transform.Find("coffee_container");
 
             _processedOrders = 0;
 
             _assortmentDessert = new List<GameObject>();
 
-            foreach(Transform child in desserContainer)
+            foreach(Transform child in dessertContainer)
             {
                 _assortmentDessert.Add(child.gameObject);
             }
@@ -102,7 +102,7 @@ namespace VelbeLia.Objects
             }
         }
 
-        private void DecreesePatience()
+        private void DecreasePatience()
         {
             _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTYPLAYER, 0, MAX_PATIENCE);
         }
@@ -160,7 +160,7 @@ namespace VelbeLia.Objects
             });
         }
         
-        private void ServedCharSuccessfuly()
+        private void ServedCharSuccessfully()
         {
             if(!_mismatchOfOne)
             {
@@ -188,12 +188,12 @@ namespace VelbeLia.Objects
         }
         #endregion
 
-        private void ResultOfChoise(GameObject activeOrder, int choise, Action callBack)
+        private void ResultOfChoice(GameObject activeOrder, int choice, Action callBack)
         {
-            activeOrder.transform.GetChild(choise).localScale = Vector2.zero;
-            activeOrder.transform.GetChild(choise).gameObject.SetActive(true);
+            activeOrder.transform.GetChild(choice).localScale = Vector2.zero;
+            activeOrder.transform.GetChild(choice).gameObject.SetActive(true);
 
-            activeOrder.transform.GetChild(choise).DOScale(1.05f, 0.7f).SetEase(Ease.OutBack).OnComplete(() =>
+            activeOrder.transform.GetChild(choice).DOScale(1.05f, 0.7f).SetEase(Ease.OutBack).OnComplete(() =>
             {
                 if (!_doNotCharge)
                 {
@@ -220,7 +220,7 @@ namespace VelbeLia.Objects
                         _fullPayment = false;
                     });
                 }
-                activeOrder.transform.GetChild(choise).gameObject.SetActive(false);
+                activeOrder.transform.GetChild(choice).gameObject.SetActive(false);
                 activeOrder.SetActive(false);
 
                 callBack?.Invoke();
@@ -240,7 +240,7 @@ namespace VelbeLia.Objects
             {
                 if(_dessertIsGone && _coffeeIsGone)
                 {
-                    ServedCharSuccessfuly();
+                    ServedCharSuccessfully();
                 }
             });
         }
@@ -280,7 +280,7 @@ namespace VelbeLia.Objects
             DOVirtual.DelayedCall(_time - 0.5f, () =>
             {
                 OnConsumedProduct?.Invoke(clientSalver, "dessert");
-                ResultOfChoise(activeOrder, indicator, callBack);
+                ResultOfChoice(activeOrder, indicator, callBack);
             });
         }
 
@@ -294,7 +294,7 @@ namespace VelbeLia.Objects
             DOVirtual.DelayedCall(_time - 0.5f, () =>
             {
                 OnConsumedProduct?.Invoke(clientSalver, "coffee");
-                ResultOfChoise(activeOrder, indicator, callBack);
+                ResultOfChoice(activeOrder, indicator, callBack);
             });
         }
         #region Before Walk to Chair
@@ -385,7 +385,7 @@ namespace VelbeLia.Objects
             return _chairObject.name == "client_chair_left" ? CafeSettings.targetPosChair[0] : CafeSettings.targetPosChair[1];
         }
         #endregion
-        #region Realise Methods
+        #region Realize Methods
         public void InitClient(GameObject trash)
         {
             _staffContainer = transform.Find("helper_cloud/cloud_wish_char/cloud_base/staff_сontainer").gameObject;
@@ -407,7 +407,7 @@ namespace VelbeLia.Objects
 
             _helperCloud.transform.parent.gameObject.SetActive(true);
 
-            OnReachedChair += ClientsFeedingController.Instance.OrderСonsumption;
+            OnReachedChair += ClientsFeedingController.Instance.OrderConsumption;
 
             _progressLine = _patienceBar.transform.GetChild(2).GetComponent<SpriteRenderer>();
 
@@ -485,7 +485,7 @@ namespace VelbeLia.Objects
                             _helperCloud.GetComponent<Animator>().SetTrigger("cloud_wish_show");
 
                             clientIsActive = true;
-                            _decreseStart = true;
+                            _decreaseStart = true;
 
                             _patienceBar.transform.localScale = new Vector2(0.18f, 0.22f);
                         });
@@ -610,20 +610,20 @@ namespace VelbeLia.Objects
 
         public void CharacterUpdate()
         {
-            if(_decreseStart && !decreseOff)
+            if(_decreaseStart && !decreaseOff)
             {
                 if (_patienceAmount > 0)
                 {
                     UpdatePatience();
-                    DecreesePatience();
+                    DecreasePatience();
                 }
                 else
                 {
-                    _decreseStart = false;
+                    _decreaseStart = false;
 
                     _spawner.countServedClients--;
 
-                    ClientsFeedingController.Instance.ResetAllChoisenProduct();
+                    ClientsFeedingController.Instance.ResetAllChosenProduct();
                     ClientsFeedingController.Instance.hasNextClient = false;
 
                     HideIndicators(true);
@@ -675,7 +675,7 @@ namespace VelbeLia.Objects
 
             OnConsumedProduct = null;
             OnReleseClient = null;
-            decreseOff = false;
+            decreaseOff = false;
 
             _patienceBar.transform.GetChild(2).localScale = Vector2.one;
             _patienceAmount = 1;

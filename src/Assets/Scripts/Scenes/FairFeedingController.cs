@@ -88,7 +88,7 @@ public class FairFeedingController : ABaseLevel
         TimeController.Instance.StartCount(50);
 
         MoneyController.Instance.OnCoinsReceived += OnCoinsReceivedHandler;
-        TimeController.Instance.TimeIsOverEvent += IsResivedAllCoins;
+        TimeController.Instance.TimeIsOverEvent += IsReceivedAllCoins;
     }
 
     public void SetActiveAllSelection(bool active)
@@ -134,10 +134,10 @@ public class FairFeedingController : ABaseLevel
     {
         rewardForSceneCount-= count;
 
-        IsResivedAllCoins();
+        IsReceivedAllCoins();
     }
 
-    private void IsResivedAllCoins()    
+    private void IsReceivedAllCoins()    
     {
         if (TimeController.Instance.LeftTime < 0.001f)
         {
@@ -427,7 +427,7 @@ public class FairFeedingController : ABaseLevel
 
         TimeController.Instance.DeactivateTimer();
         TimeController.Instance.StopCount();        
-        TimeController.Instance.TimeIsOverEvent -= IsResivedAllCoins;
+        TimeController.Instance.TimeIsOverEvent -= IsReceivedAllCoins;
         MoneyController.Instance.OnCoinsReceived -= OnCoinsReceivedHandler;
 
         PopUpController.Instance.DeactivatePopUpMenu();
@@ -448,7 +448,7 @@ public class FairFeedingController : ABaseLevel
         TimeController.Instance.HideTimer(new Vector2(.0f, 220f), 1f);
         TimeController.Instance.StopCount();
 
-        TimeController.Instance.TimeIsOverEvent -= IsResivedAllCoins;
+        TimeController.Instance.TimeIsOverEvent -= IsReceivedAllCoins;
         MoneyController.Instance.OnCoinsReceived -= OnCoinsReceivedHandler;
 
         PopUpController.Instance.ShowPopUpMenu(SetStarsCount());

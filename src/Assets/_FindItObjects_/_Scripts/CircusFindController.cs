@@ -94,7 +94,7 @@ public class CircusFindController : BaseFinderController
         }, true);
     }
 
-    private void IsResivedAllCoins(int count)
+    private void IsReceivedAllCoins(int count)
     {
         if ((TimeController.Instance.TimeToArrowAngle < 0.001f) &&
         (CoinsController.GetCoins() >= (beforeRecieveCount + rewardForSceneCount)))

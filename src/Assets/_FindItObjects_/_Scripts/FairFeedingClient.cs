@@ -21,12 +21,12 @@ public class FairFeedingClient : MonoBehaviour, IPoolElement
     private float _patienceDecValue;
     private float _patienceAmount;
     private float _time;
-    private bool _decreseStart;
+    private bool _decreaseStart;
     private bool _oneIsRight;
     private FairFeedingSpawner _spawner;
     private FairFeedingCandies _orderedCandies;
     private FairFeedingLollipop _orderedLollipop;
-    public bool decreseOff
+    public bool decreaseOff
     {
         get;
         set;
@@ -97,7 +97,7 @@ public class FairFeedingClient : MonoBehaviour, IPoolElement
             _charClient.GetComponent<Animator>().SetTrigger("Set_char_idle");
             _helperCloud.GetComponent<Animator>().SetTrigger("cloud_wish_show");
             _patienceBar.transform.localScale = new Vector2(0.18f, 0.22f);
-            _decreseStart = true;
+            _decreaseStart = true;
             clientIsActive = true;
             FairFeedingController.Instance.SetActiveAllSelection(true);
             FairFeedingController.Instance.ShowOrderTutorial("candy");
@@ -148,16 +148,16 @@ public class FairFeedingClient : MonoBehaviour, IPoolElement
     }
     public void CharacterUpdate()
     {
-        if (_decreseStart && !decreseOff)
+        if (_decreaseStart && !decreaseOff)
         {
             if (_patienceAmount > 0)
             {
                 UpdatePatience();
-                DecreesePatience();
+                DecreasePatience();
             }
             else
             {
-                _decreseStart = false;
+                _decreaseStart = false;
                 clientIsActive = false;
                 _spawner.countServedClients--;
                 if (_spawner.countServedClients.Equals(0))
@@ -201,7 +201,7 @@ public class FairFeedingClient : MonoBehaviour, IPoolElement
         }
     
     }
-    private void DecreesePatience()
+    private void DecreasePatience()
     {
         _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTYPLAYER, 0f, 1f);
     }

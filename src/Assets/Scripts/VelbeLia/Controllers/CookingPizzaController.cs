@@ -79,12 +79,12 @@ namespace VelbeLia.Controllers
 
             if (Camera.main.aspect >= 1.7f || Camera.main.aspect >= 1.6f)
             {
-                TimeController.Instance.ActivateTimer((Vector2)new Vector2(-360f, 115), true);
+                TimeController.Instance.ActivateTimer(new Vector2(-360f, 115), true);
                 TimeController.Instance.ShowTimer(new Vector2(-360, -10f));
             }
             else
             {
-                TimeController.Instance.ActivateTimer((Vector2)new Vector2(-550f, 400), true);
+                TimeController.Instance.ActivateTimer(new Vector2(-550f, 400), true);
                 TimeController.Instance.ShowTimer(new Vector2(-550, -100));
             }
 
@@ -108,7 +108,7 @@ namespace VelbeLia.Controllers
             InitDataContainers();
             InitIngridientsContainers();
             SetNextIngridient(_currProduct);
-            SetNextInfridientToScale(_menuIngridients.transform.GetChild(0).name);
+            SetNextIngredientToScale(_menuIngridients.transform.GetChild(0).name);
             TimeController.Instance.TimeIsOverEvent += TimeIsOverHandler;
         }
 
@@ -157,7 +157,7 @@ namespace VelbeLia.Controllers
             }
         }
 
-        void SetNextInfridientToScale(string ingridientName)
+        void SetNextIngredientToScale(string ingridientName)
         {
             _ingridientName = _menusList[_pizza].transform.Find("ingridient_name/" + ingridientName).gameObject;
             _substrate = _menusList[_pizza].transform.Find("substrates/" + ingridientName).gameObject;
@@ -182,7 +182,7 @@ namespace VelbeLia.Controllers
 
                 _backlight.transform.DOMoveY(yValue, 0.5f).SetEase(Ease.Linear).OnComplete(() =>
                 {
-                    SetNextInfridientToScale(_currIngridientMenu.name);
+                    SetNextIngredientToScale(_currIngridientMenu.name);
                     ScaleIngridientInMenu(1.1f, index);
                     var currProduct = _ingredientsContainers.transform.Find(_currIngridientPizza.name).gameObject;
 
@@ -210,7 +210,7 @@ namespace VelbeLia.Controllers
 
         }
 
-        void ChechIngredientSelection()
+        void CheckIngredientSelection()
         {
             if (_takenObject != null)
             {
@@ -531,7 +531,7 @@ namespace VelbeLia.Controllers
                     SetActiveIngridientsList(_doughObject, false);
                 }
 
-                FillSouceTutorial();
+                FillSauceTutorial();
                 _cafeCookingState = CafeCookingState.NONE;
             }
         }
@@ -567,9 +567,9 @@ namespace VelbeLia.Controllers
             {
                 if (product.name.Equals("parsley"))
                 {
-                    foreach (Transform songreens in product.transform)
+                    foreach (Transform greens in product.transform)
                     {
-                        songreens.gameObject.SetActive(true);
+                        greens.gameObject.SetActive(true);
                     }
                 }
             }
@@ -611,7 +611,7 @@ namespace VelbeLia.Controllers
                 _backlight.transform.DOScale(new Vector2(1.9f, 2.05f), 0.5f).OnComplete(() =>
                 {
                     ScaleIngridientInMenu(1.1f, 0);
-                    CoockingPizzaTutorial();
+                    CookingPizzaTutorial();
                 });
             });
         }
@@ -646,7 +646,7 @@ namespace VelbeLia.Controllers
             _finger.Play();
         }
 
-        void FillSouceTutorial()
+        void FillSauceTutorial()
         {
             _time = AudioPlayer.Instance.Play("hp-64");
 
@@ -660,7 +660,7 @@ namespace VelbeLia.Controllers
             }, true);
         }
 
-        void CoockingPizzaTutorial()
+        void CookingPizzaTutorial()
         {
             _time = AudioPlayer.Instance.Play("hp-69");
             var start = new Vector2(-5.55f, 2.53f);
@@ -695,7 +695,7 @@ namespace VelbeLia.Controllers
                 case CafeCookingState.MOVE_INGREDIENT_STATE:
                     TakeObject(() =>
                     {
-                        ChechIngredientSelection();
+                        CheckIngredientSelection();
                     });
                     break;
 

@@ -21,7 +21,6 @@ namespace VelbeLia.Controllers
 		private GameObject _pizzaPlaceHolder;
 		private GameObject _pizzaPack;
 		private GameObject _servicedClient;
-		private GameObject _servicedCient;
 		private GameObject _rack;
 		private GameObject _stove;
 		private GameObject _cooker;
@@ -44,11 +43,11 @@ namespace VelbeLia.Controllers
 
 		private bool _isMovePizzaToClient;
 
-		protected event Action<int> AllCoinsRecievedEvent;
+		protected event Action<int> AllCoinsReceivedEvent;
 
 		public int rewardForSceneCount { get; set; }
 
-		public bool startCoockingScene { get; set; }
+		public bool startCookingScene { get; set; }
 
 		public bool waitForCoinsCollected { get; set; }
 
@@ -56,7 +55,7 @@ namespace VelbeLia.Controllers
 
 		private bool _timeIsOver;
 		
-		public GameObject steanOnStoove { get; set; }
+		public GameObject steamOnStove { get; set; }
 		public GameObject steam { get; set; }
 
 
@@ -77,10 +76,9 @@ namespace VelbeLia.Controllers
 			_pizzaPack = locationTransform.Find("pissa_pack/pissa anim").gameObject;
 			_servicedClient = locationTransform.Find("serviced_client").gameObject;
 			_rack = locationTransform.Find("rack").gameObject;
-			_servicedCient = locationTransform.Find("serviced_client").gameObject;
 			_cooker = locationTransform.Find("char_hippo_cook").gameObject;
 			steam = locationTransform.Find("char_hippo_cook/Telo/Ruka_2/lopata/steam").gameObject;
-			steanOnStoove = locationTransform.Find("stove/stove_anim/steam").gameObject;
+			steamOnStove = locationTransform.Find("stove/stove_anim/steam").gameObject;
 			
 			Instance = this;
 
@@ -125,7 +123,7 @@ namespace VelbeLia.Controllers
 			}
 				
 			MoneyController.Instance.SetActiveState(true);
-			MoneyController.Instance.OnCoinsReceived += MoneyRecieveHandler;
+			MoneyController.Instance.OnCoinsReceived += MoneyReceiveHandler;
 			TimeController.Instance.TimeIsOverEvent += TimeIsOverHandler;
 			
 			if (TimeController.Instance.LeftTime < 0.01f)
@@ -140,7 +138,7 @@ namespace VelbeLia.Controllers
 			TimeController.Instance.HideTimer(new Vector2(343, 115));
 		}
 
-		private void MoneyRecieveHandler(int count)
+		private void MoneyReceiveHandler(int count)
 		{
 			if (MoneyController.Instance.CoinsOnTable.Count == 0 && CafeSettings.endOfGame)
 			{
@@ -160,9 +158,9 @@ namespace VelbeLia.Controllers
 		{
 			CafeSettings.endOfGame = false;
 			
-			if (_servicedCient.transform.childCount > 0)
+			if (_servicedClient.transform.childCount > 0)
 			{
-				_servicedCient.transform.GetChild(0).gameObject.SetActive(false);
+				_servicedClient.transform.GetChild(0).gameObject.SetActive(false);
 			}
 			
 			if (_spawner.activeClient != null)
@@ -177,7 +175,7 @@ namespace VelbeLia.Controllers
 
 		private void OnDestroy()
 		{
-			if (!startCoockingScene)
+			if (!startCookingScene)
 			{
 				CafeSettings.pizzaName = "NONE";
 				CafeSettings.spawnClientName = "NONE";
@@ -191,7 +189,7 @@ namespace VelbeLia.Controllers
 
 			MoneyController.Instance.SetActiveState(false);
 			TimeController.Instance.TimeIsOverEvent -= TimeIsOverHandler;
-			MoneyController.Instance.OnCoinsReceived -= MoneyRecieveHandler;
+			MoneyController.Instance.OnCoinsReceived -= MoneyReceiveHandler;
 			DestroyTimer();
 			
 			PopUpController.Instance.DeactivatePopUpMenu();
@@ -295,7 +293,7 @@ namespace VelbeLia.Controllers
 								
 								_destroyableTweens.Push(DOVirtual.DelayedCall(pizzaCookingTime, () =>
 								{
-									steanOnStoove.GetComponent<ParticleSystem>().Play();
+									steamOnStove.GetComponent<ParticleSystem>().Play();
 									AudioPlayer.Instance.Stop("mik rabotaet");
 									AudioPlayer.Instance.Play("microwave");
 									
@@ -465,7 +463,7 @@ namespace VelbeLia.Controllers
 						if (CafeSettings.countServicedClients == 3)
 						{
 							CafeSettings.endOfGame = true;
-							MoneyRecieveHandler(1);
+							MoneyReceiveHandler(1);
 						}
 						
 						

@@ -15,7 +15,7 @@ public class CookerController : MonoBehaviour {
     public void DectivatePizzaInsStove()
     {
         pizzaInStove.SetActive(false);
-        CafeSorterController.Instance.steanOnStoove.GetComponent<ParticleSystem>().Stop();
+        CafeSorterController.Instance.steamOnStove.GetComponent<ParticleSystem>().Stop();
         CafeSorterController.Instance.steam.GetComponent<ParticleSystem>().Play();
     }
 
