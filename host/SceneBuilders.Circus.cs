@@ -236,7 +236,7 @@ namespace Host
         {
             Camera(5.4f);
             Sprite(Obj("Kitchen"), "circus_kitchen_background", 19f, 11f, "Background");
-            var controller = Obj("CicrusSorterCookingController").AddComponent<CicrusSorterCookingController>();
+            var controller = Obj("CircusSorterCookingController").AddComponent<CircusSorterCookingController>();
 
             var shelf = Obj("BunsShelf", null, -6f, 1.5f);
             int b = 0;
@@ -325,7 +325,7 @@ namespace Host
             UI("Text", itemPrefab, 1740, 900, 180, 60).gameObject.AddComponent<Text>();
             UI("Image_Outline", gridFood, 1700, 900, 290, 90).gameObject.AddComponent<Image>();
             Set(controller, "_tabTransform", tab);
-            foreach (var field in typeof(CicrusSorterCookingController).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+            foreach (var field in typeof(CircusSorterCookingController).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
                 if (field.FieldType == typeof(UnityEngine.Sprite) && field.Name.EndsWith("Sprite"))
                     field.SetValue(controller, Blank(field.Name.Trim('_')));
         }

@@ -116,9 +116,9 @@ namespace Tests
     public class CircusSorterTests
     {
         static CircusSorterOrder Order() =>
-            (CircusSorterOrder)typeof(CicrusSorterCookingController)
+            (CircusSorterOrder)typeof(CircusSorterCookingController)
                 .GetProperty("_order", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(Object.FindObjectOfType<CicrusSorterCookingController>());
+                .GetValue(Object.FindObjectOfType<CircusSorterCookingController>());
 
         static string Suffix(System.Enum value) => value.ToString().Substring(value.ToString().IndexOf('_') + 1).ToLower();
 

@@ -28,7 +28,7 @@ public class CircusFeedingController : BaseSceneController
     List<CircusFeedingCustomer> _customersOnScene = new List<CircusFeedingCustomer>();
     Stack<float> _serveQuality = new Stack<float>();
     Stack<Tween> _destroyableTweens = new Stack<Tween>();
-    bool _isClodsActive;
+    bool _isCloudsActive;
     [SerializeField]
     Transform _tableCoinsPosition;
     bool _timeIsOver;
@@ -85,7 +85,7 @@ public class CircusFeedingController : BaseSceneController
     bool _isMovingWheel = true;
     [SerializeField]
     Transform _wandStartPos;
-    Transform _draggalbeCandy;
+    Transform _draggableCandy;
     float _currentDragSugarTime;
     float _neededDragSugarTime = 2.5f;
 
@@ -195,22 +195,22 @@ public class CircusFeedingController : BaseSceneController
 
     public bool IsCloudsActive
     {
-        get { return _isClodsActive; }
+        get { return _isCloudsActive; }
         set
         {
             UpdateReadyFood();
-            _isClodsActive = value;
-            _cloudsAnimator.SetBool("isActive", _isClodsActive);
+            _isCloudsActive = value;
+            _cloudsAnimator.SetBool("isActive", _isCloudsActive);
         }
     }
 
-    void MoveCustomerToEnd(bool isDissapointed = false)
+    void MoveCustomerToEnd(bool isDisappointed = false)
     {
         int indexPositionUnderBarToMove = UnityEngine.Random.Range(0, 2);
         CircusFeedingCustomer service = _barCustomer;
         service.orderController.editorLayer = SortingLayer.NameToID("Closest");
         service.orderController.layer -= 20;
-        if (isDissapointed)
+        if (isDisappointed)
         {
             service.animator.SetTrigger("disguise");
             DOVirtual.DelayedCall(service.animator.GetCurrentClipLength("sad"), () =>
@@ -258,7 +258,7 @@ public class CircusFeedingController : BaseSceneController
         sugarReady = false;
     }
 
-    void OnDissapointed()
+    void OnDisappointed()
     {
         if (_timeIsOver == false)
         {
@@ -321,8 +321,8 @@ public class CircusFeedingController : BaseSceneController
 
     CircusFeedingSugarPackage TouchedSugar(Collider2D touchedCollider)
     {
-        int coutn = _sugarPackages.Count;
-        for (int index = 0; index < coutn; index++)
+        int count = _sugarPackages.Count;
+        for (int index = 0; index < count; index++)
         {
             CircusFeedingSugarPackage sugar = _sugarPackages[index];
             if (sugar.collider2d == touchedCollider)
@@ -333,8 +333,8 @@ public class CircusFeedingController : BaseSceneController
 
     CircusFeedingSugarPackage FindSugar(CircusFeedingSugar sugarType)
     {
-        int coutn = _sugarPackages.Count;
-        for (int index = 0; index < coutn; index++)
+        int count = _sugarPackages.Count;
+        for (int index = 0; index < count; index++)
         {
             CircusFeedingSugarPackage sugar = _sugarPackages[index];
             if (sugar.packageColor == sugarType)
@@ -403,8 +403,8 @@ public class CircusFeedingController : BaseSceneController
 
     CircusFeedingPopcornPackage TouchedPopCorn(Collider2D touchedCollider)
     {
-        int coutn = _packagesOnScene.Count;
-        for (int index = 0; index < coutn; index++)
+        int count = _packagesOnScene.Count;
+        for (int index = 0; index < count; index++)
         {
             CircusFeedingPopcornPackage pack = _packagesOnScene[index];
             if (pack.collider2d == touchedCollider)
@@ -466,7 +466,7 @@ public class CircusFeedingController : BaseSceneController
 
     public bool sugarReady { get; set; }
 
-    void LoadCandys()
+    void LoadCandies()
     {
         _candyPrefab.gameObject.SetActive(false);
     }
@@ -532,11 +532,11 @@ public class CircusFeedingController : BaseSceneController
         if (_currentDragSugarTime >= _neededDragSugarTime)
         {
             _currentDragSugarTime = 0;
-            currentTray.ReceiveCandy(_draggalbeCandy, _sugarTaken);
+            currentTray.ReceiveCandy(_draggableCandy, _sugarTaken);
             ShowGiveTrayTutorial();
-            StopCandyAnimating(_draggalbeCandy);
+            StopCandyAnimating(_draggableCandy);
             HideDummy();
-            _draggalbeCandy = null;
+            _draggableCandy = null;
             _sugarWasTakenTwoPlus = false;
         }
         else
@@ -545,17 +545,17 @@ public class CircusFeedingController : BaseSceneController
             {
                 Vector3 point = Camera.main.ScreenToWorldPoint(currMouseScreenPos.Value) + new Vector3(-0.6f, 0.5f);
                 point.z = 0;
-                _draggalbeCandy.transform.position = Vector3.Lerp(_draggalbeCandy.transform.position, point, Time.deltaTime * _neededDragSugarTime);
+                _draggableCandy.transform.position = Vector3.Lerp(_draggableCandy.transform.position, point, Time.deltaTime * _neededDragSugarTime);
             }
 
-            Transform sugarStep = _draggalbeCandy.FindByNamePartToLowerInChildren(_sugarTaken.ToString().Remove(0, "SUGAR_".Length).ToLower());
+            Transform sugarStep = _draggableCandy.FindByNamePartToLowerInChildren(_sugarTaken.ToString().Remove(0, "SUGAR_".Length).ToLower());
             Vector3 sugarScale = sugarStep.localScale;
             sugarScale = Vector3.Lerp(sugarScale, new Vector3(0.5f, sugarScale.y, sugarScale.z), Time.deltaTime * _neededDragSugarTime * 0.6f);
             sugarStep.localScale = sugarScale;
             AudioPlayer.Instance.PlayIfNotPlaying("vata", loop: true);
             if (_dummyEnabled)
                 HideDummy();
-            AnimateCandyMaking(_draggalbeCandy);
+            AnimateCandyMaking(_draggableCandy);
         }
     }
 
@@ -563,15 +563,15 @@ public class CircusFeedingController : BaseSceneController
     {
         _sugarWasTakenTwoPlus = false;
         _currentDragSugarTime = 0;
-        Transform candy = _draggalbeCandy;
-        StopCandyAnimating(_draggalbeCandy);
+        Transform candy = _draggableCandy;
+        StopCandyAnimating(_draggableCandy);
         ShowDummy();
         candy.transform.DOMove(_wandStartPos.position, 1f)
             .OnComplete(() =>
             {
                 Destroy(candy.gameObject);
             });
-        _draggalbeCandy = null;
+        _draggableCandy = null;
     }
 
     void ReturnCandyTransform(Transform candyReturned)
@@ -612,7 +612,7 @@ public class CircusFeedingController : BaseSceneController
             _patienceBar.localScale = new Vector3(Mathf.Max(((_maxWaitingTime - _currentWaitingTime) / _maxWaitingTime), 0), scale.y, scale.z);
             if (_currentWaitingTime >= _maxWaitingTime && _barCustomer != null)
             {
-                OnDissapointed();
+                OnDisappointed();
             }
         }
 
@@ -622,7 +622,7 @@ public class CircusFeedingController : BaseSceneController
     {
         //1 star for all served
         float comparison = _serveQuality.Count;
-        float comparisone = comparison / _maxCustomersToServe;
+        float servedRatio = comparison / _maxCustomersToServe;
         //2 star for quualirty 
         float dec = 0;
         while (_serveQuality.Count != 0)
@@ -630,10 +630,10 @@ public class CircusFeedingController : BaseSceneController
             dec += _serveQuality.Pop();
         }
         dec = comparison > 0 ? dec / comparison : 0;
-        dec = (float)dec.Normalize(0, 1); 
-        comparisone = (float)comparisone.Normalize(0, 1); 
-        float totateQuanlity = comparisone * dec;
-        int stars = (int)(totateQuanlity / 0.3f).Normalize(1, 3);
+        dec = dec.Normalize(0, 1); 
+        servedRatio = servedRatio.Normalize(0, 1); 
+        float totalQuality = servedRatio * dec;
+        int stars = (int)(totalQuality / 0.3f).Normalize(1, 3);
         return stars;
     }
 
@@ -642,7 +642,7 @@ public class CircusFeedingController : BaseSceneController
         HideFingerTutorial();
         if (_barCustomer != null)
         {
-            OnDissapointed();
+            OnDisappointed();
             _barCustomer.transform.DOMoveY(-15, 0.7f);
         }
         foreach (Tween tween in _destroyableTweens)
@@ -697,14 +697,14 @@ public class CircusFeedingController : BaseSceneController
         {
             if (_currentTray.containsCandy == false)
             {
-                if (sugarReady == false && _currentTray.candyQued == false && !_draggalbeCandy)
+                if (sugarReady == false && _currentTray.candyQueued == false && !_draggableCandy)
                 {
                     Transform sugar = FindSugar(_orderedSugar).transform;
                     if (sugar)
                         ShowFingerTutorial(new Tap(sugar).SetLoops(-1));
                 }
                 else
-                    if (!_draggalbeCandy)
+                    if (!_draggableCandy)
                 {
                     _speechDelay.KillIfPlaying(false);
                     AudioPlayer.Instance.PlaySpeech("hp-125");
@@ -715,7 +715,7 @@ public class CircusFeedingController : BaseSceneController
                 }
             }
 
-            if (_currentTray.containsPopcorn == false && _currentTray.cornQued == false)
+            if (_currentTray.containsPopcorn == false && _currentTray.cornQueued == false)
             {
                 Transform corn = _packagesOnScene.Find(pack => pack.packageColor == _orderedPopcorn).transform;
                 if (corn)
@@ -728,7 +728,7 @@ public class CircusFeedingController : BaseSceneController
     {
         if (_currentTray != null)
         {
-            if (_currentTray.containsPopcorn || _currentTray.cornQued)
+            if (_currentTray.containsPopcorn || _currentTray.cornQueued)
             {
                 if (_currentTray.containsCandy)
                 {
@@ -752,7 +752,7 @@ public class CircusFeedingController : BaseSceneController
         walkSpeed = 3f;
         _trayPrefab.gameObject.SetActive(false);
         LoadSugarPackages();
-        LoadCandys();
+        LoadCandies();
         LoadCornPrefabs();
         PutTrayOnTable();
 
@@ -829,7 +829,7 @@ public class CircusFeedingController : BaseSceneController
             return;
         }
 
-        if (_draggalbeCandy)
+        if (_draggableCandy)
         {
             if (mouseDrag || _sugarWasTakenTwoPlus)
                 DragCandy();
@@ -846,9 +846,9 @@ public class CircusFeedingController : BaseSceneController
             return;
 
         CircusFeedingPopcornPackage popcorn = TouchedPopCorn(touched);
-        if (popcorn != null && !currentTray.containsPopcorn && !currentTray.cornQued)
+        if (popcorn != null && !currentTray.containsPopcorn && !currentTray.cornQueued)
         {
-            currentTray.cornQued = true;
+            currentTray.cornQueued = true;
             popcorn.Fill();
             return;
         }
@@ -864,7 +864,7 @@ public class CircusFeedingController : BaseSceneController
         if (touched.transform == _cottonCandyDummy.transform && sugarReady && !currentTray.containsCandy)
         {
             HideFingerTutorial();
-            _draggalbeCandy = GetCottonCandyTransform(_sugarTaken);
+            _draggableCandy = GetCottonCandyTransform(_sugarTaken);
             _nextTimeAnimPlayed = Time.time;
             _sugarWasTakenTwoPlus = !AgeController.IsAge(Age.AGE_FIVE_PLUS);
             return;

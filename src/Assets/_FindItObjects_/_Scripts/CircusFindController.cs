@@ -18,7 +18,7 @@ public class CircusFindController : BaseFinderController
     private GameObject _tornado;
     [SerializeField]
     private GameObject _allObjectsToFind;
-    public int beforeRecieveCount
+    public int beforeReceiveCount
     {
         get;
         set;
@@ -97,7 +97,7 @@ public class CircusFindController : BaseFinderController
     private void IsReceivedAllCoins(int count)
     {
         if ((TimeController.Instance.TimeToArrowAngle < 0.001f) &&
-        (CoinsController.GetCoins() >= (beforeRecieveCount + rewardForSceneCount)))
+        (CoinsController.GetCoins() >= (beforeReceiveCount + rewardForSceneCount)))
             AllElementsFoundHandler();
     }
 

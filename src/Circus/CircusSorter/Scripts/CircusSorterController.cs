@@ -22,7 +22,7 @@ public class CircusSorterController : BaseSceneController
     [SerializeField]
     private Animator _cloudsAnimator;
     private Tween _levelTransition;
-    private bool _isClodsActive;
+    private bool _isCloudsActive;
 
     [SerializeField]
     private bool _isOnDebug;
@@ -92,15 +92,15 @@ public class CircusSorterController : BaseSceneController
     {
         get
         {
-            return _isClodsActive;
+            return _isCloudsActive;
         }
         set
         {
-            _isClodsActive = value;
+            _isCloudsActive = value;
             if (_cloudsAnimator)
             {
-                _cloudsAnimator.SetBool("isActive", _isClodsActive);
-                if (_isClodsActive)
+                _cloudsAnimator.SetBool("isActive", _isCloudsActive);
+                if (_isCloudsActive)
                 {
                     if (!_timeIsOver)
                     {

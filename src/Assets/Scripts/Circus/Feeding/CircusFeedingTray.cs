@@ -9,8 +9,8 @@ public class CircusFeedingTray
         popCornPosition = transform.Find("corn");
         cottonCandyPosition = transform.Find("candy");
         candyType = (CircusFeedingSugar)(-1);
-        candyQued = false;
-        cornQued = false;
+        candyQueued = false;
+        cornQueued = false;
     }
 
     public Transform transform { get; private set; }
@@ -18,8 +18,8 @@ public class CircusFeedingTray
     public Transform cottonCandyPosition { get; private set; }
     public CircusFeedingPopcornPackage package { get; private set; }
     public CircusFeedingSugar candyType { get; private set; }
-    public bool candyQued { get; set; }
-    public bool cornQued { get; set; }
+    public bool candyQueued { get; set; }
+    public bool cornQueued { get; set; }
     public bool containsCandy { get; set; }
     public bool containsPopcorn { get; set; }
 

@@ -9,7 +9,7 @@ using Extensions;
 using UnityEngine.SceneManagement;
 
 
-public class CicrusSorterCookingController : BaseSceneController
+public class CircusSorterCookingController : BaseSceneController
 {
 
 #region Orders
@@ -564,11 +564,11 @@ public class CicrusSorterCookingController : BaseSceneController
 
     private void MarkAsDone(UnityEngine.Transform orderFoodPart)
     {
-        var ticmark = orderFoodPart.Find("Image_Mark");
+        var tickMark = orderFoodPart.Find("Image_Mark");
         AudioPlayer.Instance.Play("galochka");
-        ticmark.gameObject.SetActive(true);
-        ticmark.localScale = Vector3.zero;
-        ticmark.DOScale(1f, 0.8f).SetEase(Ease.OutElastic);
+        tickMark.gameObject.SetActive(true);
+        tickMark.localScale = Vector3.zero;
+        tickMark.DOScale(1f, 0.8f).SetEase(Ease.OutElastic);
     }
 
     private UnityEngine.Transform GetDraggableFoodPart(CircusSorterIngridient ingridient)
@@ -801,19 +801,19 @@ public class CicrusSorterCookingController : BaseSceneController
     
     }
 
-    private void OnIngridientDropped(UnityEngine.Transform ingridentTransform, CircusSorterIngridient ingrident)
+    private void OnIngridientDropped(UnityEngine.Transform ingredientTransform, CircusSorterIngridient ingredient)
     {
         AudioPlayer.Instance.Play("Zvyk zaleta");
         _circusSorterTab.MoveOutlineAt(_circusSorterTab.currentIndex+1);
-        MarkAsDone(GetOrderIngridient(ingrident.ToString().Remove(0, "INGRIDIENT_".Length).ToLower()));
-        ingridentTransform.SetParent(_foodBottomCollider.transform);
+        MarkAsDone(GetOrderIngridient(ingredient.ToString().Remove(0, "INGRIDIENT_".Length).ToLower()));
+        ingredientTransform.SetParent(_foodBottomCollider.transform);
 
         if(AgeController.IsAge(Age.AGE_FIVE_PLUS))
         {
-            switch (ingrident)
+            switch (ingredient)
             {
                 case CircusSorterIngridient.INGRIDIENT_SAUSAGE:
-                        ingridentTransform.DOLocalMove(Vector3.zero, 0.5f);
+                        ingredientTransform.DOLocalMove(Vector3.zero, 0.5f);
                     break;
                 default:
                     break;
@@ -821,13 +821,13 @@ public class CicrusSorterCookingController : BaseSceneController
         }
         else
         {
-                ingridentTransform.DOLocalMove(Vector3.zero, 0.5f);
+                ingredientTransform.DOLocalMove(Vector3.zero, 0.5f);
         }
 
-        ingridentTransform.GetComponent<SpriteRenderer>().sortingOrder = _lastSpriteOrder;
+        ingredientTransform.GetComponent<SpriteRenderer>().sortingOrder = _lastSpriteOrder;
         _lastSpriteOrder++;
 
-        _ingridientsLeft.Remove(ingrident);
+        _ingridientsLeft.Remove(ingredient);
 
         if(_ingridientsLeft.Count == 0)
         {
