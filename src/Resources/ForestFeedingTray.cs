@@ -63,7 +63,7 @@ public class ForestFeedingTray
         return false;
     }
 
-    public bool FreePlacesIsAvaliableOnTray()
+    public bool FreePlacesIsAvailableOnTray()
     {
         for (int i = 0; i < _placesOnTray.Count; i++)
         {
@@ -101,7 +101,7 @@ public class ForestFeedingTray
         return false;
     }
 
-    public GameObject GetClosetsOrdreObject(float customerPos)
+    public GameObject GetClosestOrderObject(float customerPos)
     {
         if (_foodOnTray.Count>0)
         {
@@ -166,10 +166,10 @@ public class ForestFeedingTray
                    _trayObject.GetComponent<SpriteRenderer>().sortingOrder = 105;
                    foreach (Transform trayPlace in _placesOnTray)
                    {
-                       string stubstring = "_employed";
-                       if (trayPlace.name.Contains(stubstring))
+                       string employedSuffix = "_employed";
+                       if (trayPlace.name.Contains(employedSuffix))
                        {
-                           trayPlace.name = trayPlace.name.Remove(trayPlace.name.Length-stubstring.Length, stubstring.Length);
+                           trayPlace.name = trayPlace.name.Remove(trayPlace.name.Length-employedSuffix.Length, employedSuffix.Length);
                        }
                    }
                    if (_foodOnTray.Count>0)

@@ -49,7 +49,7 @@ public class ForestFeedingCustomer : MonoBehaviour
 
     public float _patienceAmount { get; private set; }
 
-    public bool recievedOrder { get; set; }
+    public bool receivedOrder { get; set; }
 
     public void InitCustomer()
     {
@@ -67,7 +67,7 @@ public class ForestFeedingCustomer : MonoBehaviour
 
         customerAnimator = GetComponent<Animator>();
 
-        InitCostumAssortment();
+        InitCustomerAssortment();
 
         state = CustomerForestState.STATE_CUSTOMER_IS_READY_TO_START;      
     }
@@ -80,7 +80,7 @@ public class ForestFeedingCustomer : MonoBehaviour
     public float GetCustomerReward() => _customerReward;
     public void SetCustomerReward(float value) => _customerReward = value;
 
-    public void ConfirmRecievingOrder() => recievedOrder = true;
+    public void ConfirmReceivingOrder() => receivedOrder = true;
 
     public void PayForOrder()
     {
@@ -221,7 +221,7 @@ public class ForestFeedingCustomer : MonoBehaviour
     {
         state = CustomerForestState.NONE;
 
-        if (!recievedOrder)
+        if (!receivedOrder)
         {
             int _sound = UnityEngine.Random.Range(1, 3);
             if (_sound == 1)
@@ -251,14 +251,14 @@ public class ForestFeedingCustomer : MonoBehaviour
         {
             _startpoint.name = _startpoint.name.Remove(_startpoint.name.IndexOf("_employed"));
             customer.GetComponent<BoxCollider2D>().enabled = true;
-            recievedOrder = false;
+            receivedOrder = false;
             state = CustomerForestState.STATE_CUSTOMER_IS_READY_TO_START;
             if (_forestFeedingController.FreePlacesIsAvailable())
             {
                 if (_forestFeedingController.CurrentServicedCustomer == this) _forestFeedingController.CurrentServicedCustomer = null;
                 _forestFeedingController.CustomerGeneratorController();
             }
-            _forestFeedingController.IncreaseCurrentCostumersCount();
+            _forestFeedingController.IncreaseCurrentCustomersCount();
         });
     }
 
@@ -280,8 +280,8 @@ public class ForestFeedingCustomer : MonoBehaviour
             customer.GetComponent<BoxCollider2D>().enabled = true;
             AudioPlayer.Instance.Stop("shagi trava" , 0f);
             state = CustomerForestState.STATE_CUSTOMER_IS_READY_TO_START;
-            recievedOrder = false;
-            _forestFeedingController.IncreaseCurrentCostumersCount();
+            receivedOrder = false;
+            _forestFeedingController.IncreaseCurrentCustomersCount();
             _forestFeedingController.CustomerGeneratorController();
         });
     }
@@ -326,7 +326,7 @@ public class ForestFeedingCustomer : MonoBehaviour
         });
     }
 
-    private void InitCostumAssortment()
+    private void InitCustomerAssortment()
     {
         _assortmentFood = new List<GameObject>();
 
@@ -377,8 +377,8 @@ public class ForestFeedingCustomer : MonoBehaviour
 
     public void StartСhompingSound()
     {
-        var _chohiky = UnityEngine.Random.Range(0, 2);
-        if (_chohiky == 0)
+        var chompingVariant = UnityEngine.Random.Range(0, 2);
+        if (chompingVariant == 0)
         {
             AudioPlayer.Instance.Play("chavkaet", 0f, 0.7f, true);
         }

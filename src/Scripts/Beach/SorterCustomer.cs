@@ -136,7 +136,7 @@ public partial class SorterCustomer
     }
 
     // Метод для выбора мороженного
-    private void ChoiseFood()
+    private void ChooseFood()
     {
         for (int iceCream = 0; iceCream < _food.childCount; iceCream++)
         {
@@ -220,7 +220,7 @@ public partial class SorterCustomer
                 break;
             case CustomerBeachState.STATE_CREATE_ORDER:
                 ShowCloud(); 
-                ChoiseFood();
+                ChooseFood();
                 ShowFood();
 
                 _controller.destroyableTweens.Push(DOVirtual.DelayedCall(1f, () => { State = CustomerBeachState.STATE_WAITING_ORDER; }));

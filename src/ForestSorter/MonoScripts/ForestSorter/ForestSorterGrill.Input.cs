@@ -34,7 +34,7 @@ public partial class ForestSorterGrill
 
         Collider2D touched = pressed ? Physics2D.OverlapPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition)) : null;
         if (touched)
-            _lastActivуTime = Time.time;
+            _lastActivityTime = Time.time;
 
         switch (_grillState)
         {
@@ -45,12 +45,12 @@ public partial class ForestSorterGrill
             case ForestSorterGrillState.STATE_INGREDIENTS_SELECTION:
                 if (touched)
                     IngredientsSelectionController(touched);
-                else if (!_helpIsDisplayed && !_foodGoingToSkewer && _customerOrder.Count > 1 && Time.time - _lastActivуTime > _deltaActiveTime)
+                else if (!_helpIsDisplayed && !_foodGoingToSkewer && _customerOrder.Count > 1 && Time.time - _lastActivityTime > _deltaActiveTime)
                     ShowSelectionHelp();
                 break;
             case ForestSorterGrillState.STATE_SKEWER_TO_GRILL:
                 CarrySkewer(touched, () => _grillCap.GetComponent<Collider2D>().OverlapPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition))
-                    || Vector2.Distance(_skewer.transform.position, _grilRoastPoint.position) < 1.5f, PutSkewerOnGrill);
+                    || Vector2.Distance(_skewer.transform.position, _grillRoastPoint.position) < 1.5f, PutSkewerOnGrill);
                 break;
             case ForestSorterGrillState.STATE_CHOOSE_SAUCE:
                 if (touched && touched.transform.parent == _saucesPool.transform)
@@ -132,7 +132,7 @@ public partial class ForestSorterGrill
         skewerIlluminator.SetActive(false);
         _skewer.GetComponent<Collider2D>().enabled = false;
         _startRoastTime = Time.time;
-        MoveObjectToPoint(_skewer.transform, _grilRoastPoint.position, 6f).OnComplete(Scene8);
+        MoveObjectToPoint(_skewer.transform, _grillRoastPoint.position, 6f).OnComplete(Scene8);
     }
 
     private void ChooseSauce(GameObject sauce)
@@ -145,7 +145,7 @@ public partial class ForestSorterGrill
 
         SetForestGrillState(ForestSorterGrillState.NONE);
         SetCollidersEnableState(_saucesPool, false);
-        _sauceOnSkever = _skewer.transform.Find(sauce.name).gameObject;
+        _sauceOnSkewer = _skewer.transform.Find(sauce.name).gameObject;
         _lastSpreadPos = Vector2.zero;
         AudioPlayer.Instance.Play("Zvyk zaleta");
         FocusOnSpreadPlace().OnComplete(Scene7);
@@ -159,7 +159,7 @@ public partial class ForestSorterGrill
         if (_lastSpreadPos == Vector2.zero || Input.GetMouseButtonDown(0))
             _lastSpreadPos = finger;
 
-        foreach (Transform point in _sauceOnSkever.transform)
+        foreach (Transform point in _sauceOnSkewer.transform)
         {
             var segment = finger - _lastSpreadPos;
             var t = segment.sqrMagnitude < 1e-6f ? 0f : Mathf.Clamp01(Vector2.Dot((Vector2)point.position - _lastSpreadPos, segment) / segment.sqrMagnitude);
@@ -171,12 +171,12 @@ public partial class ForestSorterGrill
         }
         _lastSpreadPos = finger;
 
-        if (!IsEmptySaucePoints(_sauceOnSkever.transform))
+        if (!IsEmptySaucePoints(_sauceOnSkewer.transform))
             return;
 
         SetForestGrillState(ForestSorterGrillState.NONE);
         Scene6();
-        SetDeffaultFocus().OnComplete(() =>
+        SetDefaultFocus().OnComplete(() =>
         {
             _customer.GetCustomerTransform().GetComponent<Collider2D>().enabled = true;
             SetForestGrillState(ForestSorterGrillState.STATE_GIVE_SKEWER);

@@ -59,7 +59,7 @@ public partial class ForestSorterGrill : BaseSceneController
     /// <summary>
     /// ингредиент для филтра, не активный
     /// </summary>
-    private GameObject _sauceOnSkever;
+    private GameObject _sauceOnSkewer;
     /// <summary>
     /// объект подсветки для ингредиента при клике
     /// </summary>
@@ -79,11 +79,11 @@ public partial class ForestSorterGrill : BaseSceneController
     /// <summary>
     /// точка у гриля для жарки мяса
     /// </summary>
-    private Transform _grilRoastPoint;
+    private Transform _grillRoastPoint;
     /// <summary>
     /// точки для готовки
     /// </summary>
-    private Transform _coockingPoints;
+    private Transform _cookingPoints;
     /// <summary>
     /// объект с едой для стикера внизу экрана
     /// </summary>
@@ -95,7 +95,7 @@ public partial class ForestSorterGrill : BaseSceneController
     /// <summary>
     /// последнее время, когда игрок был активен
     /// </summary>
-    private float _lastActivуTime;
+    private float _lastActivityTime;
     /// <summary>
     /// кликнули ли на ингредиент
     /// </summary>
@@ -184,19 +184,19 @@ public partial class ForestSorterGrill : BaseSceneController
         _mainSmoke = grill.Find("main_smoke").gameObject;
         _capAnimator = _grillCap.GetComponent<Animator>();
         _customer = customer;
-        _coockingPoints = points;
+        _cookingPoints = points;
         _customerOrder = _customer.GetOrder();
         _characterHand = _customer.GetCustomerTransform().Find("character/Telo/Ruka_1/stuff_ctrlr").gameObject;
-        _selectionIngredientsPoint = _coockingPoints.Find("select_ingredient_point");
-        _grilRoastPoint = _coockingPoints.transform.Find("grillpoint");
+        _selectionIngredientsPoint = _cookingPoints.Find("select_ingredient_point");
+        _grillRoastPoint = _cookingPoints.transform.Find("grillpoint");
         _skewerPool = grill.Find("skewer/skewerpool").gameObject;
         skewerIlluminator = grill.Find("skewer/illuminate").gameObject;
-        _lastActivуTime = Time.time;
+        _lastActivityTime = Time.time;
 
-        var _tempIng = grill.Find("ingredients").transform;
-        for (int i = 0; i < _tempIng.childCount; i++)
+        var grillIngredients = grill.Find("ingredients").transform;
+        for (int i = 0; i < grillIngredients.childCount; i++)
         {
-            _allingredients.Add(_tempIng.GetChild(i).gameObject);
+            _allingredients.Add(grillIngredients.GetChild(i).gameObject);
         }
     }
     #endregion Constructor
@@ -274,7 +274,7 @@ public partial class ForestSorterGrill : BaseSceneController
     /// возвращает камеру на изначальное положение
     /// </summary>
     /// <returns></returns>
-    private Sequence SetDeffaultFocus()
+    private Sequence SetDefaultFocus()
     {
         var seq = DOTween.Sequence();
         seq.Append(Camera.main.transform.DOMove(new Vector3(0f, 0f, -10f), 1.5f));
@@ -341,20 +341,20 @@ public partial class ForestSorterGrill : BaseSceneController
     private GameObject FindFirstOrderIngredient()
     {
         string rightIngred = _customerOrder[1];
-        var ingredTohelp = _allingredients.First(ingred => ingred.name.Contains(rightIngred.Remove(0, 1)));
-        return ingredTohelp;
+        var ingredientToHelp = _allingredients.First(ingred => ingred.name.Contains(rightIngred.Remove(0, 1)));
+        return ingredientToHelp;
     }
 
     /// <summary>
     /// определяет является ли название ингредиента в заказе покупателя
     /// </summary>
-    /// <param name="touchedObectName">объект с коллайдером</param>
+    /// <param name="touchedObjectName">объект с коллайдером</param>
     /// <returns>флаг указывающий если ингредиент в заказе, он правильный</returns>
-    private bool IsTouchedComponentInOrder(string touchedObectName)
+    private bool IsTouchedComponentInOrder(string touchedObjectName)
     {
         foreach (var order in _customerOrder)
         {
-            if (order.Contains(touchedObectName))
+            if (order.Contains(touchedObjectName))
                 return true;
         }
         return false;
@@ -363,13 +363,13 @@ public partial class ForestSorterGrill : BaseSceneController
     /// <summary>
     /// определяет лежит ли ингредиент уже на шашлыке
     /// </summary>
-    /// <param name="touchedObectName">объект с коллайдером</param>
+    /// <param name="touchedObjectName">объект с коллайдером</param>
     /// <returns>флаг указывающий лежит ли ингредиент уже на шашлыке</returns>
-    private bool IsTouchedComponentOnSkewer(string touchedObectName)
+    private bool IsTouchedComponentOnSkewer(string touchedObjectName)
     {
         foreach (var ingredient in _ingredientsOnSkewer)
         {
-            if (ingredient.Contains(touchedObectName))
+            if (ingredient.Contains(touchedObjectName))
                 return true;
         }
         return false;
@@ -383,7 +383,7 @@ public partial class ForestSorterGrill : BaseSceneController
     private void GetNecessaryIngredient(GameObject catchedIngredient, int orderCount)
     {
         HelperController.Hide();
-        _lastActivуTime = Time.time;
+        _lastActivityTime = Time.time;
         _helpIsDisplayed = false;
         _foodGoingToSkewer = true;
         var ingredientsPool = catchedIngredient.transform.Find(catchedIngredient.name + "pool").gameObject;
@@ -429,10 +429,10 @@ public partial class ForestSorterGrill : BaseSceneController
                         {
                             AudioPlayer.Instance.Play("hp-126");
                         });
-                        SetDeffaultFocus().OnComplete(() =>
+                        SetDefaultFocus().OnComplete(() =>
                         {
                             HelperController.Hide();
-                            _lastActivуTime = Time.time;
+                            _lastActivityTime = Time.time;
                             _helpIsDisplayed = false;
                             _capAnimator.Play("Grill_open");
                             _mainSmoke.SetActive(true);
@@ -444,7 +444,7 @@ public partial class ForestSorterGrill : BaseSceneController
                             {
                                 SetCollidersEnableState(_grillCap, true);
                                 SetForestGrillState(ForestSorterGrillState.STATE_SKEWER_TO_GRILL);
-                                _lastActivуTime = Time.time;
+                                _lastActivityTime = Time.time;
                             });
 
                             foreach (var ingred in _allingredients)
@@ -479,10 +479,10 @@ public partial class ForestSorterGrill : BaseSceneController
                     {
                         AudioPlayer.Instance.Play("hp-99");
 
-                        SetDeffaultFocus().OnComplete(() =>
+                        SetDefaultFocus().OnComplete(() =>
                         {
                             HelperController.Hide();
-                            _lastActivуTime = Time.time;
+                            _lastActivityTime = Time.time;
                             _helpIsDisplayed = false;
                             _capAnimator.Play("Grill_open");
                             _destroyableTweens.Push(DOVirtual.DelayedCall(AudioPlayer.Instance.Play("dyxovka", 0f,1f), () =>
@@ -496,7 +496,7 @@ public partial class ForestSorterGrill : BaseSceneController
                             {
                                 SetCollidersEnableState(_grillCap, true);
                                 SetForestGrillState(ForestSorterGrillState.STATE_SKEWER_TO_GRILL);
-                                _lastActivуTime = Time.time;
+                                _lastActivityTime = Time.time;
                             });
 
                             foreach (var ingred in _allingredients)
@@ -872,7 +872,7 @@ public partial class ForestSorterGrill : BaseSceneController
                                             DOVirtual.DelayedCall(AudioPlayer.Instance.PlaySpeech("hp-101"), () =>
                                             {
                                                 SetCollidersEnableState(_saucesPool, true);
-                                                _lastActivуTime = Time.time + 3f;
+                                                _lastActivityTime = Time.time + 3f;
                                                 _helpIsDisplayed = false;
                                                 SetForestGrillState(ForestSorterGrillState.STATE_CHOOSE_SAUCE);
                                             });

@@ -31,7 +31,7 @@ public class ForestSorterController : MonoBehaviour
     private bool _popUpWasShown;
     private float _lastRandomSoundTime = 5;
     private float _randomSoundDelta;
-    private int _succcessfulBarbecueCount;
+    private int _successfulBarbecueCount;
     private RandomList<ForestSorterCustomer> _randomCustomer;
     private List<string> _sauces;
     public RandomList<string> _randomSauces;
@@ -197,7 +197,7 @@ public class ForestSorterController : MonoBehaviour
 
             _customers.gameObject.SetActive(false);
             _helpSticker.GetComponent<RectTransform>().DOAnchorPos(new Vector3(0, 70), 0.5f);
-            PopUpController.Instance.ShowPopUpMenu(SetStarsCount(), _succcessfulBarbecueCount * 2, 0);
+            PopUpController.Instance.ShowPopUpMenu(SetStarsCount(), _successfulBarbecueCount * 2, 0);
         }));
     }
 
@@ -218,30 +218,30 @@ public class ForestSorterController : MonoBehaviour
 
     public bool IsFirstCustomerServed()
     {
-        if(_succcessfulBarbecueCount <= 0) return false;
+        if(_successfulBarbecueCount <= 0) return false;
 
         return true;
     }
 
     public void SetSuccessfulBarbecuesCount(int value)
     {
-        _succcessfulBarbecueCount = value;
+        _successfulBarbecueCount = value;
     }
 
     public int GetSuccessfulBarbecueCount()
     {
-        return _succcessfulBarbecueCount;
+        return _successfulBarbecueCount;
     }
 
     private int SetStarsCount()
     {
-        if(_succcessfulBarbecueCount > 0 & _succcessfulBarbecueCount < 2)
+        if(_successfulBarbecueCount > 0 & _successfulBarbecueCount < 2)
             return 1;
         else
-        if(_succcessfulBarbecueCount >= 2 & _succcessfulBarbecueCount < 3)
+        if(_successfulBarbecueCount >= 2 & _successfulBarbecueCount < 3)
             return 2;
         else
-        if(_succcessfulBarbecueCount >= 3)
+        if(_successfulBarbecueCount >= 3)
             return 3;
         else
             return 0;

@@ -102,7 +102,7 @@ public partial class ForestSorterCustomer : MonoBehaviour
             _spriteRenderer.sortingOrder += raiseDelta;
     }
 
-    void ChoiseFood()
+    void ChooseFood()
     {
         string _sauce = ForestSorterController.Instance.GetRandomSauce();
 
@@ -244,7 +244,7 @@ public partial class ForestSorterCustomer : MonoBehaviour
                     _customerState = ForestSorterCustomerState.NONE;
 
                     ShowCloud();
-                    ChoiseFood();
+                    ChooseFood();
                     ShowFood();
 
                     DOVirtual.DelayedCall(1, () =>

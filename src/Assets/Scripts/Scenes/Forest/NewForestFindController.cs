@@ -284,8 +284,8 @@ public partial class NewForestFindController : BaseFinderController
 
         if (Input.GetMouseButtonDown(0))
         {
-          var wp = (Vector2) Camera.main.ScreenToWorldPoint(Input.mousePosition);
-          _dragCollider = Physics2D.OverlapPoint(wp);
+          var worldPoint = (Vector2) Camera.main.ScreenToWorldPoint(Input.mousePosition);
+          _dragCollider = Physics2D.OverlapPoint(worldPoint);
 
           if (_dragCollider)
           {
@@ -466,9 +466,9 @@ public partial class NewForestFindController : BaseFinderController
     bool canvasToParent = false)
   {
 
-    var lowernametouchedCollider = _touchedCollider.name.ToLower();
+    var lowerNameTouchedCollider = _touchedCollider.name.ToLower();
 
-    if (lowernametouchedCollider.Contains(
+    if (lowerNameTouchedCollider.Contains(
       SceneManager.GetActiveScene().name.ToLower().Substring(0, 4)))
     {
       AudioPlayer.Instance.Play("barry_tap", 0f, .5f);
@@ -591,7 +591,7 @@ public partial class NewForestFindController : BaseFinderController
 
   private int SetStarsCount(int foundObjectsCount, int targetObjectsCount)
   {
-    return Mathf.RoundToInt(((float) foundObjectsCount / (float) targetObjectsCount) / 0.3f).Normalize(1, 3);
+    return Mathf.RoundToInt(((float) foundObjectsCount / targetObjectsCount) / 0.3f).Normalize(1, 3);
   }
 
   public void SetColliderPosition(Vector3 value)

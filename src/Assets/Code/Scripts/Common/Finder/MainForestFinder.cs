@@ -399,14 +399,14 @@ public class MainForestFinder : BaseFinderController {
 
     #region Editor Tests
     [ContextMenu("RenameListBarry")]
-    public void RenameObects() {
+    public void RenameObjects() {
 
         string name = "forest_crataegus_bush1 ";
-        string crname = "forest_crataegus";
+        string crataegusName = "forest_crataegus";
         for (int i = 0; i < renameList.Count; i++) {
 
             renameList[i].name = name + "(" + i + ")";
-            renameList[i].transform.GetChild(0).name = crname + "(" + i + ")";
+            renameList[i].transform.GetChild(0).name = crataegusName + "(" + i + ")";
             renameList[i].SetActive(false);
             renameList[i].transform.GetChild(0).gameObject.SetActive(false);
         }

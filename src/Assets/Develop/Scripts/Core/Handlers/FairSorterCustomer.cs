@@ -164,7 +164,7 @@ public partial class FairSorterCustomer
         }
     }
 
-    private FairSorterCookingRemadeController.FairSorterOrder ChoiseFood()
+    private FairSorterCookingRemadeController.FairSorterOrder ChooseFood()
     {
         List<FairSorterCookingRemadeController.FairSorterOrder.CakeLayer<FairSorterCream>> creamLayers = new List<FairSorterCookingRemadeController.FairSorterOrder.CakeLayer<FairSorterCream>>();
         int creamLayersCount = 3;
@@ -299,7 +299,7 @@ public partial class FairSorterCustomer
                 if (_controller.TimeIsOver == false)
                 {
                     ShowCloud(0.25f);
-                    _order = ChoiseFood();
+                    _order = ChooseFood();
                     ShowFood(_order, 1, 0.35f);
                     _controller.DestroyableTweens.Push(DOVirtual.DelayedCall(2.2f, () =>
                     {

@@ -18,7 +18,7 @@ public class ForestController : BaseSceneController
     [SerializeField]
     private Transform _foodAsortment;
 
-    private int _maxCustomerCountInSceene = 2;
+    private int _maxCustomerCountInScene = 2;
     private int _maxCustomersToServe = 5;
 
     private Transform _trayPool;
@@ -40,7 +40,7 @@ public class ForestController : BaseSceneController
     private bool _popupWasShown;
     private bool _getFirstCustomer;
 
-    private int _currentCustomerCountInSceene = 0;
+    private int _currentCustomerCountInScene = 0;
 
     private float _lastGenerationTime;
     private float _customGeneratorDeltaTime = 5f;
@@ -61,7 +61,7 @@ public class ForestController : BaseSceneController
     private Extensions.RangeI _randomCustomerNumber;
     private ForestFeedingCustomer _currentServicedCustomer;
 
-    public Stack<Tween> DestroableTweens
+    public Stack<Tween> DestroyableTweens
     {
         get { return _destroyableTweens; }
     }
@@ -130,7 +130,7 @@ public class ForestController : BaseSceneController
     private void Update()
     {
         if (_timeIsOver && !_popupWasShown && MoneyController.Instance.CoinsOnTable.Count == 0 &&
-            !IsSomebodyRecieveOrder(_customerPool) && !IsSomebodyWaitingOrder(_customerPool))
+            !IsSomebodyReceiveOrder(_customerPool) && !IsSomebodyWaitingOrder(_customerPool))
         {
             _popupWasShown = true;
 
@@ -150,8 +150,8 @@ public class ForestController : BaseSceneController
             {
                 _lastRandomSoundTime = Time.time;
                 _randomSoundDelta = UnityEngine.Random.Range(8, 10);
-                var ChousedtRandom = UnityEngine.Random.Range(0, 2);
-                switch (ChousedtRandom)
+                var chosenSound = UnityEngine.Random.Range(0, 2);
+                switch (chosenSound)
                 {
                     case 0:
                         AudioPlayer.Instance.Play("Ptizu", 0f);
@@ -200,11 +200,11 @@ public class ForestController : BaseSceneController
         TimeController.Instance.TimeIsOverEvent -= OnTimeIsOverHandler;
 
     }
-    #region Logick methods
+    #region Logic methods
 
     public void CustomerGeneratorController()
     {
-        if (_currentCustomerCountInSceene < _maxCustomerCountInSceene && !_timeIsOver && FreePlacesIsAvailable()
+        if (_currentCustomerCountInScene < _maxCustomerCountInScene && !_timeIsOver && FreePlacesIsAvailable()
             && ReadyCustomersIsAvailable() && _currentServicedCustomer == null)
         {
             CustomerGenerator();
@@ -294,7 +294,7 @@ public class ForestController : BaseSceneController
 
                             _currentCust.SetCustomersTray(currentTray);
                             _currentCust.state = CustomerForestState.STATE_GET_ORDER;
-                            _currentCust.ConfirmRecievingOrder();
+                            _currentCust.ConfirmReceivingOrder();
 
                             currentTray._trayObject.transform.DOMove(posToSit, 0.6f)
                                 .OnStart(() =>
@@ -352,7 +352,7 @@ public class ForestController : BaseSceneController
                 if (_currentCust.state == CustomerForestState.STATE_WAITING_ORDER && _currentCust._patienceAmount > 0.015f)
                 {
                     _currentCust.state = CustomerForestState.STATE_GET_ORDER;
-                    _currentCust.ConfirmRecievingOrder();
+                    _currentCust.ConfirmReceivingOrder();
 
                     _draggableObject.transform
                         .DOMove(posToSit, 0.6f)
@@ -436,7 +436,7 @@ public class ForestController : BaseSceneController
     {
         return customerpool.Any(customer => customer.state == CustomerForestState.STATE_WAITING_ORDER);
     }
-    bool IsSomebodyRecieveOrder(List<ForestFeedingCustomer> customerpool)
+    bool IsSomebodyReceiveOrder(List<ForestFeedingCustomer> customerpool)
     {
         return customerpool.Any(customer => customer.state == CustomerForestState.STATE_GET_ORDER);
     }
@@ -455,15 +455,15 @@ public class ForestController : BaseSceneController
 
     private void BurgerMaker(GameObject kindOfBurger, Transform burgerPool, ForestFeedingTray currentTray)
     {
-        if (currentTray.FreePlacesIsAvaliableOnTray() && !currentTray.IsOrderobjectOnTray("food")
+        if (currentTray.FreePlacesIsAvailableOnTray() && !currentTray.IsOrderobjectOnTray("food")
          && currentTray.GetFoodOntray().Count <= currentTray.GetPlacesOntray().Count)
         {
 
             Collider2D burgerCollider = kindOfBurger.GetComponent<Collider2D>();
             burgerCollider.enabled = false;
 
-            var thrash = burgerPool.parent;
-            Transform compartmentCap = thrash.Find(kindOfBurger.name + "cap");
+            var compartment = burgerPool.parent;
+            Transform compartmentCap = compartment.Find(kindOfBurger.name + "cap");
 
             GameObject burger = burgerPool.GetChild(0).gameObject;
             burger.SetActive(true);
@@ -504,7 +504,7 @@ public class ForestController : BaseSceneController
     }
     private void JuiceMaker(Transform thermos, Transform juicePool, ForestFeedingTray currentTray)
     {
-        if (currentTray.FreePlacesIsAvaliableOnTray() && !currentTray.IsOrderobjectOnTray("juice")
+        if (currentTray.FreePlacesIsAvailableOnTray() && !currentTray.IsOrderobjectOnTray("juice")
         && currentTray.GetFoodOntray().Count <= currentTray.GetPlacesOntray().Count)
         {
             var s = DOTween.Sequence();
@@ -512,7 +512,7 @@ public class ForestController : BaseSceneController
             var b = DOTween.Sequence();
 
             var kindofjuice = thermos.Find("fall_of_juice");
-            var juiceinGlass = thermos.Find("glass/juice_in_glass");
+            var juiceInGlass = thermos.Find("glass/juice_in_glass");
             var juiceCollider = thermos.GetComponent<Collider2D>();
             var thermosbutton = thermos.Find("thermos_button");
             var glass = juicePool.GetChild(0);
@@ -522,7 +522,7 @@ public class ForestController : BaseSceneController
             Transform freePlace = currentTray.CheckFreePlaceOnTray();
 
             Vector3[] move = new Vector3[] { new Vector3(2.4f, -2.6f, 0), freePlace.transform.position };
-            float ditanceToTray = Mathf.Abs(freePlace.transform.position.x - glass.position.x);
+            float distanceToTray = Mathf.Abs(freePlace.transform.position.x - glass.position.x);
             float foodSpeed = 6;
 
             juiceCollider.enabled = false;
@@ -538,14 +538,14 @@ public class ForestController : BaseSceneController
             {
                 fall.Prepend(kindofjuice.DOLocalMoveY(kindofjuice.localPosition.y - 1.2f, 0.4f))
                 .Join(kindofjuice.DOScaleY(0f, 0.4f))
-                .Join(juiceinGlass.DOLocalMoveY(juiceinGlass.localPosition.y + 0.07f, 0.3f).OnComplete(delegate
+                .Join(juiceInGlass.DOLocalMoveY(juiceInGlass.localPosition.y + 0.07f, 0.3f).OnComplete(delegate
                 {
                     juiceCollider.enabled = true;
                     glass.gameObject.SetActive(true);
-                    juiceinGlass.localPosition = new Vector3(
-                        juiceinGlass.localPosition.x,
-                        juiceinGlass.localPosition.y - 0.07f,
-                        juiceinGlass.localPosition.z);
+                    juiceInGlass.localPosition = new Vector3(
+                        juiceInGlass.localPosition.x,
+                        juiceInGlass.localPosition.y - 0.07f,
+                        juiceInGlass.localPosition.z);
                 }))
                 .Append(thermosbutton.DOLocalMoveY(thermosbutton.localPosition.y + 0.085f, 0.5f));
             })
@@ -553,7 +553,7 @@ public class ForestController : BaseSceneController
             {
                 SetFoodSortingOrder(glass.gameObject, currentTray.GetPlacesOntray().IndexOf(freePlace) + 4);
 
-                glass.transform.DOPath(move, ditanceToTray / foodSpeed, PathType.Linear, PathMode.Sidescroller2D, 10)
+                glass.transform.DOPath(move, distanceToTray / foodSpeed, PathType.Linear, PathMode.Sidescroller2D, 10)
                 .SetEase(Ease.Linear)
                 .SetDelay(0.3f)
                 .OnComplete(() =>
@@ -596,11 +596,11 @@ public class ForestController : BaseSceneController
 
         _lastGenerationTime = Time.time;
 
-        _currentCustomerCountInSceene += 1;
+        _currentCustomerCountInScene += 1;
     }
-    public void IncreaseCurrentCostumersCount()
+    public void IncreaseCurrentCustomersCount()
     {
-        _currentCustomerCountInSceene -= 1;
+        _currentCustomerCountInScene -= 1;
     }
     public bool FreePlacesIsAvailable()
     {
@@ -616,19 +616,19 @@ public class ForestController : BaseSceneController
         return Camera.main.ScreenToWorldPoint(_currentMousePos) - Camera.main.ScreenToWorldPoint(_prevMousePos);
     }
 
-    void SetFoodSortingOrder(GameObject _resortingObject, int _ordercof)
+    void SetFoodSortingOrder(GameObject _resortingObject, int _orderCoefficient)
     {
         if (_resortingObject.GetComponent<SpriteRenderer>() != null)
         {
             SpriteRenderer orderobject = _resortingObject.GetComponent<SpriteRenderer>();
-            orderobject.sortingOrder = orderobject.sortingOrder + _ordercof;
+            orderobject.sortingOrder = orderobject.sortingOrder + _orderCoefficient;
         }
 
         if (_resortingObject.transform.childCount > 0)
         {
             for (int i = 0; i < _resortingObject.transform.childCount; i++)
             {
-                SetFoodSortingOrder(_resortingObject.transform.GetChild(i).gameObject, _ordercof);
+                SetFoodSortingOrder(_resortingObject.transform.GetChild(i).gameObject, _orderCoefficient);
             }
         }
     }
@@ -648,20 +648,20 @@ public class ForestController : BaseSceneController
                 CustomerGeneratorController();
             }
 
-            var busgerpoint = minusFood.GetClosetsOrdreObject(currentCustomer.customer.transform.position.x);
-            var closestObjectName = busgerpoint.name;
+            var burgerPoint = minusFood.GetClosestOrderObject(currentCustomer.customer.transform.position.x);
+            var closestObjectName = burgerPoint.name;
             var handSpriteOrder = childbody.Find("Telo/Ruka_2/a_0013").GetComponent<SpriteRenderer>().sortingOrder;
 
             if (closestObjectName.Contains("food"))
             {
-                ActivateCheckMark(busgerpoint, currentCustomer._activeFood, currentCustomer);    // активация чек-марков
+                ActivateCheckMark(burgerPoint, currentCustomer._activeFood, currentCustomer);    // активация чек-марков
 
                 bool isInOrder = false;
 
                 customeranimator.SetTrigger("eat_food");
 
                 SpriteRenderer mouthSprite = childbody.Find("Telo/Ruka_2/dishes_11").GetComponent<SpriteRenderer>();
-                Sprite foodSprite = busgerpoint.GetComponent<SpriteRenderer>().sprite;
+                Sprite foodSprite = burgerPoint.GetComponent<SpriteRenderer>().sprite;
                 mouthSprite.sprite = foodSprite;
                 mouthSprite.sortingOrder = handSpriteOrder - 1;
 
@@ -669,18 +669,18 @@ public class ForestController : BaseSceneController
 
                 while (customeranimator.GetCurrentAnimatorStateInfo(0).normalizedTime < 0.0926f)
                 {
-                    busgerpoint.transform.rotation = mouthSprite.transform.rotation;
-                    busgerpoint.transform.position = Vector3.MoveTowards(busgerpoint.transform.position, mouthSprite.transform.position, 0.058f);
+                    burgerPoint.transform.rotation = mouthSprite.transform.rotation;
+                    burgerPoint.transform.position = Vector3.MoveTowards(burgerPoint.transform.position, mouthSprite.transform.position, 0.058f);
                     yield return null;
                 }
 
                 if (!isInOrder)
                 {
                     isInOrder = !isInOrder;
-                    minusFood.GetFoodOntray().Remove(busgerpoint);
+                    minusFood.GetFoodOntray().Remove(burgerPoint);
 
-                    busgerpoint.GetComponent<SpriteRenderer>().DOFade(0, 0.05f);
-                    SetOrderObjectToPool(busgerpoint.transform, _allIngredientsPool);
+                    burgerPoint.GetComponent<SpriteRenderer>().DOFade(0, 0.05f);
+                    SetOrderObjectToPool(burgerPoint.transform, _allIngredientsPool);
 
                     minusFood.TakeFoodCloserOntray(currentCustomer.customer.transform.position.x);
                 }
@@ -690,32 +690,32 @@ public class ForestController : BaseSceneController
             else
             {
                 //берем булевую переменную из OrderList  
-                var thisIsInOrder = IsObjectInOrder(busgerpoint, currentCustomer);
-                ActivateCheckMark(busgerpoint, currentCustomer._activeDrink, currentCustomer);    // активация чек-марков
+                var thisIsInOrder = IsObjectInOrder(burgerPoint, currentCustomer);
+                ActivateCheckMark(burgerPoint, currentCustomer._activeDrink, currentCustomer);    // активация чек-марков
 
                 bool isInOrder = false;
                 customeranimator.SetTrigger("drink_juice");
 
                 SpriteRenderer mouthsprite = childbody.Find("Telo/Ruka_2/dishes_11").GetComponent<SpriteRenderer>();
-                mouthsprite.sprite = busgerpoint.GetComponent<SpriteRenderer>().sprite;
+                mouthsprite.sprite = burgerPoint.GetComponent<SpriteRenderer>().sprite;
                 mouthsprite.sortingOrder = handSpriteOrder - 1;
 
                 yield return new WaitUntil(() => customeranimator.GetCurrentAnimatorStateInfo(0).IsName("forest_drinkin"));
 
                 while (customeranimator.GetCurrentAnimatorStateInfo(0).normalizedTime < 0.0926f)
                 {
-                    busgerpoint.transform.rotation = mouthsprite.transform.rotation;
-                    busgerpoint.transform.position = Vector3.MoveTowards(busgerpoint.transform.position, mouthsprite.transform.position, 0.058f);
+                    burgerPoint.transform.rotation = mouthsprite.transform.rotation;
+                    burgerPoint.transform.position = Vector3.MoveTowards(burgerPoint.transform.position, mouthsprite.transform.position, 0.058f);
                     yield return null;
                 }
 
                 if (!isInOrder)
                 {
                     isInOrder = !isInOrder;
-                    minusFood.GetFoodOntray().Remove(busgerpoint);
+                    minusFood.GetFoodOntray().Remove(burgerPoint);
 
-                    busgerpoint.GetComponent<SpriteRenderer>().DOFade(0, 0.05f);
-                    SetOrderObjectToPool(busgerpoint.transform, _allIngredientsPool);
+                    burgerPoint.GetComponent<SpriteRenderer>().DOFade(0, 0.05f);
+                    SetOrderObjectToPool(burgerPoint.transform, _allIngredientsPool);
 
                     minusFood.TakeFoodCloserOntray(currentCustomer.customer.transform.position.x);
                 }
@@ -725,7 +725,7 @@ public class ForestController : BaseSceneController
 
             customeranimator.SetTrigger("idle_sit");
 
-            CheckOrder(busgerpoint, currentCustomer, minusFood.GetPlacesOntray().Count);  // проверяем набор продуктов на наличии данного посетителя
+            CheckOrder(burgerPoint, currentCustomer, minusFood.GetPlacesOntray().Count);  // проверяем набор продуктов на наличии данного посетителя
             StartCoroutine(CheckFoodOnTray(currentCustomer));
             yield break;
         }
@@ -752,8 +752,8 @@ public class ForestController : BaseSceneController
             }
             else
             {
-                int ChouseQuestionResponse = UnityEngine.Random.Range(1, 4);
-                if (ChouseQuestionResponse == 2)
+                int chosenResponse = UnityEngine.Random.Range(1, 4);
+                if (chosenResponse == 2)
                 {
                     AudioPlayer.Instance.Stop();
                     AudioPlayer.Instance.PlaySpeech("hp-26");
@@ -763,7 +763,7 @@ public class ForestController : BaseSceneController
         }
     }
 
-    void CheckOrder(GameObject orderObject, ForestFeedingCustomer currentCustomer, int maxCountOfOrdrer)
+    void CheckOrder(GameObject orderObject, ForestFeedingCustomer currentCustomer, int maxCountOfOrder)
     {
         List<GameObject> orderList = currentCustomer.GetCustomerOrderList();
         float scoreAmount = 0;
@@ -772,7 +772,7 @@ public class ForestController : BaseSceneController
         {
             scoreAmount++;
         }
-        currentCustomer.SetCustomerReward(currentCustomer.GetCustomerReward() + (scoreAmount) / maxCountOfOrdrer);
+        currentCustomer.SetCustomerReward(currentCustomer.GetCustomerReward() + (scoreAmount) / maxCountOfOrder);
     }
     bool IsObjectInOrder(GameObject orderObject, ForestFeedingCustomer currentCustomer)
     {
@@ -867,19 +867,19 @@ public class ForestController : BaseSceneController
     private int CalculateStars()
     {
         float maxCust = _serveQuality.Count;
-        float custRewardCoof = maxCust / _maxCustomersToServe;
-        float eachCustRewardCoof = 0f;
+        float custRewardCoef = maxCust / _maxCustomersToServe;
+        float eachCustRewardCoef = 0f;
 
         while (_serveQuality.Count != 0)
         {
-            eachCustRewardCoof += _serveQuality.Pop();
+            eachCustRewardCoef += _serveQuality.Pop();
         }
-        eachCustRewardCoof /= maxCust;
+        eachCustRewardCoef /= maxCust;
 
-        eachCustRewardCoof = (float)eachCustRewardCoof.Normalize(0, 1);
-        custRewardCoof = (float)custRewardCoof.Normalize(0, 1);
+        eachCustRewardCoef = eachCustRewardCoef.Normalize(0, 1);
+        custRewardCoef = custRewardCoef.Normalize(0, 1);
 
-        var totalStars = custRewardCoof * eachCustRewardCoof;
+        var totalStars = custRewardCoef * eachCustRewardCoef;
         var starsReward = ((int)(totalStars / 0.3f)).Normalize(1, 3);
 
         return starsReward;
