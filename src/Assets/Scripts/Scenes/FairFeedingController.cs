@@ -21,7 +21,7 @@ public class FairFeedingController : ABaseLevel
     private GameObject _candyContainer;    
     private FairFeedingSpawner _spawner;
 
-    private Vector2 _chekingPos;
+    private Vector2 _checkingPos;
 
     private bool _isCandyContained;
     private bool _trayClientReached;
@@ -76,7 +76,7 @@ public class FairFeedingController : ABaseLevel
     {
         _orders = new List<string>();
 
-        _chekingPos = new Vector2(-0.03f, 0.35f);
+        _checkingPos = new Vector2(-0.03f, 0.35f);
 
         currStateCafe = FairFeedingState.NONE;
 
@@ -97,7 +97,7 @@ public class FairFeedingController : ABaseLevel
         SetActiveSelection(_candyContainer.transform, active);
     }
 
-    public void ResetClientServised()
+    public void ResetClientServiced()
     {
         _isCandyContained = false;
         _isLollipopContained = false;
@@ -116,15 +116,15 @@ public class FairFeedingController : ABaseLevel
 
         if (orderName.Equals("candy"))
         {
-            var tmp = _servicedClient.GetComponent<FairFeedingClient>().candy.name.Split('_')[3];
-            unit = FindObjectByName(_candyContainer, tmp, 0);
+            var candyName = _servicedClient.GetComponent<FairFeedingClient>().candy.name.Split('_')[3];
+            unit = FindObjectByName(_candyContainer, candyName, 0);
 
             _helperTween = unit.transform.DOPunchScale(unit.transform.localScale * 0.15f, 1f).SetEase(Ease.Linear).SetLoops(-1);
         }
         else
         {
-            var tmp = _servicedClient.GetComponent<FairFeedingClient>().lollipop.name.Split('_')[2];
-            unit = FindObjectByName(_lollipopsContainer, tmp, 2);
+            var lollipopName = _servicedClient.GetComponent<FairFeedingClient>().lollipop.name.Split('_')[2];
+            unit = FindObjectByName(_lollipopsContainer, lollipopName, 2);
 
             _helperTween = unit.transform.DOPunchScale(unit.transform.localScale * 0.15f, 1f).SetEase(Ease.Linear).SetLoops(-1);
         }
@@ -164,9 +164,9 @@ public class FairFeedingController : ABaseLevel
 
         foreach (Transform unit in holder.transform)
         {
-            var tkn = unit.name.Split('_')[index];
+            var namePart = unit.name.Split('_')[index];
 
-            if (tkn.Equals(name.ToLower()))
+            if (namePart.Equals(name.ToLower()))
             {
                 resultUnit = unit.gameObject;
             }
@@ -183,9 +183,9 @@ public class FairFeedingController : ABaseLevel
         }
     }
 
-    private void MoveCandiesCupToTray(string tochedName)
+    private void MoveCandiesCupToTray(string touchedName)
     {
-        var cupName = tochedName.Split('_').ToList().First();        
+        var cupName = touchedName.Split('_').ToList().First();        
 
         Transform candyCupTransf = null;
 
@@ -203,7 +203,7 @@ public class FairFeedingController : ABaseLevel
         particle.Play();
         AudioPlayer.Instance.Play("Nasipayt kofetu");
 
-        var icecreamButtom = candyCupTransf.GetChild(1);
+        var icecreamBottom = candyCupTransf.GetChild(1);
 
         if (!_isCandyContained || !_isLollipopContained)
         {
@@ -217,7 +217,7 @@ public class FairFeedingController : ABaseLevel
             particle.Stop();
 
             //Сжимаем стаканчик
-            icecreamButtom.DOLocalMoveY(1.9f, .5f).SetEase(Ease.Linear).OnComplete(() => 
+            icecreamBottom.DOLocalMoveY(1.9f, .5f).SetEase(Ease.Linear).OnComplete(() => 
             {
                 candyCupTransf.DOScale(Vector2.zero, .5f).SetEase(Ease.Linear).OnComplete(() =>
                 {
@@ -234,7 +234,7 @@ public class FairFeedingController : ABaseLevel
 
                     DOVirtual.DelayedCall(0.5f, () => 
                     {
-                        var heightOfLayer = icecreamButtom.localPosition;
+                        var heightOfLayer = icecreamBottom.localPosition;
                         candyCupTransf.GetChild(1).localPosition = new Vector2(heightOfLayer.x, heightOfLayer.y - 1.9f);
                         candyCupTransf.localScale = Vector2.one * 0.3f;
 
@@ -247,7 +247,7 @@ public class FairFeedingController : ABaseLevel
                         {
                             if (_isCandyContained && _isLollipopContained)
                             {
-                                ResetParametr();
+                                ResetParameters();
 
                                 currStateCafe = FairFeedingState.STATE_MOVE_TRAY_TO_CLIENT;
                             }
@@ -288,7 +288,7 @@ public class FairFeedingController : ABaseLevel
 
                 if (_isCandyContained && _isLollipopContained)
                 {
-                    ResetParametr();
+                    ResetParameters();
 
                     currStateCafe = FairFeedingState.STATE_MOVE_TRAY_TO_CLIENT;
                 }
@@ -296,7 +296,7 @@ public class FairFeedingController : ABaseLevel
         });
     }
 
-    private void ResetParametr()
+    private void ResetParameters()
     {
         _isCandyContained = false;
         _isLollipopContained = false;
@@ -351,7 +351,7 @@ public class FairFeedingController : ABaseLevel
 
     private void CheckTrayPosition()
     {
-        if (_spawner.activeClient.patienceAmount > 0.025f && Vector3.Distance(_trayPrefab.transform.position, _chekingPos) < 1.5f)
+        if (_spawner.activeClient.patienceAmount > 0.025f && Vector3.Distance(_trayPrefab.transform.position, _checkingPos) < 1.5f)
         {
             _isDragable = false;
             currStateCafe = FairFeedingState.NONE;

@@ -166,7 +166,7 @@ public class FairFeedingClient : MonoBehaviour, IPoolElement
                 FairFeedingController.Instance.hasNextClient = false;
                 _patienceBar.SetActive(false);
                 _helperCloud.GetComponent<Animator>().SetTrigger("cloud_wish_hide");
-                FairFeedingController.Instance.ResetClientServised();
+                FairFeedingController.Instance.ResetClientServiced();
                 _charClient.GetComponent<Animator>().SetTrigger("Set_char_sad");
                 _time = _charClient.GetComponent<Animator>().GetCurrentClipLength("sad");
                 DOVirtual.DelayedCall(_time, () =>

@@ -276,9 +276,9 @@ public class FairSorterController : BaseSceneController
 
     private Sprite GetCreamPrint(FairSorterPrint fairSorterPrint)
     {
-        int printesLength = prints.Count;
+        int printsLength = prints.Count;
         string creamPrintToLower = fairSorterPrint.ToString().ToLower();
-        for (int i = 0; i < printesLength; i++)
+        for (int i = 0; i < printsLength; i++)
         {
             if (prints[i].name.ToLower().Contains(creamPrintToLower))
             {
@@ -321,12 +321,12 @@ public class FairSorterController : BaseSceneController
     
     public void ShowFood(FairSorterCookingRemadeController.FairSorterOrder order, float delay, float fadeTime)
     {
-        var layersLeng = order.creamLayers.Count;
-        for (int i = 0; i < layersLeng; i++)
+        var layersLength = order.creamLayers.Count;
+        for (int i = 0; i < layersLength; i++)
         {
             ShowCakeCreamLayer(_order.creamLayers[i], _cake.GetChild(i));
         }
-        var corn = _cake.GetChild(layersLeng);
+        var corn = _cake.GetChild(layersLength);
         ShowCakePrintLayer(_order.printLayer, corn);
         _cake.FadeRecursively(1, 0, 0);
     }
@@ -407,19 +407,19 @@ public class FairSorterController : BaseSceneController
                 {
                      if (_draggableObject)
                     {
-                        var draggableColider = _draggableObject.GetComponent<Collider2D>();
+                        var draggableCollider = _draggableObject.GetComponent<Collider2D>();
                         
-                        if (draggableColider)
+                        if (draggableCollider)
                         {
-                            draggableColider.enabled = false;
+                            draggableCollider.enabled = false;
                         }
                         
                         
                         var touchedObject = TouchedColliderWorld(); 
                         
-                        if (draggableColider)
+                        if (draggableCollider)
                         {
-                            draggableColider.enabled = true;
+                            draggableCollider.enabled = true;
                         }
                         
                         if (touchedObject)

@@ -501,9 +501,9 @@ public class FairSorterCookingController : BaseSceneController
         {
             if (_draggableObject)
             {
-                Vector3 mouseWordPoint = Camera.main.ScreenToWorldPoint(currMouseScreenPos.Value);
-                mouseWordPoint.z = _draggableObject.transform.position.z;
-                _draggableObject.transform.position = Vector3.Lerp(_draggableObject.transform.position, mouseWordPoint, 0.5f);
+                Vector3 mouseWorldPoint = Camera.main.ScreenToWorldPoint(currMouseScreenPos.Value);
+                mouseWorldPoint.z = _draggableObject.transform.position.z;
+                _draggableObject.transform.position = Vector3.Lerp(_draggableObject.transform.position, mouseWorldPoint, 0.5f);
             }
         }
     }

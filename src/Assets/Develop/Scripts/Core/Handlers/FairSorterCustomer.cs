@@ -222,8 +222,8 @@ public partial class FairSorterCustomer
         corn.gameObject.SetActive(true);
         corn.GetComponent<SpriteRenderer>().sprite = cakeLayer.corn == FairSorterCorn.CORN_WHITE ? _controller.whiteCornSprite : _controller.blackCornSprite;
         Transform ingredients = corn.Find("Ingredients");
-        Transform ingredientChilren = ingredients.FindByNamePartToLowerInChildren(cakeLayer.ingridient.ToString().Remove(0, "INGREDIENT_".Length).ToLower());
-        ingredientChilren.gameObject.SetActive(true);
+        Transform ingredientChild = ingredients.FindByNamePartToLowerInChildren(cakeLayer.ingridient.ToString().Remove(0, "INGREDIENT_".Length).ToLower());
+        ingredientChild.gameObject.SetActive(true);
         Transform cream = corn.Find("Cream");
         cream.gameObject.SetActive(true);
         cream.GetComponent<SpriteRenderer>().color = GetNeededCreamColor(cakeLayer.creamChosen);

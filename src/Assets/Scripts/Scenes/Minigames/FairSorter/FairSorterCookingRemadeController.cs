@@ -107,10 +107,10 @@ public class FairSorterCookingRemadeController : BaseSceneController
 
   private void ShowElement()
   {
-    var foodSprite = (SpriteRenderer)null;
+    SpriteRenderer foodSprite = null;
     var foodTransform = _helperTable.Find("Images").GetChild(_currentLayer); 
     var isPrintLayer = IsPrintLayer();
-    var cornTransform = (Transform)null;
+    Transform cornTransform = null;
     if (_currentLayer > -1 && _currentLayer < _takenCorns.Count) 
       cornTransform = _takenCorns[_currentLayer];
     var cornsParent = IsPrintLayer() ? _order.printLayer.corn == FairSorterCorn.CORN_BLACK? 
@@ -146,8 +146,8 @@ public class FairSorterCookingRemadeController : BaseSceneController
           ShowFingerTutorial(new DragNDrop(ingredientTransform, cornsParent, 2f, PathType.CatmullRom, PathMode.Full3D).SetLoops(-1, LoopType.Restart));        
         else
           ShowFingerTutorial(new Tap(ingredientTransform).SetLoops(-1));
-        var fooName = ingridient.ToString().Remove(0, "INGREDIENT_".Length).ToLower();
-        var food = foodTransform.Find("Ingredients").FindByNamePartToLowerInChildren(fooName);
+        var foodName = ingridient.ToString().Remove(0, "INGREDIENT_".Length).ToLower();
+        var food = foodTransform.Find("Ingredients").FindByNamePartToLowerInChildren(foodName);
         foodSprite = food.GetComponent<SpriteRenderer>();
         foodSprite.DOFade(1, .5f);
         break;
@@ -234,8 +234,8 @@ public class FairSorterCookingRemadeController : BaseSceneController
     _currentLayer = 0;
     ShowElement();
     PopUpController.Instance.ActivatePopUpMenu(null, new Vector3(-0.02f, -3.4f, 0f), Vector3.one * 5.3f, false);
-    TimeController.Instance.ActivateTimer((Vector2)(new Vector2(350, 115)));
-    TimeController.Instance.ShowTimer((Vector2)(new Vector2(350, -10)));
+    TimeController.Instance.ActivateTimer(new Vector2(350, 115));
+    TimeController.Instance.ShowTimer(new Vector2(350, -10));
     if (_customerName != null)
     {
       TimeController.Instance.Continue();
@@ -269,7 +269,7 @@ public class FairSorterCookingRemadeController : BaseSceneController
     if (!_destroyedTimer)
     {
       _destroyedTimer = true;
-      TimeController.Instance.HideTimer((Vector2)(new Vector2(343, 115)));
+      TimeController.Instance.HideTimer(new Vector2(343, 115));
       TimeController.Instance.StopCount();
       TimeController.Instance.TimeIsOverEvent -= OnTimeEnded;
     }

@@ -124,20 +124,20 @@ public class FairCustomer
         transform.localScale = scale;
 
 
-        float summDistanceTime = 0;
+        float sumDistanceTime = 0;
         Stack<Vector3> transformTurnedList = new Stack<Vector3>();
         for (int i = transformList.Length - 1; i > 0; i--) //считаем точки и суммарное время перемещения
         {
             Vector3 currentPoint = transformList[i].position;
             transformTurnedList.Push(currentPoint);
             Vector3 nextPoint = transformList[i - 1].position;
-            summDistanceTime += (currentPoint - nextPoint).magnitude / walkSpeed; //(magnitude - длина вектора)
+            sumDistanceTime += (currentPoint - nextPoint).magnitude / walkSpeed; //(magnitude - длина вектора)
         }
         if (!fromStart) transformTurnedList.Push(transformList[0].position); //возвращаем покупателья в начальную точку
-        if (!fromStart) summDistanceTime += (transformList[0].position - transform.position).magnitude / walkSpeed;
+        if (!fromStart) sumDistanceTime += (transformList[0].position - transform.position).magnitude / walkSpeed;
 
         return _walkTween = transform
-            .DOPath(transformTurnedList.ToArray(), summDistanceTime, PathType.CatmullRom, PathMode.Sidescroller2D)
+            .DOPath(transformTurnedList.ToArray(), sumDistanceTime, PathType.CatmullRom, PathMode.Sidescroller2D)
             .SetEase(Ease.Linear)
             .OnComplete(() =>
             {

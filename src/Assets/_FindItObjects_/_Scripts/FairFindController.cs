@@ -276,8 +276,8 @@ public class FairFindController : BaseFinderController
         Sequence sec = DOTween.Sequence();
         Vector3 startScale = currentObject.transform.localScale;
 
-        List<int> nonExeptionalSpeech = new List<int>() { 44, 45, 46, 52 };
-        _randomSpeech = new RandomList<int>(nonExeptionalSpeech);
+        List<int> nonExceptionalSpeech = new List<int>() { 44, 45, 46, 52 };
+        _randomSpeech = new RandomList<int>(nonExceptionalSpeech);
 
         if (!AudioPlayer.Instance.IsSpeechPlaying())
             AudioPlayer.Instance.PlaySpeech($"hp-{_randomSpeech.Get()}");
@@ -432,7 +432,7 @@ public class FairFindController : BaseFinderController
     /// <returns></returns>
     private int SetStarsCount(int foundObjectsCount, int targetObjectsCount)
     {
-        float percentage = ((float)foundObjectsCount / (float)targetObjectsCount) / 0.3f;
+        float percentage = ((float)foundObjectsCount / targetObjectsCount) / 0.3f;
         return Mathf.RoundToInt(percentage).Normalize(min: 1, max: 3);
     }
 
