@@ -56,7 +56,7 @@ public abstract class BaseFeedingController<EnumFood> : BaseSceneController wher
 
     private Stack<Tween> _destroyableTweens = new Stack<Tween>();
 
-    private GameObject _draggebleGameobject;
+    private GameObject _draggableGameObject;
 
     private Vector3 _startPos;
 
@@ -155,12 +155,12 @@ public abstract class BaseFeedingController<EnumFood> : BaseSceneController wher
 
     public void TakeFood(EnumFood enumFood)
     {
-        TransformPool transfromPool;
-        if (availableFood.TryGetValue(enumFood, out transfromPool))
+        TransformPool transformPool;
+        if (availableFood.TryGetValue(enumFood, out transformPool))
         {
             if (currentTray.IsFull())
                 return;
-            Transform newFood = transfromPool.Get();
+            Transform newFood = transformPool.Get();
             newFood.GetComponent<SpriteRenderer>().sortingOrder = 130;
             currentTray.AddFood(enumFood, newFood);
         }
@@ -199,10 +199,10 @@ public abstract class BaseFeedingController<EnumFood> : BaseSceneController wher
 
     public void ReturnFood(EnumFood enumFood, Transform transformFood)
     {
-        TransformPool transfromPool;
-        if (availableFood.TryGetValue(enumFood, out transfromPool))
+        TransformPool transformPool;
+        if (availableFood.TryGetValue(enumFood, out transformPool))
         {
-            transfromPool.Return(transformFood);
+            transformPool.Return(transformFood);
         }
     }
 
@@ -277,8 +277,7 @@ public abstract class BaseFeedingController<EnumFood> : BaseSceneController wher
                         {
                             cont.ownTransform.localScale *= 0.15f;
                         }
-                        var temp = currentTray;
-                        c.ReceiveOrder(temp);                        
+                        c.ReceiveOrder(currentTray);                        
                         break;
                     }                    
                 }
@@ -335,30 +334,30 @@ public abstract class BaseFeedingController<EnumFood> : BaseSceneController wher
                         if (touchedColliderWorld)
                         {
                             if (touchedColliderWorld.name != "Tray") return;
-                            _draggebleGameobject = touchedColliderWorld ? touchedColliderWorld.gameObject : null;
-                            if (_draggebleGameobject)
+                            _draggableGameObject = touchedColliderWorld ? touchedColliderWorld.gameObject : null;
+                            if (_draggableGameObject)
                             {
-                                _startPos = _draggebleGameobject.transform.position;
+                                _startPos = _draggableGameObject.transform.position;
                             }
                         }
                     }
                     //dragging tray
-                    if (mouseDrag && _draggebleGameobject)
+                    if (mouseDrag && _draggableGameObject)
                     {
                         Vector3 fingerPos = Camera.main.ScreenToWorldPoint(currMouseScreenPos.Value);
-                        fingerPos.z = _draggebleGameobject.transform.position.z;
-                        _draggebleGameobject.transform.position = Vector3.Lerp(
-                            _draggebleGameobject.transform.position, fingerPos, 0.5f);
+                        fingerPos.z = _draggableGameObject.transform.position.z;
+                        _draggableGameObject.transform.position = Vector3.Lerp(
+                            _draggableGameObject.transform.position, fingerPos, 0.5f);
                     }
 
                     //Drop
-                    if (mouseUp && _draggebleGameobject)
+                    if (mouseUp && _draggableGameObject)
                     {
-                        var draggableObjectCollider = _draggebleGameobject.GetComponent<Collider2D>();
+                        var draggableObjectCollider = _draggableGameObject.GetComponent<Collider2D>();
                         draggableObjectCollider.enabled = false;
                         bool isDropped = false;
                         //Drop draggable tray
-                        if (_draggebleGameobject.name == "Tray" && currentTray.Count() > 0 && !_timeIsOver)
+                        if (_draggableGameObject.name == "Tray" && currentTray.Count() > 0 && !_timeIsOver)
                         {
                             Collider2D touchedCollider2D = TouchedColliderWorld();
                             //Droping tray to customer
@@ -377,9 +376,9 @@ public abstract class BaseFeedingController<EnumFood> : BaseSceneController wher
 
                         //return Tray to start position and enable collider
                         if (!isDropped)
-                            _draggebleGameobject.transform.DOMove(_startPos, 0.5f).OnComplete(()=> draggableObjectCollider.enabled = true);
+                            _draggableGameObject.transform.DOMove(_startPos, 0.5f).OnComplete(()=> draggableObjectCollider.enabled = true);
 
-                        _draggebleGameobject = null;
+                        _draggableGameObject = null;
                     }
                 }
                 else

@@ -198,7 +198,7 @@ public partial class SorterCustomer
         }
     }
 
-    public Transform GerCustomerTransform()
+    public Transform GetCustomerTransform()
     {
         return _customer;
     }

@@ -104,7 +104,7 @@ public class BeachFindController : BaseFinderController
 		PopUpController.Instance.ActivatePopUpMenu(null, Vector3.zero, Vector3.one * 0.99f, true);
 		MoneyController.Instance.SetActiveState(true);
 		TimeController.Instance.ActivateTimer(new Vector3(367f, 116f, 0f), false);
-		base.OnStateChangedEvent += OnStateChangedHandler;
+		OnStateChangedEvent += OnStateChangedHandler;
 		AllElementsFoundEvent += AllElementsFoundHandler;
 		_ballTextCount = _allObjectsToFind.Find(ItemsToFind.BEACH_BALL.ToString().ToLower() + "_logo/count").GetComponent<Text>();
 		_bucketTextCount = _allObjectsToFind.Find(ItemsToFind.BEACH_BUCKET.ToString().ToLower() + "_logo/count").GetComponent<Text>();
@@ -126,8 +126,7 @@ public class BeachFindController : BaseFinderController
 	private void AllElementsFoundHandler()
 	{
 		_winThisGame = true;
-		Collider2D[] array = UnityEngine.Object.FindObjectsOfType<CircleCollider2D>();
-		foreach (Collider2D collider2D in array)
+		foreach (Collider2D collider2D in UnityEngine.Object.FindObjectsOfType<CircleCollider2D>())
 		{
 			collider2D.GetComponent<CircleCollider2D>().enabled = false;
 		}
@@ -170,8 +169,7 @@ public class BeachFindController : BaseFinderController
 
 	private void OnStateChangedHandler(FinderStates state)
 	{
-		FinderStates finderStates = state;
-		if (finderStates == FinderStates.STATE_TOUCH_ON_FIND_OBJECT)
+		if (state == FinderStates.STATE_TOUCH_ON_FIND_OBJECT)
 		{
 			TouchController(_dragCollider, _objectsToFind).OnComplete(delegate
 			{
@@ -192,31 +190,27 @@ public class BeachFindController : BaseFinderController
 		GameObject currentObject = _currentFindingObject;
 		currentObjectType.incrementCurrentCount();
 		currentObject.GetComponent<CircleCollider2D>().enabled = false;
-		Vector3 vector = new Vector3(currentObjectType.itemLogoTarget.position.x, currentObjectType.itemLogoTarget.position.y, 0f);
-		float num = Vector3.Distance(currentObject.transform.position, vector);
-		float num2 = num / (float)itemMovingspeed;
-		SpriteRenderer component = currentObject.GetComponent<SpriteRenderer>();
-		component.sortingOrder += 15;
+		Vector3 targetPosition = new Vector3(currentObjectType.itemLogoTarget.position.x, currentObjectType.itemLogoTarget.position.y, 0f);
+		float distance = Vector3.Distance(currentObject.transform.position, targetPosition);
+		float moveTime = distance / itemMovingspeed;
+		SpriteRenderer spriteRenderer = currentObject.GetComponent<SpriteRenderer>();
+		spriteRenderer.sortingOrder += 15;
 		Sequence sequence = DOTween.Sequence();
 		Vector3 localScale = currentObject.transform.localScale;
 		currentObject.GetComponent<SpriteRenderer>().sortingLayerName = "Canvas";
-		List<int> list = new List<int>();
-		list.Add(44);
-		list.Add(45);
-		list.Add(46);
-		list.Add(52);
-		_randomSpeech = new RandomList<int>(list);
+		List<int> nonExceptionalSpeech = new List<int>() { 44, 45, 46, 52 };
+		_randomSpeech = new RandomList<int>(nonExceptionalSpeech);
 		if (!AudioPlayer.Instance.IsSpeechPlaying())
 		{
 			AudioPlayer.Instance.PlaySpeech("hp-" + _randomSpeech.Get());
 		}
-		if (!base.isShowingHelp)
+		if (!isShowingHelp)
 		{
 			DOVirtual.DelayedCall(_punchDuration, delegate
 			{
 				AudioPlayer.Instance.Play("Zvyk zaleta", 0f, 0.7f);
 			}, true);
-			sequence.Append(currentObject.transform.DOPunchScale(new Vector3(localScale.x + 0.15f, localScale.y + 0.15f, 1f), _punchDuration, 0, 0f)).SetEase(Ease.Linear).Append(currentObject.transform.DOMove(vector, num2).SetEase(Ease.Linear)).OnComplete(delegate
+			sequence.Append(currentObject.transform.DOPunchScale(new Vector3(localScale.x + 0.15f, localScale.y + 0.15f, 1f), _punchDuration, 0, 0f)).SetEase(Ease.Linear).Append(currentObject.transform.DOMove(targetPosition, moveTime).SetEase(Ease.Linear)).OnComplete(delegate
 			{
 				OnObjectTaken(currentObjectType, currentObject);
 			});
@@ -227,12 +221,12 @@ public class BeachFindController : BaseFinderController
 			{
 				AudioPlayer.Instance.Play("Zvyk zaleta", 0f, 0.7f);
 			}))
-				.Append(currentObject.transform.DOMove(vector, num2).SetEase(Ease.Linear)).OnComplete(delegate
+				.Append(currentObject.transform.DOMove(targetPosition, moveTime).SetEase(Ease.Linear)).OnComplete(delegate
 				{
 					OnObjectTaken(currentObjectType, currentObject);
 				});
 		}
-		return DOVirtual.DelayedCall(_punchDuration + num2, delegate
+		return DOVirtual.DelayedCall(_punchDuration + moveTime, delegate
 		{
 		}, true);
 	}
@@ -240,8 +234,7 @@ public class BeachFindController : BaseFinderController
 	protected override void OnObjectTaken(FindItemObject currentObjectType, GameObject currentObject, Transform startObject = null, bool moveUp = true)
 	{
 		_foundObjectsCount++;
-		Transform transform = currentObjectType.itemLogoTarget.transform.GetChild(1);
-		Color color = currentObjectType.itemLogoTarget.GetComponent<Image>().color;
+		Transform foundMark = currentObjectType.itemLogoTarget.transform.GetChild(1);
 		currentObject.SetActive(false);
 		currentObjectType.decrementTargetCount();
 		currentObjectType.decrementCurrentCount();
@@ -250,16 +243,16 @@ public class BeachFindController : BaseFinderController
 			AudioPlayer.Instance.Play("galochka");
 			currentObjectType.ItemIsFound = true;
 			currentObjectType.itemLogoTarget.GetComponent<Image>().enabled = false;
-			transform.gameObject.SetActive(true);
+			foundMark.gameObject.SetActive(true);
 			currentObjectType.TextCount.gameObject.SetActive(false);
 		}
 	}
 
 	protected override Tween TouchController(Collider2D _touchedCollider, List<FindItemObject> ItemsToFindList, bool canvasToParent = false)
 	{
-		string text = _touchedCollider.name.ToLower();
-		string name = SceneManager.GetActiveScene().name;
-		if (text.Contains(name.ToLower().Substring(0, 4)))
+		string touchedName = _touchedCollider.name.ToLower();
+		string sceneName = SceneManager.GetActiveScene().name;
+		if (touchedName.Contains(sceneName.ToLower().Substring(0, 4)))
 		{
 			AudioPlayer.Instance.Play("sand_tap");
 			foreach (FindItemObject itemsToFind in ItemsToFindList)
@@ -270,7 +263,7 @@ public class BeachFindController : BaseFinderController
 				}
 				foreach (GameObject allItemObject in itemsToFind.AllItemObjects)
 				{
-					if (!(_touchedCollider.name.ToLower() == allItemObject.name.ToLower()))
+					if (_touchedCollider.name.ToLower() != allItemObject.name.ToLower())
 					{
 						continue;
 					}
@@ -287,10 +280,7 @@ public class BeachFindController : BaseFinderController
 					{
 						_touchedCollider.GetComponent<CircleCollider2D>().enabled = true;
 					});
-					List<int> list = new List<int>();
-					list.Add(47);
-					list.Add(117);
-					_randomSpeech = new RandomList<int>(list);
+					_randomSpeech = new RandomList<int>(new List<int>() { 47, 117 });
 					if (!AudioPlayer.Instance.IsSpeechPlaying())
 					{
 						AudioPlayer.Instance.PlaySpeech("hp-" + _randomSpeech.Get());
@@ -313,19 +303,19 @@ public class BeachFindController : BaseFinderController
 		{
 			if (Input.GetMouseButtonDown(0))
 			{
-				Vector2 vector = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-				_dragCollider = Physics2D.OverlapPoint(vector);
-				if ((bool)_dragCollider)
+				Vector2 worldPoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+				_dragCollider = Physics2D.OverlapPoint(worldPoint);
+				if (_dragCollider)
 				{
 					_lastFoundTime = Time.time;
-					base.State = FinderStates.STATE_TOUCH_ON_FIND_OBJECT;
+					State = FinderStates.STATE_TOUCH_ON_FIND_OBJECT;
 				}
 			}
 			if (Input.GetMouseButtonUp(0))
 			{
 				_dragCollider = null;
 			}
-			if (!_winThisGame && _lastFoundTime != 0f && Time.time > _lastFoundTime + (float)_timeWithoutFound)
+			if (!_winThisGame && _lastFoundTime != 0f && Time.time > _lastFoundTime + _timeWithoutFound)
 			{
 				_lastFoundTime = Time.time;
 				ShowHelpObject(FindHelpObject(_objectsToFind));
@@ -335,6 +325,6 @@ public class BeachFindController : BaseFinderController
 
 	private int SetStarsCount(int foundObjectsCount, int targetObjectsCount)
 	{
-		return MathExtensions.Normalize(Mathf.RoundToInt((float)foundObjectsCount / (float)targetObjectsCount / 0.3f), 1, 3);
+		return Mathf.RoundToInt((float)foundObjectsCount / targetObjectsCount / 0.3f).Normalize(1, 3);
 	}
 }

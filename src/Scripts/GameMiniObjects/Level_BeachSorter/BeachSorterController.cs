@@ -55,7 +55,7 @@ public class BeachSorterController : MonoBehaviour {
 
     public int CalculateStars()
     {
-        return MathExtensions.Normalize(_serveQuality.Count, 1, 3);
+        return _serveQuality.Count.Normalize(1, 3);
     }
 
     void OnTimeIsOverHandler()

@@ -49,7 +49,7 @@ public class SorterBgCustomer: MonoBehaviour
         }
     }
 
-    public Transform CharacterTansform
+    public Transform CharacterTransform
     {
         get
         {
@@ -72,7 +72,7 @@ public class SorterBgCustomer: MonoBehaviour
         _randomAnimations = new RandomList<string>(_animationsNames);
     }
 
-    private void FlipCharachter()
+    private void FlipCharacter()
     {
         var scale = _characterTransform.transform.localScale;
         scale.x *= -1;
@@ -85,7 +85,7 @@ public class SorterBgCustomer: MonoBehaviour
         {
             if (_characterTransform.transform.localScale.x < 0)
             {
-                FlipCharachter();
+                FlipCharacter();
             }
         }
 
@@ -93,7 +93,7 @@ public class SorterBgCustomer: MonoBehaviour
         {
             if (_characterTransform.transform.localScale.x > 0)
             {
-                FlipCharachter();
+                FlipCharacter();
             }
         }
     }

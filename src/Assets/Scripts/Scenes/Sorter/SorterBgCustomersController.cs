@@ -40,7 +40,7 @@ public class SorterBgCustomersController : MonoBehaviour
                     var customer = _randomBgCustomers.Get();
                     var mugPoint = bgMug.GetFreeMugPoint();
                     customer.CheckScaleBeforePutOnMug(mugPoint.name);
-                    customer.CharacterTansform.transform.position = mugPoint.position;
+                    customer.CharacterTransform.transform.position = mugPoint.position;
                     customer.JuiceToDrink = bgMug.GetDrinkBasedOnPoint(mugPoint);
                     customer.FoodToEat = bgMug.GetFoodBasedOnPoint(mugPoint);
                     mugPoint.name += "employed";

@@ -57,7 +57,7 @@ public partial class SorterBar
         _sellerAnimator = _seller.GetComponent<Animator>();
         _stand = _bar.Find("Stand");
         _iceCream = _stand.Find("IceCream");
-        _customerHand = _customer.GerCustomerTransform().Find("character/Telo/Ruka_1/stuff_ctrlr");
+        _customerHand = _customer.GetCustomerTransform().Find("character/Telo/Ruka_1/stuff_ctrlr");
         _iceCreamMachine = _bar.Find("IceCream_machine");
         _decorMachine = _bar.Find("Decor_machine");
         _jamMachine = _bar.Find("Jam_machine");
@@ -419,7 +419,7 @@ public partial class SorterBar
 
                 _controller.destroyableTweens.Push(q);
                 State = BeachSorterBarState.STATE_RESET_BAR;
-                MoneyController.Instance.ReceiveMoney(_customer.GerCustomerTransform().position, 4);
+                MoneyController.Instance.ReceiveMoney(_customer.GetCustomerTransform().position, 4);
                 _controller.ServeQuality.Push(1f);
                 _customer.SetCustomerState(CustomerBeachState.STATE_CUSTOMER_RECEIVE_ORDER);
                 break;

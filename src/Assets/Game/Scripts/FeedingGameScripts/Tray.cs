@@ -30,8 +30,8 @@ public class Tray<EnumFood> where EnumFood : struct, IConvertible
         _foodPosLeft = new List<Transform>();
         _trayStartOrder = trayTransform.GetComponent<SpriteRenderer>().sortingOrder;
         _trayFrontStartOrder = trayTransform.Find("Tray_Front").GetComponent<SpriteRenderer>().sortingOrder;
-        Transform foodPosPar = trayTransform.Find("Positions");
-        foreach (Transform tr in (Transform) foodPosPar)
+        Transform foodPositions = trayTransform.Find("Positions");
+        foreach (Transform tr in foodPositions)
         {
             _foodPosAll.Add(tr);
         }
@@ -70,9 +70,9 @@ public class Tray<EnumFood> where EnumFood : struct, IConvertible
         Transform position = OccupyPos();
         var initScale = foodTransform.localScale;
         food.ownTransform.SetParent(position);
-        float flytime = GetFlyTime(foodTransform, Vector3.zero);
-        MoveWithSameSpeed(foodTransform, Vector3.zero, flytime);
-        food.ownTransform.DOScale(initScale*4, flytime).SetEase(Ease.Linear);
+        float flyTime = GetFlyTime(foodTransform, Vector3.zero);
+        MoveWithSameSpeed(foodTransform, Vector3.zero, flyTime);
+        food.ownTransform.DOScale(initScale*4, flyTime).SetEase(Ease.Linear);
         foodContaining.Add(food);
     }
 
@@ -116,10 +116,9 @@ public class Tray<EnumFood> where EnumFood : struct, IConvertible
 
     public void UpdateScale()
     {
-        float tmp;
-        tmp = trayTransform.position.y - trayStartPos.y;
-        float newScale = 1 - tmp/_deltaScale;
-        if (tmp < _maxDelta)
+        float delta = trayTransform.position.y - trayStartPos.y;
+        float newScale = 1 - delta/_deltaScale;
+        if (delta < _maxDelta)
         {
             trayTransform.localScale = newScale*trayStartScale;
         }

@@ -72,10 +72,10 @@ public partial class Customer<EnumFood> where EnumFood : struct, IConvertible
             }
         }
 
-        SpriteRenderer obSpriteRenderer = objectTransform.GetComponent<SpriteRenderer>();
-        if (obSpriteRenderer != null)
+        SpriteRenderer objectSpriteRenderer = objectTransform.GetComponent<SpriteRenderer>();
+        if (objectSpriteRenderer != null)
         {
-            obSpriteRenderer.sortingOrder += raiseDelta;
+            objectSpriteRenderer.sortingOrder += raiseDelta;
         }
     }
 
@@ -261,8 +261,8 @@ public partial class Customer<EnumFood> where EnumFood : struct, IConvertible
         RandomList<int> listRandom = new RandomList<int>(food.childCount.ToListOfIntegers());
         for (int i = 0; i < countFood; i++)
         {
-            int iCh = listRandom.Get();
-            Transform child = food.GetChild(iCh);
+            int childIndex = listRandom.Get();
+            Transform child = food.GetChild(childIndex);
             _orderedFood.Add((EnumFood) Enum.Parse(typeof (EnumFood), child.name), child);
         }
     }
