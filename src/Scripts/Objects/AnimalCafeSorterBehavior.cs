@@ -34,9 +34,9 @@ namespace VelbeLia.Objects
 
 		private void InitClientsAssortment()
 		{
-			global::UnityEngine.Transform transform = _staffContainer.transform.Find("pizza_container");
+			Transform pizzaContainer = _staffContainer.transform.Find("pizza_container");
 			_pizzaAssortment = new List<GameObject>();
-			foreach (global::UnityEngine.Transform item in transform)
+			foreach (Transform item in pizzaContainer)
 			{
 				_pizzaAssortment.Add(item.gameObject);
 			}
@@ -50,21 +50,21 @@ namespace VelbeLia.Objects
 			}
 		}
 
-		private void FlipObject(global::UnityEngine.Transform flipTransf)
+		private void FlipObject(Transform flipTransf)
 		{
-			global::UnityEngine.Vector3 localScale = flipTransf.localScale;
+			Vector3 localScale = flipTransf.localScale;
 			localScale.x *= -1f;
 			flipTransf.localScale = localScale;
 		}
 
 		private float getTravelTime()
 		{
-			string name = base.gameObject.name;
-			if (name == "char_dog_mom")
+			string clientName = gameObject.name;
+			if (clientName == "char_dog_mom")
 			{
 				return 1.5f;
 			}
-			if (name == "char_raccoon_dad")
+			if (clientName == "char_raccoon_dad")
 			{
 				return 2.2f;
 			}
@@ -73,15 +73,15 @@ namespace VelbeLia.Objects
 
 		public void InitClient()
 		{
-			_staffContainer = base.transform.Find("helper_cloud/cloud_wish_char/cloud_base/staff_\u0441ontainer").gameObject;
-			_helperCloud = base.transform.Find("helper_cloud/cloud_wish_char").gameObject;
+			_staffContainer = transform.Find("helper_cloud/cloud_wish_char/cloud_base/staff_\u0441ontainer").gameObject;
+			_helperCloud = transform.Find("helper_cloud/cloud_wish_char").gameObject;
 			_randPizzaActive = new Extensions.RangeI(0, 4);
-			_charClient = base.transform.GetChild(0).gameObject;
+			_charClient = transform.GetChild(0).gameObject;
 			_helperCloud.transform.parent.gameObject.SetActive(true);
 			InitClientsAssortment();
 		}
 
-		public void LaunchClient(global::UnityEngine.Transform spawnPosTransf)
+		public void LaunchClient(Transform spawnPosTransf)
 		{
 			_spawnPosName = spawnPosTransf.name;
 			_activePizza = _pizzaAssortment[_randPizzaActive.GetRandom()];
@@ -96,23 +96,23 @@ namespace VelbeLia.Objects
 			}
 		}
 
-		public void MoveCharToTable(global::UnityEngine.Vector2 targetPos)
+		public void MoveCharToTable(Vector2 targetPos)
 		{
 			SetOrientationsBeforeWalk();
-			_charClient.GetComponent<global::UnityEngine.Animator>().SetTrigger("Char_walk");
-			base.transform.DOMove(targetPos, getTravelTime()).SetEase(Ease.Linear).OnComplete(delegate
+			_charClient.GetComponent<Animator>().SetTrigger("Char_walk");
+			transform.DOMove(targetPos, getTravelTime()).SetEase(Ease.Linear).OnComplete(delegate
 			{
-				_charClient.GetComponent<global::UnityEngine.Animator>().SetTrigger("Char_idle");
+				_charClient.GetComponent<Animator>().SetTrigger("Char_idle");
 				DOVirtual.DelayedCall(0.5f, delegate
 				{
-					_helperCloud.GetComponent<global::UnityEngine.Animator>().SetTrigger("cloud_wish_show");
+					_helperCloud.GetComponent<Animator>().SetTrigger("cloud_wish_show");
 					DOVirtual.DelayedCall(1.5f, delegate
 					{
 						_time = AudioPlayer.Instance.Play("hp-59");
 						_tweenCallback = DOVirtual.DelayedCall(_time, delegate
 						{
-							CafeSettings.spawnClientName = base.gameObject.name;
-							CafeSettings.clientPos = new global::UnityEngine.Vector2(base.transform.position.x, base.transform.position.y);
+							CafeSettings.spawnClientName = gameObject.name;
+							CafeSettings.clientPos = new Vector2(transform.position.x, transform.position.y);
 							CafeSettings.pizzaName = _activePizza.name;
 							CafeSorterController.Instance.startCookingScene = true;
 							if (!CafeSorterController.Instance.firstClient)
@@ -141,20 +141,20 @@ namespace VelbeLia.Objects
 
 		public void ActiveLastOrder()
 		{
-			_staffContainer = base.transform.Find("helper_cloud/cloud_wish_char/cloud_base/staff_\u0441ontainer").gameObject;
-			global::UnityEngine.Transform transform = _staffContainer.transform.Find("pizza_container");
-			foreach (global::UnityEngine.Transform item in transform)
+			_staffContainer = transform.Find("helper_cloud/cloud_wish_char/cloud_base/staff_\u0441ontainer").gameObject;
+			Transform pizzaContainer = _staffContainer.transform.Find("pizza_container");
+			foreach (Transform item in pizzaContainer)
 			{
 				if (item.name.Equals(CafeSettings.pizzaName))
 				{
-					item.gameObject.SetActive(value: true);
+					item.gameObject.SetActive(true);
 				}
 			}
 		}
 
 		public virtual void SetActiveObject(bool activeState)
 		{
-			base.gameObject.SetActive(activeState);
+			gameObject.SetActive(activeState);
 		}
 	}
 }

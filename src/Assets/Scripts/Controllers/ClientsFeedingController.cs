@@ -540,16 +540,16 @@ namespace VelbeLia.Controllers
 
         private string GetActiveOrderName(GameObject holder)
         {
-            GameObject gameObject = null;
+            GameObject activeOrder = null;
             foreach (Transform obj in holder.transform)
             {
                 if (obj.gameObject.activeSelf)
                 {
-                    gameObject = obj.gameObject;
+                    activeOrder = obj.gameObject;
                 }
             }
 
-            return gameObject.name;
+            return activeOrder.name;
         }
 
         private void ChangeLayerName(GameObject ordersHolder, string layerName)
