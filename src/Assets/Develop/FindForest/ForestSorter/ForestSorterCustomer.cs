@@ -221,9 +221,9 @@ public partial class ForestSorterCustomer : MonoBehaviour
 
                     _customerAnimator.Play("walk_talk_foot");
 
-                    List<string> list = new List<string> { "Random 1", "Random 2", "Random 3", "Random 4" };
-                    string str = list[Random.Range(0, list.Count)];
-                    float time = AudioPlayer.Instance.Play(str, 0, 1);
+                    List<string> sounds = new List<string> { "Random 1", "Random 2", "Random 3", "Random 4" };
+                    string sound = sounds[Random.Range(0, sounds.Count)];
+                    float time = AudioPlayer.Instance.Play(sound, 0, 1);
 
                     DOVirtual.DelayedCall(time, () =>
                     {
