@@ -368,12 +368,12 @@ public class FairFindController : BaseFinderController
     private void FocusOnFindingPlace()
     {
         float camSize = GetFindingFocusSize(Camera.main.aspect);
-        Vector3 vector = GetFindingCameraPosition(Camera.main.aspect);
+        Vector3 camPosition = GetFindingCameraPosition(Camera.main.aspect);
 
         Sequence seqCam = DOTween.Sequence();
 
         seqCam.Append(Camera.main.DOOrthoSize(camSize, 1f).SetEase(Ease.Linear)).
-            Join(Camera.main.transform.DOMove(vector, 1f).SetEase(Ease.Linear).OnComplete(() =>
+            Join(Camera.main.transform.DOMove(camPosition, 1f).SetEase(Ease.Linear).OnComplete(() =>
             {
                 
                 _isReadyToFind = true;

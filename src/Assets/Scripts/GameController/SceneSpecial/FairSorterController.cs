@@ -142,7 +142,7 @@ public class FairSorterController : BaseSceneController
     
     private int CalculateStars()
     {
-        return MathExtensions.Normalize(_customersServed, 1, 3);
+        return _customersServed.Normalize(1, 3);
     }
 
     private bool _destroyedTimer;
@@ -214,7 +214,7 @@ public class FairSorterController : BaseSceneController
                     {
                         if (AgeController.IsAge(Age.AGE_FIVE_PLUS))
                         {
-                            ShowFingerTutorial((new DragNDrop(_cake.position, customer.GerCustomerTransform().transform.position + Vector3.up, 2f)
+                            ShowFingerTutorial((new DragNDrop(_cake.position, customer.GetCustomerTransform().transform.position + Vector3.up, 2f)
                                 .SetLoops(-1)), null, 5f);
                         }
                         else
@@ -473,7 +473,7 @@ public class FairSorterController : BaseSceneController
 
                         var cakeTransform = touchedCollider.transform;
                         cakeTransform.parent =
-                            _currentCustomer.GerCustomerTransform()
+                            _currentCustomer.GetCustomerTransform()
                                 .Find("character/Telo/Ruka_2/stuff_ctrlr");
 
                         MoneyController.Instance.ReceiveMoney(cakeTransform.parent.position, Random.Range(5,8));

@@ -270,7 +270,7 @@ public partial class FairSorterCustomer
         _cake.FadeRecursively(0, 1, null);
     }
 
-    public Transform GerCustomerTransform()
+    public Transform GetCustomerTransform()
     {
         return _customer;
     }
