@@ -38,7 +38,7 @@ public class ForestFeedingCustomer : MonoBehaviour
 
     private float _maxPatience = 0.71f;
     private float _deltaDecrementOfPatience = 0.0007f;
-    private float _multiplayerTime = 50f;
+    private float _timeMultiplier = 50f;
 
     public Animator customerAnimator { get; private set; }
     public Transform customer { get; private set; }
@@ -124,7 +124,7 @@ public class ForestFeedingCustomer : MonoBehaviour
 
     private void DecreasePatience()
     {
-        _patienceAmount = Mathf.Clamp(_patienceAmount - _deltaDecrementOfPatience * Time.deltaTime * _multiplayerTime, 0f, _maxPatience);
+        _patienceAmount = Mathf.Clamp(_patienceAmount - _deltaDecrementOfPatience * Time.deltaTime * _timeMultiplier, 0f, _maxPatience);
     }
 
     private void UpdatePatience()

@@ -17,7 +17,7 @@ namespace VelbeLia.Objects
         #region Constants
 
         const float MAX_PATIENCE = 1f;
-        const float TIME_MULTYPLAYER = 50;
+        const float TIME_MULTIPLIER = 50;
 
         #endregion
 
@@ -86,7 +86,7 @@ namespace VelbeLia.Objects
         void DecreasePatience()
         {
             // Please Use Time.deltaTime, fps is not stable
-            _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTYPLAYER, 0, MAX_PATIENCE);
+            _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTIPLIER, 0, MAX_PATIENCE);
         }
 
         void UpdatePatience()

@@ -24,7 +24,7 @@ namespace VelbeLia.Objects
         public event ClientRelease OnReleseClient;
 
         private const float MAX_PATIENCE = 1.0f;
-        private const float TIME_MULTYPLAYER = 50;
+        private const float TIME_MULTIPLIER = 50;
 
         private GameObject _staffContainer;
         private GameObject _activeDessert;
@@ -104,7 +104,7 @@ namespace VelbeLia.Objects
 
         private void DecreasePatience()
         {
-            _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTYPLAYER, 0, MAX_PATIENCE);
+            _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTIPLIER, 0, MAX_PATIENCE);
         }
 
         private void UpdatePatience()

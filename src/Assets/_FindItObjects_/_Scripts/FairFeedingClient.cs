@@ -10,7 +10,7 @@ using Random = UnityEngine.Random;
 public class FairFeedingClient : MonoBehaviour, IPoolElement
 {
     private const float MAX_PATIENCE = 1f;
-    private const float TIME_MULTYPLAYER = 50f;
+    private const float TIME_MULTIPLIER = 50f;
     private GameObject _staffContainer;
     private GameObject _charClient;
     private GameObject _patienceBar;
@@ -203,7 +203,7 @@ public class FairFeedingClient : MonoBehaviour, IPoolElement
     }
     private void DecreasePatience()
     {
-        _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTYPLAYER, 0f, 1f);
+        _patienceAmount = Mathf.Clamp(_patienceAmount - _patienceDecValue * Time.deltaTime * TIME_MULTIPLIER, 0f, 1f);
     }
     private void UpdatePatience()
     {
