@@ -247,7 +247,7 @@ public class BaseFinder : BaseSceneController
         allTypesOfLevelItems.Add(findItem);
     }
 
-    public void BarryToPool(List<FindItemObject> allTypesOfLevelItems, GameObject poolParent, int targetCount, int currentFinding, ItemsToFind typeOfItem, Transform target, Text textTargetCount)
+    public void BerryToPool(List<FindItemObject> allTypesOfLevelItems, GameObject poolParent, int targetCount, int currentFinding, ItemsToFind typeOfItem, Transform target, Text textTargetCount)
     {
         if (!FindItemAlreadyCreated(allTypesOfLevelItems, typeOfItem))
         {

@@ -241,7 +241,7 @@ public class JukeboxScroll : BaseSceneController {
         if (mouseDrag) {
             Drag(GetMouseDeltaWorld());
         } else {
-            CentrateElement(targetScrollElement);
+            CenterElement(targetScrollElement);
         }
         
         if(mouseUp && interactible && dragDeltaWorld <= 0.02f && IsTouchingColliderWorld(GetComponent<Collider2D>())) {
@@ -250,7 +250,7 @@ public class JukeboxScroll : BaseSceneController {
         UpdateActive();
     }
 
-    void CentrateElement(ScrollElement scrollElement) {
+    void CenterElement(ScrollElement scrollElement) {
         var deltaPos = GetDeltaRelativeToCenter(scrollElement.transform.position);
         deltaPos.x = 0;
         Drag(Vector3.Lerp(-deltaPos, Vector3.zero, _centeringSpeed), false);
