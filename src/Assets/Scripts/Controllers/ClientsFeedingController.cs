@@ -76,7 +76,7 @@ namespace VelbeLia.Controllers
         private List<GameObject> _assortmentProducts;
         private List<GameObject> _activeIconsDessert;
         private List<GameObject> _activeIconsCoffee;
-        private List<GameObject> _avalibleSalvers;
+        private List<GameObject> _availableSalvers;
         private List<AnimalFeedingBehavior> _activeClients;
 
         private static readonly string _prefabPath = "Game/Prefabs/cafe_feeding_scene_logo";
@@ -477,13 +477,13 @@ namespace VelbeLia.Controllers
 
         private void InitSalversContainer()
         {
-            _avalibleSalvers = new List<GameObject>();
+            _availableSalvers = new List<GameObject>();
             foreach (Transform container_element in _activeSalvers.transform)
             {
-                _avalibleSalvers.Add(container_element.gameObject);
+                _availableSalvers.Add(container_element.gameObject);
             }
 
-            _salver = _avalibleSalvers[Random.Range(0, 3)].gameObject;
+            _salver = _availableSalvers[Random.Range(0, 3)].gameObject;
         }
 
         private void PrepareOrderToConsumption()
@@ -505,8 +505,8 @@ namespace VelbeLia.Controllers
                         if (_countOfServicedClients.Equals(2) == false)
                         {
                             _productPivotPoint = 0;
-                            _avalibleSalvers.Remove(_salver);
-                            _salver = _avalibleSalvers[Random.Range(0, _avalibleSalvers.Count)].gameObject;
+                            _availableSalvers.Remove(_salver);
+                            _salver = _availableSalvers[Random.Range(0, _availableSalvers.Count)].gameObject;
                         }
 
                         activeClient.MoveCharToChair();
@@ -848,7 +848,7 @@ namespace VelbeLia.Controllers
 
         public void ResetSalver(GameObject salver)
         {
-            _avalibleSalvers.Add(salver);
+            _availableSalvers.Add(salver);
             salver.transform.localScale = Vector2.one * 0.2f;
             salver.transform.position = new Vector2(-0.32f, -2.7f);
             salver.SetActive(false);
