@@ -326,11 +326,11 @@ public partial class ForestSorterGrill : BaseSceneController
     /// <summary>
     /// метод для получения ингредиента на ручном шашлыке
     /// </summary>
-    /// <param name="catchedIngredient">кликнутый ингредиент</param>
+    /// <param name="caughtIngredient">кликнутый ингредиент</param>
     /// <returns>ингредиент на ручном шашлыке, который был на момент клика</returns>
-    private GameObject GetIngredientOnHelpSkewer(GameObject catchedIngredient)
+    private GameObject GetIngredientOnHelpSkewer(GameObject caughtIngredient)
     {
-        var _ingredient = _helpSkewerIngredients.First(ingred => ingred.name.Contains(catchedIngredient.name) && !(ingred.GetComponent<SpriteRenderer>().color.a == 1));
+        var _ingredient = _helpSkewerIngredients.First(ingred => ingred.name.Contains(caughtIngredient.name) && !(ingred.GetComponent<SpriteRenderer>().color.a == 1));
         return _ingredient;
     }
 
@@ -378,28 +378,28 @@ public partial class ForestSorterGrill : BaseSceneController
     /// <summary>
     /// метод для выбора нужного ингредиента и его перемещения к шашлыку
     /// </summary>
-    /// <param name="catchedIngredient">кликнутый объект для перемещения</param>
+    /// <param name="caughtIngredient">кликнутый объект для перемещения</param>
     /// <param name="orderCount">индекс ингредиента в заказе</param>
-    private void GetNecessaryIngredient(GameObject catchedIngredient, int orderCount)
+    private void GetNecessaryIngredient(GameObject caughtIngredient, int orderCount)
     {
         HelperController.Hide();
         _lastActivityTime = Time.time;
         _helpIsDisplayed = false;
         _foodGoingToSkewer = true;
-        var ingredientsPool = catchedIngredient.transform.Find(catchedIngredient.name + "pool").gameObject;
+        var ingredientsPool = caughtIngredient.transform.Find(caughtIngredient.name + "pool").gameObject;
         var currentIngredient = ingredientsPool.transform.GetChild(0).gameObject;
         var _helpingSkewerPoint = _skewer.transform.Find("skewerpoint").transform.position;
         currentIngredient.SetActive(true);
         float movingSpeed = 4.5f;
         float distanceTo = Vector3.Distance(currentIngredient.transform.position, _availableSkewerPoints[0].transform.position);
-        _ingredientsOnSkewer.Add(catchedIngredient.transform.GetChild(0).GetChild(0).name);
+        _ingredientsOnSkewer.Add(caughtIngredient.transform.GetChild(0).GetChild(0).name);
         _customerOrder.Remove(_customerOrder[orderCount]);
-        if (!IsTouchedComponentInOrder(catchedIngredient.name))
+        if (!IsTouchedComponentInOrder(caughtIngredient.name))
         {
-            catchedIngredient.GetComponent<Collider2D>().enabled = false;
+            caughtIngredient.GetComponent<Collider2D>().enabled = false;
             DOVirtual.DelayedCall(1.5f, () =>
                 {
-                    catchedIngredient.GetComponent<Collider2D>().enabled = true;
+                    caughtIngredient.GetComponent<Collider2D>().enabled = true;
                 });
         }
         currentIngredient.transform.SetParent(_skewer.transform);
@@ -422,7 +422,7 @@ public partial class ForestSorterGrill : BaseSceneController
                 {
                     _foodGoingToSkewer = false;
                     SetOrder(currentIngredient.transform, _skewer.GetComponent<SpriteRenderer>().sortingOrder + 1);
-                    ShowIngredient(GetIngredientOnHelpSkewer(catchedIngredient));
+                    ShowIngredient(GetIngredientOnHelpSkewer(caughtIngredient));
                     if (_customerOrder.Count < 2)
                     {
                         DOVirtual.DelayedCall(AudioPlayer.Instance.Play("hp-99"), () =>
@@ -474,7 +474,7 @@ public partial class ForestSorterGrill : BaseSceneController
                 {
                     _foodGoingToSkewer = false;
                     SetOrder(currentIngredient.transform, _skewer.GetComponent<SpriteRenderer>().sortingOrder + 1);
-                    ShowIngredient(GetIngredientOnHelpSkewer(catchedIngredient));
+                    ShowIngredient(GetIngredientOnHelpSkewer(caughtIngredient));
                     if (_customerOrder.Count < 2)
                     {
                         AudioPlayer.Instance.Play("hp-99");
