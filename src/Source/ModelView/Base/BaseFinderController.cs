@@ -243,8 +243,7 @@ public class BaseFinderController : BaseSceneController
 							_currentTypeFindingObject = type;
 							_currentFindingObject = obj;
 
-							Tween t = DOVirtual.DelayedCall (0, delegate {});
-							return t;
+							return DOVirtual.DelayedCall (0, delegate {});
 						}
 
 					}
@@ -278,8 +277,7 @@ public class BaseFinderController : BaseSceneController
         seq.Append(currentObject.transform.DOPunchScale(new Vector3(scale.x + 0.5f, scale.y + 0.5f, 1f), punchTime, 0, 0f))
             .SetEase(Ease.Linear)
             .Append (currentObject.transform.DOMove (distance, moveTime)).OnComplete (()=> { OnObjectTaken (currentObjectType, currentObject, null); });
-        Tween t = DOVirtual.DelayedCall (punchTime + moveTime, delegate {});
-		return t;
+        return DOVirtual.DelayedCall (punchTime + moveTime, delegate {});
 	}
 
 	protected bool IsAllObjectsFound(List<FindItemObject> ItemsToFindList)
