@@ -330,8 +330,7 @@ public partial class ForestSorterGrill : BaseSceneController
     /// <returns>ингредиент на ручном шашлыке, который был на момент клика</returns>
     private GameObject GetIngredientOnHelpSkewer(GameObject caughtIngredient)
     {
-        var _ingredient = _helpSkewerIngredients.First(ingred => ingred.name.Contains(caughtIngredient.name) && !(ingred.GetComponent<SpriteRenderer>().color.a == 1));
-        return _ingredient;
+        return _helpSkewerIngredients.First(ingred => ingred.name.Contains(caughtIngredient.name) && ingred.GetComponent<SpriteRenderer>().color.a != 1);
     }
 
     /// <summary>
